@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Windows.Forms;
 using System.Timers;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using System.Drawing;
 using System.Security.Policy;
 

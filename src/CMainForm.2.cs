@@ -81,7 +81,7 @@ namespace ECULogger
 												}
 												else if (CMainForm.percentage_erased >= 0 && CMainForm.prev_percentage_erased != CMainForm.percentage_erased)
 												{
-													this.txtStatusMsg.Text = string.Format("{0}... ({1}%)", this.strings.txtStatusErasingLogger, CMainForm.percentage_erased);
+													this.txtStatusMsg.Text = string.Format("{0}... ({1}%)", strings.txtStatusErasingLogger, CMainForm.percentage_erased);
 													this.logDebugMsg(string.Format("ECU state updated: ECU Connected, Logger erasing data... ({0}%)", CMainForm.percentage_erased));
 													CMainForm.prev_percentage_erased = CMainForm.percentage_erased;
 												}
@@ -99,11 +99,11 @@ namespace ECULogger
 														uint minutes = (remainingSec - days * 60u * 60u * 24u - hours * 60u * 60u) / 60u;
 														uint seconds = remainingSec - days * 60u * 60u * 24u - hours * 60u * 60u - minutes * 60u;
 														string remainingTime = ((days > 0u) ? string.Format("{0}d ", days) : "") + string.Format("{0:00}:{1:00}:{2:00}", hours, minutes, seconds);
-														this.txtStatusMsg.Text = this.strings.txtStatusRunningLogger + " (" + this.strings.txtStatusRemaingCaptureTime + ": " + remainingTime + ")";
+														this.txtStatusMsg.Text = strings.txtStatusRunningLogger + " (" + strings.txtStatusRemaingCaptureTime + ": " + remainingTime + ")";
 													}
 													else
 													{
-														this.txtStatusMsg.Text = (this.strings.txtStatusRunningLogger ?? "");
+														this.txtStatusMsg.Text = (strings.txtStatusRunningLogger ?? "");
 													}
 												}
 												else if (newState == CMainForm.ecustate_t.ECU_STANDBY)
@@ -116,11 +116,11 @@ namespace ECULogger
 														uint minutes = (remainingSec - days * 60u * 60u * 24u - hours * 60u * 60u) / 60u;
 														uint seconds = remainingSec - days * 60u * 60u * 24u - hours * 60u * 60u - minutes * 60u;
 														string remainingTime = ((days > 0u) ? string.Format("{0}d ", days) : "") + string.Format("{0:00}:{1:00}:{2:00}", hours, minutes, seconds);
-														this.txtStatusMsg.Text = this.strings.txtStatusStandbyLogger + " (" + this.strings.txtStatusRemaingCaptureTime + ": " + remainingTime + ")";
+														this.txtStatusMsg.Text = strings.txtStatusStandbyLogger + " (" + strings.txtStatusRemaingCaptureTime + ": " + remainingTime + ")";
 													}
 													else
 													{
-														this.txtStatusMsg.Text = (this.strings.txtStatusStandbyLogger ?? "");
+														this.txtStatusMsg.Text = (strings.txtStatusStandbyLogger ?? "");
 													}
 												}
 											}
@@ -160,15 +160,15 @@ namespace ECULogger
 												this.txtDatabaseEcuType.Text = "Database: EURO12 (EFR18)";
 												break;
 											default:
-												this.txtDatabaseEcuType.Text = "Database: " + this.strings.txtUnknownType;
+												this.txtDatabaseEcuType.Text = "Database: " + strings.txtUnknownType;
 												break;
 										}
 										if (CMainForm.device_ecutype != null)
 										{
 											if (CMainForm.device_ecutype.Value == CMainForm.ecutype_t.unknown)
 											{
-												this.txtDeviceEcuType.Text = "ECU: " + this.strings.txtUnknownType;
-												this.txtEcuTypeVerification.Text = this.strings.txtEcuTypeVerificationErrECU;
+												this.txtDeviceEcuType.Text = "ECU: " + strings.txtUnknownType;
+												this.txtEcuTypeVerification.Text = strings.txtEcuTypeVerificationErrECU;
 												this.txtEcuTypeVerification.BackColor = System.Drawing.Color.IndianRed;
 											}
 											else
@@ -197,17 +197,17 @@ namespace ECULogger
 														this.txtDeviceEcuType.Text = "ECU: EURO12 (EFR18)";
 														break;
 													default:
-														this.txtDeviceEcuType.Text = "ECU: " + this.strings.txtUnknownType;
+														this.txtDeviceEcuType.Text = "ECU: " + strings.txtUnknownType;
 														break;
 												}
 												if (CMainForm.database_ecutype == CMainForm.device_ecutype.Value)
 												{
-													this.txtEcuTypeVerification.Text = this.strings.txtEcuTypeVerificationOK;
+													this.txtEcuTypeVerification.Text = strings.txtEcuTypeVerificationOK;
 													this.txtEcuTypeVerification.BackColor = System.Drawing.Color.LightGreen;
 												}
 												else
 												{
-													this.txtEcuTypeVerification.Text = this.strings.txtEcuTypeVerificationErrDb;
+													this.txtEcuTypeVerification.Text = strings.txtEcuTypeVerificationErrDb;
 													this.txtEcuTypeVerification.BackColor = System.Drawing.Color.IndianRed;
 												}
 											}
@@ -217,18 +217,18 @@ namespace ECULogger
 											this.txtDeviceEcuType.Text = "ECU: ???";
 											if (newState == CMainForm.ecustate_t.ECU_UNKNOWNSTATE)
 											{
-												this.txtEcuTypeVerification.Text = this.strings.txtEcuTypeVerifying;
+												this.txtEcuTypeVerification.Text = strings.txtEcuTypeVerifying;
 											}
 											else
 											{
-												this.txtEcuTypeVerification.Text = this.strings.txtEcuTypeVerificationWait;
+												this.txtEcuTypeVerification.Text = strings.txtEcuTypeVerificationWait;
 											}
 										}
 									}
 									else
 									{
-										this.txtDatabaseEcuType.Text = "Database: " + this.strings.txtUnknownType;
-										this.txtEcuTypeVerification.Text = this.strings.txtEcuTypeVerificationErrUnknown;
+										this.txtDatabaseEcuType.Text = "Database: " + strings.txtUnknownType;
+										this.txtEcuTypeVerification.Text = strings.txtEcuTypeVerificationErrUnknown;
 									}
 								}
 								else
@@ -276,7 +276,7 @@ namespace ECULogger
 							this.m_bUpdatingDeviceDatabase = true;
 							if (this.LoadDeviceDatabase(this.m_usersettings.getMostRecentDevice()))
 							{
-								System.Windows.Forms.MessageBox.Show(this, this.strings.txtWarningDatabaseModified, this.strings.txtWarning, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
+								System.Windows.Forms.MessageBox.Show(this, strings.txtWarningDatabaseModified, strings.txtWarning, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
 							}
 							this.m_bUpdatingDeviceDatabase = false;
 							this.LoadConfigChannels();
@@ -339,19 +339,19 @@ namespace ECULogger
 				this.m_ecustate = newState;
 				if (this.m_ecustate == CMainForm.ecustate_t.ECU_NOCOMMSERVER)
 				{
-					this.txtStatusMsg.Text = this.strings.txtStatusCommServerOffline;
+					this.txtStatusMsg.Text = strings.txtStatusCommServerOffline;
 					this.txtStatusMsg.BackColor = System.Drawing.Color.IndianRed;
 					this.logDebugMsg("ECU state updated: No ELVENO Communication server found");
 				}
 				else if (this.m_ecustate == CMainForm.ecustate_t.ECU_NOEFIINTERFACE)
 				{
-					this.txtStatusMsg.Text = this.strings.txtStatusInterfaceMissing;
+					this.txtStatusMsg.Text = strings.txtStatusInterfaceMissing;
 					this.txtStatusMsg.BackColor = System.Drawing.Color.IndianRed;
 					this.logDebugMsg("ECU state updated: No ELVENO USB-CAN Interface found");
 				}
 				else if (this.m_ecustate == CMainForm.ecustate_t.ECU_NODATABASE)
 				{
-					this.txtStatusMsg.Text = this.strings.txtStatusNoDatabase;
+					this.txtStatusMsg.Text = strings.txtStatusNoDatabase;
 					this.txtStatusMsg.BackColor = System.Windows.Forms.Control.DefaultBackColor;
 					this.logDebugMsg("ECU state updated: No Database loaded");
 				}
@@ -361,20 +361,20 @@ namespace ECULogger
 					{
 						if (CMainForm.device_ecutype.Value != CMainForm.ecutype_t.unknown)
 						{
-							this.txtStatusMsg.Text = this.strings.txtStatusConnectingECU;
+							this.txtStatusMsg.Text = strings.txtStatusConnectingECU;
 							this.txtStatusMsg.BackColor = System.Drawing.Color.LightYellow;
 							this.logDebugMsg("ECU state updated: ECU Connecting");
 						}
 						else
 						{
-							this.txtStatusMsg.Text = this.strings.txtStatusUnknownECUState;
+							this.txtStatusMsg.Text = strings.txtStatusUnknownECUState;
 							this.txtStatusMsg.BackColor = System.Drawing.Color.LightYellow;
 							this.logDebugMsg("ECU state updated: ECU Connected, unknown state");
 						}
 					}
 					else
 					{
-						this.txtStatusMsg.Text = this.strings.txtStatusConnectingECU;
+						this.txtStatusMsg.Text = strings.txtStatusConnectingECU;
 						this.txtStatusMsg.BackColor = System.Drawing.Color.LightYellow;
 						this.logDebugMsg("ECU state updated: ECU Connecting");
 					}
@@ -393,12 +393,12 @@ namespace ECULogger
 				{
 					if (CMainForm.percentage_erased < 0)
 					{
-						this.txtStatusMsg.Text = this.strings.txtStatusErasingLogger + "... (" + this.strings.txtStatusErasingNoFeedback + ")";
+						this.txtStatusMsg.Text = strings.txtStatusErasingLogger + "... (" + strings.txtStatusErasingNoFeedback + ")";
 						this.logDebugMsg("ECU state updated: ECU Connected, Logger erasing data... (could take a minute)");
 					}
 					else
 					{
-						this.txtStatusMsg.Text = string.Format("{0}... ({1}%)", this.strings.txtStatusErasingLogger, CMainForm.percentage_erased);
+						this.txtStatusMsg.Text = string.Format("{0}... ({1}%)", strings.txtStatusErasingLogger, CMainForm.percentage_erased);
 						this.logDebugMsg(string.Format("ECU state updated: ECU Connected, Logger erasing data... ({0}%)", CMainForm.percentage_erased));
 						CMainForm.prev_percentage_erased = CMainForm.percentage_erased;
 					}
@@ -406,7 +406,7 @@ namespace ECULogger
 				}
 				else
 				{
-					this.txtStatusMsg.Text = this.strings.txtStatusNoECU;
+					this.txtStatusMsg.Text = strings.txtStatusNoECU;
 					this.txtStatusMsg.BackColor = System.Windows.Forms.Control.DefaultBackColor;
 					this.logDebugMsg("ECU state updated: No ECU connected");
 				}
@@ -462,7 +462,7 @@ namespace ECULogger
 			CMainForm.device_ecutype = default(CMainForm.ecutype_t?);
 			this.txtEcuTypeVerification.BackColor = System.Windows.Forms.Control.DefaultBackColor;
 			this.txtEcuTypeVerification.Text = "";
-			this.txtDeviceEcuType.Text = "ECU: " + this.strings.txtUnknownType;
+			this.txtDeviceEcuType.Text = "ECU: " + strings.txtUnknownType;
 			this.m_ecuconfigfile.resetRealTimeData();
 			int nrOfChannels = this.m_configfile.GetNrOfChannels();
 			for (int i = 0; i < nrOfChannels; i++)
@@ -523,7 +523,7 @@ namespace ECULogger
 
 		private void UpdateGUIloggingSpeed(bool updateTables = false)
 		{
-			this.txtTotalChannelCnt.Text = string.Format("{0}/{1} {2}", this.m_configfile.GetNrOfChannels(), (CMainForm.database_maxchannels > 0) ? string.Format("{0}", CMainForm.database_maxchannels) : "-", this.strings.txtCh);
+			this.txtTotalChannelCnt.Text = string.Format("{0}/{1} {2}", this.m_configfile.GetNrOfChannels(), (CMainForm.database_maxchannels > 0) ? string.Format("{0}", CMainForm.database_maxchannels) : "-", strings.txtCh);
 			this.txt200HzChCnt.Text = "200Hz\n" + string.Format("{0}/{1} B", this.m_configfile.Get200HzSize(), (CMainForm.database_maxchannels > 0) ? string.Format("{0}", CMainForm.database_maxchannels / 2) : "-");
 			this.txt100HzChCnt.Text = "100Hz\n" + string.Format("{0}/{1} B", this.m_configfile.Get100HzSize(), (CMainForm.database_maxchannels > 0) ? string.Format("{0}", CMainForm.database_maxchannels / 2) : "-");
 			this.txt50HzChCnt.Text = "50Hz\n" + string.Format("{0}/{1} B", this.m_configfile.Get50HzSize(), (CMainForm.database_maxchannels > 0) ? string.Format("{0}", CMainForm.database_maxchannels / 2) : "-");

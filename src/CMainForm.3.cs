@@ -1,4 +1,3 @@
-using Microsoft.WindowsAPICodePack.Dialogs;
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -58,7 +57,7 @@ namespace ECULogger
                                 dbAddr = c.Address;
                             }
                             uint configAddr;
-                            if(m_configfile.GetDeviceType() == CConfigurationFile.deviceconfig_t.VERSION1)
+                            if(m_configfile.GetDeviceType() == configfile_device_t.statictable)
                             {
                                 configAddr = ch.databaseIndex;
                             }

@@ -5,7 +5,6 @@ using System.Resources;
 using System.Text;
 using System.Windows.Forms;
 using System.Xml.Schema;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using ECULogger.Properties;
 using Timer = System.Windows.Forms.Timer;
 

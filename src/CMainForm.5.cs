@@ -312,7 +312,7 @@ public partial class CMainForm : Form {
             this.txtStatusMsg.Text = strings.txtStatusReadLoggerDataErr;
             this.txtStatusMsg.BackColor = System.Drawing.Color.IndianRed;
             System.Windows.Forms.MessageBox.Show(this, strProblem, strings.txtError, MessageBoxButtons.OK, MessageBoxIcon.Hand);
-			this.m_ecustate = ECULogger.ecustate_t.REFRESH_NEEDED;
+			this.m_ecustate = ECULogger.CMainForm.ecustate_t.REFRESH_NEEDED;
 			this.m_bDataTransferECU = false;
         }
     }

@@ -8,7 +8,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Windows.Forms;
 using System.Xml.Schema;
-using Microsoft.WindowsAPICodePack.Shell;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement;
 
 namespace ECULogger
@@ -18,9 +17,9 @@ namespace ECULogger
         protected void exportJobCreate_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
             txtStatusMsg.Text = string.Format("{0}{1}%",
-                (m_loggeddata_export == dataexport_t.EXPORT_MDF ? Lorvanex.Properties.strings.txtStatusCreatingMDF :
-                (m_loggeddata_export == dataexport_t.EXPORT_2D ? Lorvanex.Properties.strings.txtStatusCreating2D :
-                 Lorvanex.Properties.strings.txtStatusCreatingCSV)), e.ProgressPercentage);
+                (m_loggeddata_export == dataexport_t.EXPORT_MDF ? strings.txtStatusCreatingMDF :
+                (m_loggeddata_export == dataexport_t.EXPORT_2D ? strings.txtStatusCreating2D :
+                 strings.txtStatusCreatingCSV)), e.ProgressPercentage);
         }
 
         private void exportJobCreate_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
@@ -30,33 +29,33 @@ namespace ECULogger
             if (string.IsNullOrEmpty(errorMessage))
             {
                 if (m_loggeddata_export == dataexport_t.EXPORT_MDF)
-                    txtStatusMsg.Text = Lorvanex.Properties.strings.txtStatusCreatedMDFOK;
+                    txtStatusMsg.Text = strings.txtStatusCreatedMDFOK;
                 else if(m_loggeddata_export == dataexport_t.EXPORT_2D)
-                    txtStatusMsg.Text = Lorvanex.Properties.strings.txtStatusCreated2DOK;
+                    txtStatusMsg.Text = strings.txtStatusCreated2DOK;
                 else
-                    txtStatusMsg.Text = Lorvanex.Properties.strings.txtStatusCreatedCSVOK;
+                    txtStatusMsg.Text = strings.txtStatusCreatedCSVOK;
                 txtStatusMsg.BackColor = Color.LimeGreen;
 
                 MessageBox.Show(this,
-                    ((m_loggeddata_export == dataexport_t.EXPORT_MDF) ? Lorvanex.Properties.strings.txtStatusCreatedMDFOK : ((m_loggeddata_export == dataexport_t.EXPORT_2D) ? Lorvanex.Properties.strings.txtStatusCreated2DOK : Lorvanex.Properties.strings.txtStatusCreatedCSVOK)),
-                    Lorvanex.Properties.strings.txtDone,
+                    ((m_loggeddata_export == dataexport_t.EXPORT_MDF) ? strings.txtStatusCreatedMDFOK : ((m_loggeddata_export == dataexport_t.EXPORT_2D) ? strings.txtStatusCreated2DOK : strings.txtStatusCreatedCSVOK)),
+                    strings.txtDone,
                     MessageBoxButtons.OK,
                     MessageBoxIcon.Information);
             }
             else
             {
                 if (m_loggeddata_export == dataexport_t.EXPORT_MDF)
-                    txtStatusMsg.Text = Lorvanex.Properties.strings.txtStatusCreatedMDFErr;
+                    txtStatusMsg.Text = strings.txtStatusCreatedMDFErr;
                 else if (m_loggeddata_export == dataexport_t.EXPORT_2D)
-                    txtStatusMsg.Text = Lorvanex.Properties.strings.txtStatusCreated2DErr;
+                    txtStatusMsg.Text = strings.txtStatusCreated2DErr;
                 else
-                    txtStatusMsg.Text = Lorvanex.Properties.strings.txtStatusCreatedCSVErr;
+                    txtStatusMsg.Text = strings.txtStatusCreatedCSVErr;
 
                 txtStatusMsg.BackColor = Color.IndianRed;
 
                 MessageBox.Show(this,
                     errorMessage,
-                    Lorvanex.Properties.strings.txtError,
+                    strings.txtError,
                     MessageBoxButtons.OK,
                     MessageBoxIcon.Error);
             }
@@ -149,7 +148,7 @@ namespace ECULogger
                         UpdateGUIElements();
                         MessageBox.Show(this,
                             exception.Message,
-                            Lorvanex.Properties.strings.txtError,
+                            strings.txtError,
                             MessageBoxButtons.OK,
                             MessageBoxIcon.Error);
                     }
@@ -161,7 +160,7 @@ namespace ECULogger
                     UpdateGUIElements();
                     MessageBox.Show(this,
                         errorMessage,
-                        Lorvanex.Properties.strings.txtError,
+                        strings.txtError,
                         MessageBoxButtons.OK,
                         MessageBoxIcon.Error);
                 }

@@ -10,7 +10,6 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
-using Microsoft.WindowsAPICodePack.Dialogs;
 
 public partial class CMainForm : Form
 {
@@ -454,4 +453,64 @@ public partial class CMainForm : Form
     [DllImport("user32.dll", EntryPoint = "SendMessage")]
     private static extern IntPtr SendMessageITEM(IntPtr Handle, int msg, IntPtr wParam, ref HDITEM lParam);
     #endregion
+    public enum ecustate_t { REFRESH_NEEDED, ECU_NOCOMMSERVER, ECU_NOEFIINTERFACE, ECU_NODATABASE, ECU_DISCONNECTED, ECU_UNKNOWNSTATE, ECU_STANDBY, ECU_RUNNING, ECU_ERASING }
+    public enum ecutype_t { unknown, euro2plus, euro4, euro5, euro6_12, euro8, euro8plus, efr18 }
+    protected enum ChannelIcons_t { checkmark, cross, questionmark, checkmarktrigger, crosstrigger, questionmarktrigger }
+    protected enum dataproc_actions { DATAPROC_CLEARLOGGER_NOACTION = 0, DATAPROC_CLEARLOGGER_START = 1, DATAPROC_STOPLOGGER_NOACTION = 0 }
+
+    [StructLayout(LayoutKind.Sequential)]
+    private struct HDITEM
+    {
+        public int mask;
+        public int cxy;
+        [MarshalAs(UnmanagedType.LPTStr)] public string pszText;
+        public IntPtr hbm;
+        public int cchTextMax;
+        public int fmt;
+        public IntPtr lParam;
+        public int iImage;
+        public int iOrder;
+        public uint type;
+        public IntPtr pvFilter;
+        public uint state;
+    }
+
+    public struct argEcuJobReadConfig { public uint addrHeader; public uint addrSetup; public int maxChannels; public uint addrChannelInfo; public int sizeChannelInfo; }
+    public struct argEcuJobWriteConfig { public uint addrSetup; public int maxChannels; public uint addrChannelInfo; public int sizeChannelInfo; public uint addrClearLoggerCmd; public uint addrStopLoggerCmd; }
+    public struct argEcuJobReadData { public uint addrHeader; public uint addrSetup; public int maxChannels; public uint addrChannelInfo; public int sizeChannelInfo; public uint addrLoggedData; public int sizeLoggedData; public uint sizeDataBuffer; public uint addrStopLoggerCmd; public bool readreverse; }
+    public struct argEcuJobEraseMem { public uint addrClearLoggerCmd; public uint addrStopLoggerCmd; }
+    public struct argExportJobCreate { public dataexport_t export; public string path; public string ecuinfo; public uint[][] laptimetable; public int year, month, day, hour, minute, sec; }
+
+    private const byte USHORT_BYTES = 2;
+    private const language_t LANGUAGE_ITALIAN = language_t.italian;
+
+    private static int database_canaddr_reception = -1;
+    private static int database_canaddr_transmit = -1;
+    private static int database_canspeed = -1;
+    private static bool database_isBigEndian = true;
+    private static int database_memorysize;
+    private static int database_pagesize;
+    private static int database_maxchannels;
+    private static ecutype_t database_ecutype = ecutype_t.unknown;
+    private static uint clearlogger_address = uint.MaxValue, stoplogger_address = uint.MaxValue, runstate_address = uint.MaxValue;
+    private static uint configsetup_address = uint.MaxValue, channelinfo_address = uint.MaxValue, datastart_address = uint.MaxValue;
+    private static uint dataend_address = uint.MaxValue, firmwarename_address = uint.MaxValue, erasefeedback_address = uint.MaxValue;
+    private static byte[] clearlogger_states = [2, 2, 0, 0, 0];
+    private static int clearlogger_states_index;
+    private static int clearlogger_filtered = -1;
+    private static int percentage_erased = -1;
+    private static int prev_percentage_erased = -1;
+    private static byte[] runlogger_states = [0, 0, 0, 1, 1];
+    private static int runlogger_states_index;
+    private static int runlogger_filtered = -1;
+    private static int logger_framesize = -1;
+    private static int logger_frametime = -1;
+    private static int logger_usedmemory = -1;
+    private static ecutype_t? device_ecutype;
 }
+
+public enum language_t { english, italian }
+public enum channeltype_t { decimalunsigned = 0, decimalsigned = 1 }
+public enum triggermode_t { disabled, continous, channel, external }
+public enum configfile_device_t { elf, statictable }
+public enum dataexport_t { EXPORT_MDF, EXPORT_2D, EXPORT_CSV }

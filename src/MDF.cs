@@ -15,6 +15,7 @@ namespace ECULogger
         {
             unsignedtype = 0,
             signedtype = 1,
+            unsignedint = unsignedtype, signedint = signedtype,
             floattype = 2,
             doubletype = 3
         };
@@ -25,7 +26,8 @@ namespace ECULogger
             shortsize = 16,
             bytesize = 8,
             onebitsize = 1,
-            virtualsize = 0
+            virtualsize = 0,
+            bit32 = integersize, bit16 = shortsize, bit8 = bytesize
         };
 
         enum channeltype_t
@@ -37,7 +39,8 @@ namespace ECULogger
         public enum endianess_t
         {
             littleEndian = 0,
-            bigEndian = 1
+            bigEndian = 1,
+            intel = littleEndian, motorola = bigEndian
         };
 
         public enum conversiontype_t
