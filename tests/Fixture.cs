@@ -71,7 +71,8 @@ static class Fixture
         return texts;
     }
 
-    static IEnumerable<string> Texts(Control c) => new[] { c.Text }.Concat(c.Controls.Cast<Control>().SelectMany(Texts)).Where(t => !string.IsNullOrEmpty(t));
+    // Mono's message box draws its text, kept in msgbox_text, rather than showing it in a control
+    static IEnumerable<string> Texts(Control c) => new[] { c.Text, c.GetType().GetField("msgbox_text", All)?.GetValue(c) as string }.Concat(c.Controls.Cast<Control>().SelectMany(Texts)).Where(t => !string.IsNullOrEmpty(t));
 
     // Runs the form's message loop until the condition holds or the time runs out.
     public static bool WaitFor(Func<bool> condition, int ms = 20000)
