@@ -279,7 +279,7 @@ namespace ECULogger
         public int GetNrOfOffsetCorrectableChannels() { return m_offset.Count; }
         public Channel_t GetOffsetCorrectableChannel(int index) { return m_offset[index]; }
 
-        // search box fragments: the name starts with start, contains middle after it and ends with end (case-insensitive)
+        // search box fragments: the name contains start, then middle, then end, in this order (case-insensitive)
         public void SetChannelFilters(string start, string middle, string end)
         {
             m_filterstart = start;
@@ -291,21 +291,16 @@ namespace ECULogger
         private bool Matches(string name)
         {
             int pos = 0;
-            if (!string.IsNullOrEmpty(m_filterstart))
+            foreach (string f in new[] { m_filterstart, m_filtermiddle, m_filterend })
             {
-                if (!name.StartsWith(m_filterstart, StringComparison.OrdinalIgnoreCase))
-                    return false;
-                pos = m_filterstart.Length;
-            }
-            if (!string.IsNullOrEmpty(m_filtermiddle))
-            {
-                int i = name.IndexOf(m_filtermiddle, pos, StringComparison.OrdinalIgnoreCase);
+                if (string.IsNullOrEmpty(f))
+                    continue;
+                int i = name.IndexOf(f, pos, StringComparison.OrdinalIgnoreCase);
                 if (i < 0)
                     return false;
-                pos = i + m_filtermiddle.Length;
+                pos = i + f.Length;
             }
-            return string.IsNullOrEmpty(m_filterend) ||
-                (name.Length - m_filterend.Length >= pos && name.EndsWith(m_filterend, StringComparison.OrdinalIgnoreCase));
+            return true;
         }
 
         // logger channels are the ones that are not offset correctable

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.IO.Ports;
+using System.Linq;
 using System.Resources;
 using System.Security.Cryptography;
 using System.Text;
@@ -829,7 +830,7 @@ namespace ECULogger
             for (int i = e.StartIndex; i <= e.EndIndex; i++)
             {
                 ListViewItem item = lstViewChannels.Items[i];
-                if (item.Checked == true)
+                if (item.Checked == true && item.Selected)
                 {
                     item.Selected = false;
                 }
@@ -857,7 +858,7 @@ namespace ECULogger
         private void OnSelectionChangedLstChannels(object sender, EventArgs e)
         {
             int index = 0;
-            foreach (int i in lstViewChannels.SelectedIndices)
+            foreach (int i in lstViewChannels.SelectedIndices.Cast<int>().ToArray())
             {
                 index = i;
                 ListViewItem item = lstViewChannels.Items[i];
