@@ -472,11 +472,11 @@ namespace ECULogger
                 channel_info_config = new CConfigurationFile.channelinfo_t();
                 channel_info_config.databaseIndex = (uint) channel_info_ecu.addr;
                 channel_info_config.channelAddress = 0xFFFFFFFF;
-                channel_info_config.channelDescription = null;
+                channel_info_config.channelDescription = "";
                 channel_info_config.channelName = channel_info_ecu.name;
                 channel_info_config.channelSize = channel_info_ecu.size;
                 channel_info_config.channelType = channel_info_ecu.complement2 ? channeltype_t.decimalsigned : channel_info_ecu.channelType;
-                channel_info_config.factoryName = null;
+                channel_info_config.factoryName = "";
                 channel_info_config.gain1 = channel_info_ecu.gain1;
                 channel_info_config.gain2 = channel_info_ecu.gain2;
                 channel_info_config.offset1 = channel_info_ecu.offset1;

@@ -341,6 +341,7 @@ namespace ECULogger
                 PromptSaveConfig();
             }
             m_configfile = new CConfigurationFile(m_tempfile);
+            if (m_devicedatabase != null) m_configfile.SetDeviceType(m_devicedatabase.isStaticTableBased() ? configfile_device_t.statictable : configfile_device_t.elf, m_devicedatabase.getElfName());
             m_bUpdatingConfigFile = true;
             cmbLoggerConfigFile.SelectedIndex = -1;
             LoadConfigChannels();

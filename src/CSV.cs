@@ -111,6 +111,9 @@ namespace ECULogger
         public void writeRecord(int freqgroup, uint timestamp, byte[] record, bool isBigEndian)
         {
             if (freqgroup >= mFreqGroups.Length) throw new ApplicationException(strings.txtErrExpFreqGroup);
+            // data that starts mid-frame, ahead of group 0, is left out; a period that a run left unfinished is written out first
+            if (freqgroup > 0 && mDataRecordIndices[0] == 0) return;
+            if (mDataRecordIndices[freqgroup] == mTimestamps[freqgroup].Length) close(true);
 
             try
             {
@@ -263,9 +266,10 @@ namespace ECULogger
         }
         /// <summary>
         /// Call once at the end of a run to write the samples buffered since the last flush; this
-        /// partial block is driven by group 0's count rather than the last group's.
+        /// partial block is driven by group 0's count rather than the last group's. keepOpen leaves the
+        /// file open for further records.
         /// </summary>
-        public void close()
+        public void close(bool keepOpen = false)
         {
             try
             {
@@ -339,7 +343,7 @@ namespace ECULogger
             {
                 throw new ApplicationException(strings.txtErrExpWriteLastRecord);
             }
-            mCsvFile.Close();
+            if (!keepOpen) mCsvFile.Close();
         }
     }
 }
