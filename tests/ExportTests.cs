@@ -75,7 +75,7 @@ public class ExportTests
     static string Export(CMainForm form, string dump, string format)
     {
         string path = Path.Combine(Path.GetTempPath(), $"export_{Guid.NewGuid():N}.{format.ToLower()}");
-        var shown = LoggerConfigTests.Clicking(() =>
+        var shown = Fixture.Clicking(() =>
         {
             Fixture.Call(form, "ClickedBtnLoadConfigFile", null, EventArgs.Empty);
             Assert.True(Fixture.WaitFor(() => !Fixture.Get<bool>(form, "m_bDataTransferECU")));

@@ -71,6 +71,43 @@ static class Fixture
         return texts;
     }
 
+    static IEnumerable<Control> AllControls(Control c) => new[] { c }.Concat(c.Controls.Cast<Control>().SelectMany(AllControls));
+
+    // Answers the dialogs the action opens in turn: each step clicks the control of that name or text,
+    // or types a path (starting with '/') into a file dialog and confirms it; a dialog left without
+    // steps is cancelled. Returns the dialogs' texts.
+    public static List<string> Clicking(Action action, params string[] steps)
+    {
+        var texts = new List<string>();
+        var queue = new Queue<string>(steps);
+        Form last = null;
+        var timer = new Timer { Interval = 50 };
+        timer.Tick += (s, e) =>
+        {
+            var dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+            if (dialog == null || dialog == last) return;
+            last = dialog;
+            var controls = AllControls(dialog).ToList();
+            texts.Add(string.Join("\n", controls.Select(c => c.Text).Where(t => t != "")));
+            while (queue.Count > 0 && dialog.DialogResult == DialogResult.None)
+            {
+                string step = queue.Dequeue();
+                if (step.StartsWith("/"))
+                {
+                    controls.OfType<ComboBox>().Last(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = step;
+                    step = ((Control)dialog.AcceptButton).Text;
+                }
+                var target = controls.First(c => c.Name == step || c.Text == step);
+                if (target is RadioButton radio) radio.PerformClick(); else ((IButtonControl)target).PerformClick();
+            }
+            if (dialog.DialogResult == DialogResult.None && queue.Count == 0) dialog.DialogResult = DialogResult.Cancel;
+        };
+        timer.Start();
+        try { action(); }
+        finally { timer.Dispose(); }
+        return texts;
+    }
+
     // Mono's message box draws its text, kept in msgbox_text, rather than showing it in a control
     static IEnumerable<string> Texts(Control c) => new[] { c.Text, c.GetType().GetField("msgbox_text", All)?.GetValue(c) as string }.Concat(c.Controls.Cast<Control>().SelectMany(Texts)).Where(t => !string.IsNullOrEmpty(t));
 

@@ -19,43 +19,6 @@ public class LoggerConfigTests
         return form;
     }
 
-    static IEnumerable<Control> All(Control c) => new[] { c }.Concat(c.Controls.Cast<Control>().SelectMany(All));
-
-    // Answers the dialogs the action opens in turn: each step clicks the control of that name or text,
-    // or types a path (starting with '/') into a file dialog and confirms it; a dialog left without
-    // steps is cancelled. Returns the dialogs' texts.
-    internal static List<string> Clicking(Action action, params string[] steps)
-    {
-        var texts = new List<string>();
-        var queue = new Queue<string>(steps);
-        Form last = null;
-        var timer = new Timer { Interval = 50 };
-        timer.Tick += (s, e) =>
-        {
-            var dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
-            if (dialog == null || dialog == last) return;
-            last = dialog;
-            var controls = All(dialog).ToList();
-            texts.Add(string.Join("\n", controls.Select(c => c.Text).Where(t => t != "")));
-            while (queue.Count > 0 && dialog.DialogResult == DialogResult.None)
-            {
-                string step = queue.Dequeue();
-                if (step.StartsWith("/"))
-                {
-                    controls.OfType<ComboBox>().Last(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = step;
-                    step = ((Control)dialog.AcceptButton).Text;
-                }
-                var target = controls.First(c => c.Name == step || c.Text == step);
-                if (target is RadioButton radio) radio.PerformClick(); else ((IButtonControl)target).PerformClick();
-            }
-            if (dialog.DialogResult == DialogResult.None && queue.Count == 0) dialog.DialogResult = DialogResult.Cancel;
-        };
-        timer.Start();
-        try { action(); }
-        finally { timer.Dispose(); }
-        return texts;
-    }
-
     static CConfigurationFile Config(CMainForm form) => Fixture.Get<CConfigurationFile>(form, "m_configfile");
 
     static ListView List(CMainForm form, string name) => Fixture.Get<ListView>(form, name);
@@ -84,6 +47,16 @@ public class LoggerConfigTests
 
     static string Text(CMainForm form, string label) => Fixture.Get<Control>(form, label).Text;
 
+    // channel trigger on CoolantTemp between 20 and 90, with the given stop-logger delay, typed as a user does
+    static void TriggerOnCoolantTemp(CMainForm form, string delay)
+    {
+        Fixture.Get<ComboBox>(form, "cmbTriggerMode").SelectedIndex = (int)triggermode_t.channel;
+        Fixture.Get<ComboBox>(form, "cmbTriggerChannel").SelectedItem = "CoolantTemp";
+        Fixture.Get<TextBox>(form, "edtTriggerThresLow").Text = "20";
+        Fixture.Get<TextBox>(form, "edtTriggerThresHigh").Text = "90";
+        Fixture.Get<TextBox>(form, "edtStopLoggerDelay").Text = delay;
+    }
+
     [Fact]
     public void BuildingAConfigByHandKeepsListsRatesAndCountsInStep()
     {
@@ -110,7 +83,7 @@ public class LoggerConfigTests
         Click(form, "ClickedBtnDeselectOffsetCorrectable");
         Assert.Empty(Rows(offset, 4));
 
-        Clicking(() => DoubleClick(form, "OnDoubleClickLstSelectedChannels", Row(selected, "CoolantTemp")), "radio50Hz", "buttonOK");
+        Fixture.Clicking(() => DoubleClick(form, "OnDoubleClickLstSelectedChannels", Row(selected, "CoolantTemp")), "radio50Hz", "buttonOK");
         Select(selected, "EngineSpeed");
         Key(form, "OnKeyDownSelectedChannels", Keys.Right);
         Select(selected, "ThrottlePos");
@@ -121,11 +94,7 @@ public class LoggerConfigTests
         // 13 bytes every 20 ms fill the 64 KiB logger memory in 100.8 s
         Assert.Equal("00:01:40", Text(form, "txtMaxTimeCapture"));
 
-        Fixture.Get<ComboBox>(form, "cmbTriggerMode").SelectedIndex = (int)triggermode_t.channel;
-        Fixture.Get<ComboBox>(form, "cmbTriggerChannel").SelectedItem = "CoolantTemp";
-        Fixture.Get<TextBox>(form, "edtTriggerThresLow").Text = "20";
-        Fixture.Get<TextBox>(form, "edtTriggerThresHigh").Text = "90";
-        Fixture.Get<TextBox>(form, "edtStopLoggerDelay").Text = "2,5";
+        TriggerOnCoolantTemp(form, "2,5");
         var config = Config(form);
         Assert.Equal(triggermode_t.channel, config.GetTriggerMode());
         Assert.Equal("CoolantTemp", config.GetChannel(Enumerable.Range(0, 3).Single(config.IsTriggerChannel)).channelName);
@@ -146,7 +115,7 @@ public class LoggerConfigTests
         // IgnitionAdvance asks for 100 Hz, where ThrottlePos already takes the 2 bytes
         Assert.Equal(new[] { "EngineSpeed 200 Hz", "ThrottlePos 100 Hz", "CoolantTemp 6 Hz", "IgnitionAdvance 50 Hz" }, Rows(selected));
 
-        Clicking(() => DoubleClick(form, "OnDoubleClickLstSelectedChannels", Row(selected, "IgnitionAdvance")), "radio100Hz", "buttonOK");
+        Fixture.Clicking(() => DoubleClick(form, "OnDoubleClickLstSelectedChannels", Row(selected, "IgnitionAdvance")), "radio100Hz", "buttonOK");
         Assert.Equal("IgnitionAdvance 50 Hz", Rows(selected)[3]);
         Select(selected, "IgnitionAdvance");
         Key(form, "OnKeyDownSelectedChannels", Keys.Left);
@@ -178,23 +147,19 @@ public class LoggerConfigTests
         Click(form, "ClickedBtnSelectOffsetCorrectable");
         Select(selected, "CoolantTemp");
         Key(form, "OnKeyDownSelectedChannels", Keys.Left);
-        Fixture.Get<ComboBox>(form, "cmbTriggerMode").SelectedIndex = (int)triggermode_t.channel;
-        Fixture.Get<ComboBox>(form, "cmbTriggerChannel").SelectedItem = "CoolantTemp";
-        Fixture.Get<TextBox>(form, "edtTriggerThresLow").Text = "20";
-        Fixture.Get<TextBox>(form, "edtTriggerThresHigh").Text = "90";
-        Fixture.Get<TextBox>(form, "edtStopLoggerDelay").Text = "2.5";
+        TriggerOnCoolantTemp(form, "2.5");
         string built = Describe(form);
         Assert.Equal("EngineSpeed 5 ms; ThrottlePos 10 ms offset; CoolantTemp 80 ms trigger; channel 20..90; delay 2.5", built);
 
         string file = Path.Combine(Path.GetTempPath(), $"config_{Guid.NewGuid():N}.spt");
-        Clicking(() => Click(form, "ClickedBtnSaveConfigFile"), file);
+        Fixture.Clicking(() => Click(form, "ClickedBtnSaveConfigFile"), file);
         var recent = Fixture.Get<ComboBox>(form, "cmbLoggerConfigFile");
         Assert.Equal(Path.GetFileNameWithoutExtension(file), recent.Text);
-        Assert.Empty(Clicking(() => Click(form, "ClickedBtnNewConfigFile")));
+        Assert.Empty(Fixture.Clicking(() => Click(form, "ClickedBtnNewConfigFile")));
         Assert.Equal(0, Config(form).GetNrOfChannels());
         Assert.Equal(-1, recent.SelectedIndex);
 
-        var shown = Clicking(() => recent.SelectedIndex = 0, "OK");
+        var shown = Fixture.Clicking(() => recent.SelectedIndex = 0, "OK");
         Assert.StartsWith("Done", shown.Single());
         Assert.Equal(built, Describe(form));
         Assert.Equal(new[] { "EngineSpeed 200 Hz", "CoolantTemp 12 Hz" }, Rows(selected));
@@ -209,7 +174,7 @@ public class LoggerConfigTests
         var db = List(form, "lstViewChannels");
         Select(db, "EngineSpeed");
         Click(form, "ClickedBtnAddChannel");
-        Assert.StartsWith("Unsaved changes", Clicking(() => Click(form, "ClickedBtnNewConfigFile"), "No").Single());
+        Assert.StartsWith("Unsaved changes", Fixture.Clicking(() => Click(form, "ClickedBtnNewConfigFile"), "No").Single());
         Assert.Equal(0, Config(form).GetNrOfChannels());
 
         Select(db, "Lambda");
@@ -217,7 +182,7 @@ public class LoggerConfigTests
         // the new config links its channels to the database (icon 0: found there)
         Assert.Equal(0, Row(List(form, "lstViewSelectedChannels"), "Lambda").ImageIndex);
         string file = Path.Combine(Path.GetTempPath(), $"config_{Guid.NewGuid():N}.spt");
-        Assert.Equal(2, Clicking(() => Click(form, "ClickedBtnNewConfigFile"), "Yes", file).Count);
+        Assert.Equal(2, Fixture.Clicking(() => Click(form, "ClickedBtnNewConfigFile"), "Yes", file).Count);
         Assert.Equal(0, Config(form).GetNrOfChannels());
         var saved = new CConfigurationFile(StreamWriter.Null);
         saved.LoadConfigurationFile(file);
@@ -232,9 +197,9 @@ public class LoggerConfigTests
         Click(form, "ClickedBtnAddChannel");
         Config(form).GetChannel(0).channelName = "OtherSpeed";
         string dump = ExportTests.Dump(form, new byte[0], 1024, false);
-        Clicking(() => Click(form, "ClickedBtnLoadConfigFile"), dump, "No", "Cancel");
+        Fixture.Clicking(() => Click(form, "ClickedBtnLoadConfigFile"), dump, "No", "Cancel");
         string file = Path.Combine(Path.GetTempPath(), $"config_{Guid.NewGuid():N}.spt");
-        Clicking(() => Click(form, "ClickedBtnSaveConfigFile"), file);
+        Fixture.Clicking(() => Click(form, "ClickedBtnSaveConfigFile"), file);
         var saved = new CConfigurationFile(StreamWriter.Null);
         saved.LoadConfigurationFile(file);
         Assert.Equal(new[] { "OtherSpeed", "IgnitionAdvance", "CoolantTemp" }, Enumerable.Range(0, saved.GetNrOfChannels()).Select(i => saved.GetChannel(i).channelName));
