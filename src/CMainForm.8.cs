@@ -760,7 +760,7 @@ namespace ECULogger {
                     }
                   }
                   // if after processing one frame (all Hz) there was data increase lap timestamp
-                  if(frameflags != 0)
+                  if(recframetime < 640 || ((frameflags & 128) != 0 && m_configfile.Get1HzSize() > 0))
                   {
                     minguardtime += recframetime;
                   }
@@ -922,7 +922,7 @@ namespace ECULogger {
                     }
                   }
                   // if after processing one frame (all Hz) there was data increase lap timestamp
-                  if(frameflags != 0)
+                  if(recframetime < 640 || ((frameflags & 128) != 0 && m_configfile.Get1HzSize() > 0))
                   {
                     minguardtime += recframetime;
                   }
@@ -1206,7 +1206,7 @@ namespace ECULogger {
                   }
                 }
 
-                if (frameflags != 0)
+                if (recframetime < 640 || ((frameflags & 128) != 0 && m_configfile.Get1HzSize() > 0))
                 {
                   minguardtime += recframetime;
                 }
@@ -1500,7 +1500,7 @@ namespace ECULogger {
                     }
                   }
                   // if after processing one frame (all Hz) there was data increase lap timestamp
-                  if (frameflags != 0)
+                  if (recframetime < 640 || ((frameflags & 128) != 0 && m_configfile.Get1HzSize() > 0))
                   {
                     minguardtime += recframetime;
                   }
@@ -1670,7 +1670,7 @@ namespace ECULogger {
                     }
                   }
                   // if after processing one frame (all Hz) there was data increase lap timestamp
-                  if (frameflags != 0)
+                  if (recframetime < 640 || ((frameflags & 128) != 0 && m_configfile.Get1HzSize() > 0))
                   {
                     minguardtime += recframetime;
                   }
@@ -1828,7 +1828,7 @@ namespace ECULogger {
                       if (recframetime > 640) recframetime = 640;
                     }
                   }
-                  if (frameflags != 0)
+                  if (recframetime < 640 || ((frameflags & 128) != 0 && m_configfile.Get1HzSize() > 0))
                   {
                     minguardtime += recframetime;
                   }
@@ -1966,7 +1966,7 @@ namespace ECULogger {
                   }
                 }
 
-                if (frameflags != 0)
+                if (recframetime < 640 || ((frameflags & 128) != 0 && m_configfile.Get1HzSize() > 0))
                 {
                   minguardtime += recframetime;
                 }
@@ -2176,7 +2176,7 @@ namespace ECULogger {
                     }
                   }
                   // if after processing one frame (all Hz) there was data increase lap timestamp
-                  if(frameflags != 0)
+                  if(minguardtime < 640 || ((frameflags & 128) != 0 && m_configfile.Get1HzSize() > 0))
                   {
                     timestep += minguardtime;
                   }
@@ -2327,7 +2327,7 @@ namespace ECULogger {
                     }
                   }
 
-                  if (frameflags != 0)
+                  if (minguardtime < 640 || ((frameflags & 128) != 0 && m_configfile.Get1HzSize() > 0))
                   {
                     timestep += minguardtime;
                   }
@@ -2484,7 +2484,7 @@ namespace ECULogger {
                       if (minguardtime > 640) minguardtime = 640;
                     }
                   }
-                  if (frameflags != 0)
+                  if (minguardtime < 640 || ((frameflags & 128) != 0 && m_configfile.Get1HzSize() > 0))
                   {
                     timestep += minguardtime;
                   }
@@ -2605,7 +2605,7 @@ namespace ECULogger {
                   }
                 }
 
-                if (frameflags != 0)
+                if (minguardtime < 640 || ((frameflags & 128) != 0 && m_configfile.Get1HzSize() > 0))
                 {
                   timestep += minguardtime;
                 }

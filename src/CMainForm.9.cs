@@ -634,7 +634,7 @@ namespace ECULogger
                 do
                 {
                     searchIndexAfter = searchStr.IndexOf('*', searchIndex);
-                    if (searchIndexAfter > 0)
+                    if (searchIndexAfter >= 0)
                     {
                         // we found a wildcard in the search string, remember position
                         if (searchIndexAfter - searchIndex > 0)

@@ -69,6 +69,7 @@ public class DeviceDatabaseTests
     [InlineData("*Temp", "CoolantTemp OilTemp AirTemp")]
     [InlineData("Oil*", "OilTemp")]
     [InlineData("e*s*d", "EngineSpeed VehicleSpeed")]
+    [InlineData("*e*s*d", "EngineSpeed VehicleSpeed")]
     [InlineData("d*e", "IgnitionAdvance ManifoldPressure")]
     public void TheSearchBoxListsTheChannelsThatContainItsFragmentsInOrder(string search, string expected)
     {

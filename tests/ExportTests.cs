@@ -23,13 +23,13 @@ public class ExportTests
     };
 
     // Appends logger records for up to `bytes` bytes as the logger writes them from the start of a run:
-    // sub-frame k (5 ms) holds the record of each group with k % every == every - 1. Notes the offset,
-    // time (ms) and value of each record; `time` ends at the end of the last whole sub-frame.
-    static void Log(List<byte> memory, int bytes, ref int time, int[] count, List<(string ch, int at, int t, double v)> log)
+    // sub-frame k (5 ms) holds the record of each group from `first` on with k % every == every - 1. Notes the
+    // offset, time (ms) and value of each record; `time` ends at the end of the last whole sub-frame.
+    static void Log(List<byte> memory, int bytes, ref int time, int[] count, List<(string ch, int at, int t, double v)> log, int first = 0)
     {
         int end = memory.Count + bytes;
         for (int k = 0; ; k++, time += 5)
-            for (int g = 0; g < Groups.Length; g++)
+            for (int g = first; g < Groups.Length; g++)
             {
                 if (k % Groups[g].every != Groups[g].every - 1) continue;
                 if (memory.Count + Groups[g].size > end) { memory.AddRange(Enumerable.Repeat((byte)0xFF, end - memory.Count)); return; }
@@ -39,14 +39,14 @@ public class ExportTests
             }
     }
 
-    // The form with the channels configured and a dump written as the download does (CMainForm.6): the
-    // file header, the configuration the form writes to the ECU with the logger header and lap block,
-    // then the logged bytes. Lap times are in 5 ms steps.
-    internal static string Dump(CMainForm form, byte[] data, int memory, bool reverse, params uint[] laps)
+    // The form with the channels of the groups from `first` on configured and a dump written as the
+    // download does (CMainForm.6): the file header, the configuration the form writes to the ECU with the
+    // logger header and lap block, then the logged bytes. Lap times are in 5 ms steps.
+    internal static string Dump(CMainForm form, byte[] data, int memory, bool reverse, int first, params uint[] laps)
     {
         var db = Fixture.Get<System.Windows.Forms.ListView>(form, "lstViewChannels");
         db.SelectedIndices.Clear();
-        foreach (var g in Groups)
+        foreach (var g in Groups.Skip(first))
             db.SelectedIndices.Add(Enumerable.Range(0, db.VirtualListSize).First(i => db.Items[i].Text == g.name));
         Fixture.Call(form, "ClickedBtnAddChannel", null, EventArgs.Empty);
         Fixture.Call(form, "SaveECUConfigChannels");
@@ -156,7 +156,8 @@ public class ExportTests
                 foreach (var s in ch)
                     Assert.True(got.Any(g => Math.Abs(g.t * 1000 - s.t) < 1e-6 && Math.Abs(g.v - s.v) < 0.006), $"{format} {s.ch} {s.t} ms {s.v}");
         }
-        Assert.Equal(logged.Count(s => s.ch == "EngineSpeed"), samples["EngineSpeed"].Count);
+        string fastest = Groups.First(g => logged.Any(s => s.ch == g.name)).name;
+        Assert.Equal(logged.Count(s => s.ch == fastest), samples[fastest].Count);
     }
 
     [Theory]
@@ -176,11 +177,32 @@ public class ExportTests
         memory.AddRange(Enumerable.Repeat((byte)0xFF, 768 - memory.Count));
         Log(memory, 970, ref time, count, logged);
         memory.AddRange(Enumerable.Repeat((byte)0xFF, 256));
-        string dump = Dump(form, memory.ToArray(), memory.Count, false, 100, 200, 0);
+        string dump = Dump(form, memory.ToArray(), memory.Count, false, 0, 100, 200, 0);
 
         string path = Export(form, dump, format);
         AssertHolds(format, path, logged);
         Assert.Equal(format == "CSV" ? new double[0] : new[] { 0.5, 1.0 }, Read(format, path).Item2);
+    }
+
+    [Theory]
+    [InlineData("CSV")]
+    [InlineData("MDF")]
+    [InlineData("2D")]
+    public void AConfigurationWithoutA200HzChannelIsTimedByTheSubFramesThatHoldRecords(string format)
+    {
+        using var form = LoggerConfigTests.Open();
+        // IgnitionAdvance at 100 Hz and CoolantTemp at 6 Hz logged for 0.4 s with laps at 0.2 s and 0.4 s,
+        // then the one page the export leaves out
+        var memory = new List<byte>();
+        var logged = new List<(string ch, int at, int t, double v)>();
+        int time = 0;
+        Log(memory, 82, ref time, new int[Groups.Length], logged, 1);
+        memory.AddRange(Enumerable.Repeat((byte)0xFF, 512 - memory.Count));
+        string dump = Dump(form, memory.ToArray(), memory.Count, false, 1, 40, 80, 0);
+
+        string path = Export(form, dump, format);
+        AssertHolds(format, path, logged);
+        Assert.Equal(format == "CSV" ? new double[0] : new[] { 0.2, 0.4 }, Read(format, path).Item2);
     }
 
     [Theory]
@@ -195,7 +217,7 @@ public class ExportTests
         var logged = new List<(string ch, int at, int t, double v)>();
         int time = 0;
         Log(memory, 3000, ref time, new int[Groups.Length], logged);
-        string dump = Dump(form, memory.Skip(2036).ToArray(), 3000, true);
+        string dump = Dump(form, memory.Skip(2036).ToArray(), 3000, true, 0);
 
         string path = Export(form, dump, format);
         var kept = logged.Where(s => s.at >= 2036 && s.at + Groups.First(g => g.name == s.ch).size <= 3000 - 256).ToList();

@@ -196,7 +196,7 @@ public class LoggerConfigTests
         Select(List(form, "lstViewChannels"), "EngineSpeed");
         Click(form, "ClickedBtnAddChannel");
         Config(form).GetChannel(0).channelName = "OtherSpeed";
-        string dump = ExportTests.Dump(form, new byte[0], 1024, false);
+        string dump = ExportTests.Dump(form, new byte[0], 1024, false, 0);
         Fixture.Clicking(() => Click(form, "ClickedBtnLoadConfigFile"), dump, "No", "Cancel");
         string file = Path.Combine(Path.GetTempPath(), $"config_{Guid.NewGuid():N}.spt");
         Fixture.Clicking(() => Click(form, "ClickedBtnSaveConfigFile"), file);
