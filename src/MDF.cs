@@ -361,7 +361,7 @@ namespace ECULogger
             {
                 throw new System.ApplicationException(strings.txtErrExpFreqGroup);
             }
-            if (records >= mCgBlocks[freqgroup].nr_records)
+            if (records > mCgBlocks[freqgroup].nr_records)
             {
                 throw new System.ApplicationException(string.Format("{0}: {1:0.0}Hz", strings.txtErrExpRecSizeInv, mFrequencies[freqgroup]));
             }

@@ -205,6 +205,22 @@ public class ExportTests
         Assert.Equal(format == "CSV" ? new double[0] : new[] { 0.2, 0.4 }, Read(format, path).Item2);
     }
 
+    [Fact]
+    public void DataThatFillsTheMdfRecordsExactlyIsExportedAsMdf()
+    {
+        using var form = LoggerConfigTests.Open();
+        // two whole 160 ms frames of 97 bytes, one run with a lap at their end: every group's records are all written
+        var memory = new List<byte>();
+        var logged = new List<(string ch, int at, int t, double v)>();
+        int time = 0;
+        Log(memory, 2 * 97, ref time, new int[Groups.Length], logged);
+        string dump = Dump(form, memory.ToArray(), memory.Count, false, 0, 64, 0);
+
+        string path = Export(form, dump, "MDF");
+        AssertHolds("MDF", path, logged);
+        Assert.Equal(new[] { 0.32 }, Read("MDF", path).Item2);
+    }
+
     [Theory]
     [InlineData("CSV")]
     [InlineData("MDF")]
