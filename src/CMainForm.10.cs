@@ -547,7 +547,7 @@ namespace ECULogger
                                     thrhigh = (uint) ((channel_info_database.Max * channel_info_config.offset2 - channel_info_config.offset1) / (channel_info_config.gain1 - channel_info_database.Max * channel_info_config.gain2) + 0.5f);
                                     if (channel_info_config.channelType == channeltype_t.decimalsigned)
                                     {
-                                        channel_info_config.thresholdlow = thrlow > 0xFFFF8000 ? 0xFFFF8000 : thrlow;
+                                        channel_info_config.thresholdlow = (int)thrlow < -0x8000 ? 0xFFFF8000 : thrlow;
                                         channel_info_config.thresholdhigh = thrhigh > 0x7FFF ? 0x7FFF : thrhigh;
                                     }
                                     else

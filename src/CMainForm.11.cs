@@ -317,7 +317,7 @@ namespace ECULogger
 					// Each boolean is true once the count of channels at that rate has reached the
 					// limit, so the dialog receives which of the eight rates are already full,
 					// along with the channel's current and typical speed.
-					ChannelFreqForm frequencyDialog = new ChannelFreqForm(info.selectedSpeed, info.typicalSpeed,
+					using ChannelFreqForm frequencyDialog = new ChannelFreqForm(info.selectedSpeed, info.typicalSpeed,
 						((m_configfile.Get200HzCount() >= dataFreq6Hz) ? true : false),
 						((m_configfile.Get100HzCount() >= dataFreq6Hz) ? true : false),
 						((m_configfile.Get50HzCount() >= dataFreq6Hz) ? true : false),
@@ -358,7 +358,7 @@ namespace ECULogger
 					// The list item index addresses the offset-correctable channels in the config,
 					// not the selected channels.
 					CConfigurationFile.channelinfo_t info = m_configfile.GetOffsetCorrectableChannel(channel.Index);
-					ChannelFreqForm frequencyDialog = new ChannelFreqForm(info.selectedSpeed, info.typicalSpeed,
+					using ChannelFreqForm frequencyDialog = new ChannelFreqForm(info.selectedSpeed, info.typicalSpeed,
 						((m_configfile.Get200HzCount() >= dataFreq6Hz) ? true : false),
 						((m_configfile.Get100HzCount() >= dataFreq6Hz) ? true : false),
 						((m_configfile.Get50HzCount() >= dataFreq6Hz) ? true : false),

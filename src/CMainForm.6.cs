@@ -571,7 +571,7 @@ namespace ECULogger {
 					}
 
 					// test for cancel button press
-					if (m_ecujob_writeconfig.CancellationPending) {
+					if (m_ecujob_erasemem.CancellationPending) {
 						errMsg = strings.txtErrAbortLoggerClear;
 						e.Cancel = true;
 						break;
@@ -605,7 +605,7 @@ namespace ECULogger {
 
 		private void ecuJobEraseMem_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
 
-			string errMsg = (string)e.Result;
+			string errMsg = e.Cancelled ? strings.txtErrAbortLoggerClear : (string)e.Result;
 
 			// test if job ended normal or with error
 			if (!string.IsNullOrEmpty(errMsg)) {

@@ -486,7 +486,7 @@ namespace ECULogger
             dataexport_t defaultExport = extension.StartsWith(".MDF") ? dataexport_t.EXPORT_MDF
                 : extension.StartsWith(".MES") ? dataexport_t.EXPORT_2D
                 : dataexport_t.EXPORT_CSV;
-            DataExportForm exportForm = new DataExportForm(defaultExport);
+            using DataExportForm exportForm = new DataExportForm(defaultExport);
 
             if (exportForm.ShowDialog(this) == DialogResult.OK)
             {

@@ -71,7 +71,7 @@ namespace ECULogger
         {
             try
             {
-                FileStream fileStrm = File.OpenRead(database);
+                using FileStream fileStrm = File.OpenRead(database);
                 m_lastModifiedDatabase = File.GetLastWriteTime(database);
                 logDebugMsg(string.Format("loading device database: {0}...", Path.GetFileNameWithoutExtension(database)));
                 string errorMessage = string.Empty;
@@ -483,7 +483,7 @@ namespace ECULogger
                     if (channelInfo.channelType == channeltype_t.decimalsigned)
                     {
                         //signed type support
-                        channelInfo.thresholdlow = threshold1 > unchecked((uint)Int16.MinValue) ? unchecked((uint)Int16.MinValue) : threshold1;
+                        channelInfo.thresholdlow = (int)threshold1 < Int16.MinValue ? unchecked((uint)Int16.MinValue) : threshold1;
                         channelInfo.thresholdhigh = threshold2 > Int16.MaxValue ? (uint)Int16.MaxValue : threshold2;
                     }
                     else
@@ -495,7 +495,7 @@ namespace ECULogger
                     // add the database channel to configuration
                     if ((uint)m_configfile.GetNrOfChannels() < maxchannels)
                     {
-                        bChannelAdded = m_configfile.AddChannel(channelInfo, nonoffsetchannels);
+                        bChannelAdded |= m_configfile.AddChannel(channelInfo, nonoffsetchannels);
                         lstViewChannels.Items[index].Checked = true;
                         lstViewChannels.Items[index].BackColor = SystemColors.InactiveBorder;
                         lstViewChannels.Items[index].ForeColor = SystemColors.GrayText;
@@ -736,7 +736,7 @@ namespace ECULogger
                 channelInfo.typicalSpeed = channel.LoggerMaxPer;
                 channelInfo.unit = channel.Unit;
                 channelInfo.zeroconst = (uint)(-1.0f * channel.scalingO1 / channel.scalingG1 + 0.5f);
-                channelInfo.zeroflag = false;
+                channelInfo.zeroflag = channel.OffsetCorrectable;
                 channelInfo.min = channel.Min;
                 channelInfo.max = channel.Max;
                 channelInfo.channelNotes = channel.Notes;
@@ -746,7 +746,7 @@ namespace ECULogger
                 if (channelInfo.channelType == channeltype_t.decimalsigned)
                 {
                     //signed type support
-                    channelInfo.thresholdlow = threshold1 > unchecked((uint)Int16.MinValue) ? unchecked((uint)Int16.MinValue) : threshold1;
+                    channelInfo.thresholdlow = (int)threshold1 < Int16.MinValue ? unchecked((uint)Int16.MinValue) : threshold1;
                     channelInfo.thresholdhigh = threshold2 > Int16.MaxValue ? (uint)Int16.MaxValue : threshold2;
                 }
                 else

@@ -128,6 +128,26 @@ public class LoggerConfigTests
         Fixture.Set(form, "database_maxchannels", 64);
     }
 
+    // SuspensionFront: signed and offset correctable, from -100 mm (raw -9999 after rounding) to 100 mm
+    [Fact]
+    public void ASignedOffsetCorrectableChannelKeepsItsListAndLowLimitHoweverItIsAdded()
+    {
+        using var form = Open();
+        Fixture.Get<RadioButton>(form, "btnRadioOffsetCorrectable").Checked = true;
+        var db = List(form, "lstViewChannels");
+        (bool, int) Added() => (Config(form).GetChannel(0).zeroflag, (int)Config(form).GetChannel(0).thresholdlow);
+        Select(db, "SuspensionFront");
+        Click(form, "ClickedBtnAddChannel");
+        Assert.Equal((true, -9999), Added());
+        Fixture.Clicking(() => Click(form, "ClickedBtnNewConfigFile"), "No");
+        DoubleClick(form, "OnDoubleClickLstChannels", Row(db, "SuspensionFront"));
+        Assert.Equal((true, -9999), Added());
+        // read back from a dump of that config, matched to the database by table index and scaling
+        string dump = ExportTests.Dump(form, new byte[0], 1024, false, 3);
+        Fixture.Clicking(() => Click(form, "ClickedBtnLoadConfigFile"), dump, "No", "Cancel");
+        Assert.Equal((true, -9999), Added());
+    }
+
     // channels with their rate and list, trigger and stop delay of the form's config
     static string Describe(CMainForm form)
     {
