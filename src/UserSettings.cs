@@ -11,8 +11,8 @@ namespace ECULogger
         private string ECT_lastLoadedDeviceName;
         private string ECT_lastLoadedDeviceFileName;
         private language_t ECT_language = language_t.english;
-        private string[] user_mostRecentDevices = new string[6];
-        private string[] user_mostRecentConfigs = new string[6];
+        private string[] user_mostRecentDevices = { "", "", "", "", "", "" };
+        private string[] user_mostRecentConfigs = { "", "", "", "", "", "" };
         private string user_mostRecentDataLog;
         private const string PelreRenRegKey = @"SOFTWARE\PelreRen Srl";
         private const string ECUCommClientRegSubKey = @"ECUCommClient";
@@ -63,16 +63,19 @@ namespace ECULogger
                                     if (ECTSettingsLMRegistrykey != null)
                                     {
                                         ECT_path = (string)ECTSettingsLMRegistrykey.GetValue(ECTSettingsPathRegValue);
+                                        ECTSettingsLMRegistrykey.Close();
                                     }
                                     else
                                     {
                                         trace.WriteLine("ERROR - did not found ECT Settings Entry in Local Machine registry");
                                     }
+                                    ECUCommLMRegistrykey.Close();
                                 }
                                 else
                                 {
                                     trace.WriteLine("ERROR - did not found ECUCommClient Entry in Local Machine registry");
                                 }
+                                PelreRenLMRegistrykey.Close();
                             }
                             else
                             {

@@ -3,6 +3,7 @@ namespace ECULogger.Tests;
 using System;
 using System.IO;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using Xunit;
 
 public class UserSettingsTests
@@ -29,5 +30,26 @@ public class UserSettingsTests
         settings.removeMostRecentConfig(Fixture.Get<StreamWriter>(next, "m_tempfile"));
         settings.removeMostRecentDevice(Fixture.Get<StreamWriter>(next, "m_tempfile"));
         Directory.Delete(dir, true);
+    }
+
+    [Fact]
+    public void WithoutTheUserKeyADatabaseAndAConfigAreStillChosen()
+    {
+        const string key = @"SOFTWARE\PelreRen Srl\ECUCommClient";
+        string db = Fixture.Example("example-device.xml"), cfg = Path.Combine(Path.GetTempPath(), $"config_{Guid.NewGuid():N}.spt");
+        Registry.CurrentUser.DeleteSubKeyTree(key);
+        try
+        {
+            using var form = Fixture.NewForm();
+            Fixture.Clicking(() => Fixture.Call(form, "ClickedBtnDeviceDatabase", form, EventArgs.Empty), db);
+            Assert.Equal("example-device", Fixture.Get<ComboBox>(form, "cmbDeviceDatabase").Items[0]);
+            Fixture.Clicking(() => Fixture.Call(form, "ClickedBtnSaveConfigFile", form, EventArgs.Empty), cfg);
+            Assert.Equal(Path.GetFileNameWithoutExtension(cfg), Fixture.Get<ComboBox>(form, "cmbLoggerConfigFile").Items[0]);
+        }
+        finally
+        {
+            Registry.CurrentUser.CreateSubKey(key).Close();
+            File.Delete(cfg);
+        }
     }
 }
