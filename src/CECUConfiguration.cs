@@ -243,7 +243,7 @@ namespace ECULogger
         /// <summary>
         /// tracefile is stored and written by every load and by AddChannel; codepage decodes and
         /// encodes all text fields. triggerIndex starts at -1, so the threshold getters return 0
-        /// until a loader finds the trigger channel in the address table.
+        /// until a loader or SetTrigger finds the trigger channel.
         /// </summary>
         public CECUConfiguration(StreamWriter tracefile, Encoding codepage)
         {
@@ -943,7 +943,7 @@ namespace ECULogger
 
             try
             {
-                FileStream inStream = File.OpenRead(dumpfile);
+                using FileStream inStream = File.OpenRead(dumpfile);
 
                 // A file shorter than the header fails before anything is parsed.
                 if (inStream.Length < 32)
@@ -1746,9 +1746,9 @@ namespace ECULogger
                 BinaryPrimitives.WriteUInt32LittleEndian(ecubuffer.AsSpan(pos, 4), BitConverter.ToUInt32(BitConverter.GetBytes(m_ecuconfig.dataInfo[i].offset2), 0));
                 pos += 4;
 
-                // Names and units are zero-padded to 16 and 8 bytes.
+                // Names and units are cut or zero-padded to 16 and 8 bytes.
                 i_str = m_encoding.GetBytes(m_ecuconfig.dataInfo[i].name);
-                for (int j = 0; j < i_str.Length; j++)
+                for (int j = 0; j < i_str.Length && j < ECUCONFIG_FREQCHCNT_OFFSET; j++)
                 {
                     ecubuffer[pos] = i_str[j];
                     pos++;
@@ -1760,7 +1760,7 @@ namespace ECULogger
                 }
 
                 i_str = m_encoding.GetBytes(m_ecuconfig.dataInfo[i].unit);
-                for (int j = 0; j < i_str.Length; j++)
+                for (int j = 0; j < i_str.Length && j < ECUCONFIG_FREQCHCNT_NR; j++)
                 {
                     ecubuffer[pos] = i_str[j];
                     pos++;
@@ -1983,8 +1983,8 @@ namespace ECULogger
         {
             if (mode == triggermode_t.channel)
             {
-                // The address is stored even when no channel matches; mode and thresholds then
-                // keep their old values, and triggerIndex is not changed here.
+                // The address is stored even when no channel matches; mode, thresholds and
+                // triggerIndex then keep their old values.
                 m_ecuconfig.triggerAddrIndex = (short)channelAddress;
                 // convert volts to raws
                 for (int i = 0; i < GetChannelCount(); i++)
@@ -1994,6 +1994,7 @@ namespace ECULogger
                         datainfo_t chinfo = m_ecuconfig.dataInfo[i];
 
                         m_ecuconfig.triggerMode = triggermode_t.channel;
+                        m_ecuconfig.triggerIndex = i;
                         m_ecuconfig.triggerLow = (short)((lowThreshold * chinfo.offset2 - chinfo.offset1) /
                                                          (chinfo.gain1 - lowThreshold * chinfo.gain2) + 0.5f);
                         m_ecuconfig.triggerHigh = (short)((highThreshold * chinfo.offset2 - chinfo.offset1) /
@@ -2006,6 +2007,7 @@ namespace ECULogger
             else
             {
                 m_ecuconfig.triggerMode = mode;
+                m_ecuconfig.triggerIndex = -1;
                 m_ecuconfig.triggerAddrIndex = 0;
                 m_ecuconfig.triggerLow = 0;
                 m_ecuconfig.triggerHigh = 0;
@@ -2019,7 +2021,7 @@ namespace ECULogger
 
         /// <summary>
         /// Applies the channel scaling to the raw low threshold: raw 40 with gain1 0.5, offset1 0,
-        /// gain2 0 and offset2 1 returns 20. Returns 0 while no loader has found the trigger slot.
+        /// gain2 0 and offset2 1 returns 20. Returns 0 while no trigger slot is found.
         /// </summary>
         public float GetTriggerLowThreshold()
         {
@@ -2066,7 +2068,7 @@ namespace ECULogger
 
         /// <summary>
         /// Splits the lap times into runs: a run is a block of non-zero times closed by a zero,
-        /// looking only at slots below absoluteLap. Each entry is startTime + lapTime × 5 (200 / 40
+        /// looking only at slots below min(absoluteLap, 207). Each entry is startTime + lapTime × 5 (200 / 40
         /// in integer math), where startTime is the last entry of the previous run. Example:
         /// absoluteLap 5 and times 100, 200, 0, 50, 0 give [[500, 1000], [1250]]. A run with no
         /// zero after it below absoluteLap is not returned.
@@ -2075,7 +2077,7 @@ namespace ECULogger
         {
             // get the number of laps (not including lap 1)
             UInt32 nrofRuns = 0;
-            for (int i = 1; i < m_ecuconfig.absoluteLap; i++)
+            for (int i = 1; i < m_ecuconfig.absoluteLap && i < ECUCONFIG_MAX_LAPS; i++)
             {
                 // A run is counted wherever a non-zero time is followed by a zero, which sizes the
                 // outer array.
@@ -2096,7 +2098,7 @@ namespace ECULogger
             uint startTime = 0;
 
             // calculate start times in samples: 200 Hz = 5 ms intervals
-            for (UInt32 i = 1; i < m_ecuconfig.absoluteLap; i++)
+            for (UInt32 i = 1; i < m_ecuconfig.absoluteLap && i < ECUCONFIG_MAX_LAPS; i++)
             {
                 if (m_ecuconfig.lapTimes[i] != 0)
                 {
