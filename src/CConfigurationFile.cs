@@ -123,7 +123,6 @@ namespace ECULogger
         public void LoadConfigurationFile(String configfile)
         {
             int flength;
-            FileStream fconfig;
             configfile_t lmcdtmp = new configfile_t();
             List<String> errors = new List<String>();
             Int32 lentmp;
@@ -149,7 +148,7 @@ namespace ECULogger
             int lmcdctmpIndex = 0;
 
             setDefaults();
-            fconfig = File.OpenRead(configfile);
+            using FileStream fconfig = File.OpenRead(configfile);
             if (fconfig.Length < 1)
             {
                 this.logDebugMsg(string.Format("error size of {0} bytes from the config file: {1}", fconfig.Length, configfile));
@@ -874,7 +873,7 @@ namespace ECULogger
 
             byte[] word32 = new byte[4];
             channelinfo_t channel;
-            FileStream fconfig = File.OpenWrite(configfile);
+            using FileStream fconfig = File.OpenWrite(configfile);
             
             word32[0] = (byte)this.m_configdata.deviceType;
             fconfig.Write(word32, 0, 1);
@@ -998,7 +997,7 @@ namespace ECULogger
                 if (type == configfile_device_t.elf)
                 {
                     this.m_configdata.deviceType = configfile_device_t.elf;
-                    this.m_configdata.elfName = elfname;
+                    this.m_configdata.elfName = elfname ?? "";
                 }
                 else
                 {
@@ -2984,11 +2983,11 @@ namespace ECULogger
         {
             if (order == System.Windows.Forms.SortOrder.Descending)
             {
-                this.m_configdata.channeltable = this.m_configdata.channeltable.OrderBy(x => x.channelName).ToList();
+                this.m_configdata.channeltable = this.m_configdata.channeltable.OrderByDescending(x => x.channelName).ToList();
             }
             else
             {
-                this.m_configdata.channeltable = this.m_configdata.channeltable.OrderByDescending(x => x.channelName).ToList();
+                this.m_configdata.channeltable = this.m_configdata.channeltable.OrderBy(x => x.channelName).ToList();
             }
             this.m_configdata.triggerIndex = -1;
             // update trigger index
@@ -3028,11 +3027,11 @@ namespace ECULogger
         {
             if (order == System.Windows.Forms.SortOrder.Descending)
             {
-                this.m_configdata.channeltable = this.m_configdata.channeltable.OrderBy(channel => channel.channelDescription).ToList();
+                this.m_configdata.channeltable = this.m_configdata.channeltable.OrderByDescending(channel => channel.channelDescription).ToList();
             }
             else
             {
-                this.m_configdata.channeltable = this.m_configdata.channeltable.OrderByDescending(channel => channel.channelDescription).ToList();
+                this.m_configdata.channeltable = this.m_configdata.channeltable.OrderBy(channel => channel.channelDescription).ToList();
             }
             this.m_configdata.triggerIndex = -1;
             // update trigger index
@@ -3051,11 +3050,11 @@ namespace ECULogger
         {
             if (order == System.Windows.Forms.SortOrder.Descending)
             {
-                this.m_configdata.channeltable = this.m_configdata.channeltable.OrderBy(channel => channel.unit).ToList();
+                this.m_configdata.channeltable = this.m_configdata.channeltable.OrderByDescending(channel => channel.unit).ToList();
             }
             else
             {
-                this.m_configdata.channeltable = this.m_configdata.channeltable.OrderByDescending(channel => channel.unit).ToList();
+                this.m_configdata.channeltable = this.m_configdata.channeltable.OrderBy(channel => channel.unit).ToList();
             }
             this.m_configdata.triggerIndex = -1;
             // update trigger index

@@ -100,6 +100,10 @@ public class LoggerConfigTests
         Assert.Equal("CoolantTemp", config.GetChannel(Enumerable.Range(0, 3).Single(config.IsTriggerChannel)).channelName);
         Assert.Equal((20f, 90f, 2.5f), (config.GetTriggerThresholdLow(), config.GetTriggerThresholdHigh(), config.GetStopLoggerDelay()));
         Assert.Equal("°C", Text(form, "txtUnitThresholdLow"));
+        // the ECU's config built from it scales the thresholds with the trigger channel
+        Fixture.Call(form, "SaveECUConfigChannels");
+        var ecu = Fixture.Get<CECUConfiguration>(form, "m_ecuconfigfile");
+        Assert.Equal((20f, 90f), (ecu.GetTriggerLowThreshold(), ecu.GetTriggerHighThreshold()));
     }
 
     [Fact]
@@ -207,6 +211,10 @@ public class LoggerConfigTests
         var saved = new CConfigurationFile(StreamWriter.Null);
         saved.LoadConfigurationFile(file);
         Assert.Equal("Lambda", saved.GetChannel(0).channelName);
+        saved.SetDeviceType(configfile_device_t.elf);
+        saved.SaveConfigurationFile(file);
+        saved.LoadConfigurationFile(file);
+        Assert.Equal((configfile_device_t.elf, "", "Lambda"), (saved.GetDeviceType(), saved.GetElfName(), saved.GetChannel(0).channelName));
     }
 
     [Fact]
@@ -215,13 +223,17 @@ public class LoggerConfigTests
         using var form = Open();
         Select(List(form, "lstViewChannels"), "EngineSpeed");
         Click(form, "ClickedBtnAddChannel");
-        Config(form).GetChannel(0).channelName = "OtherSpeed";
+        // a name and unit longer than the dump's 16 and 8 bytes, and more laps than its 207 slots
+        Config(form).GetChannel(0).channelName = "OtherSpeedOfTheEngine";
+        Config(form).GetChannel(0).unit = "rev/minute";
         string dump = ExportTests.Dump(form, new byte[0], 1024, false, 0);
+        using (var f = File.OpenWrite(dump)) { f.Position = 32 + 38 + 1; f.WriteByte(208); }
         Fixture.Clicking(() => Click(form, "ClickedBtnLoadConfigFile"), dump, "No", "Cancel");
         string file = Path.Combine(Path.GetTempPath(), $"config_{Guid.NewGuid():N}.spt");
         Fixture.Clicking(() => Click(form, "ClickedBtnSaveConfigFile"), file);
         var saved = new CConfigurationFile(StreamWriter.Null);
         saved.LoadConfigurationFile(file);
-        Assert.Equal(new[] { "OtherSpeed", "IgnitionAdvance", "CoolantTemp" }, Enumerable.Range(0, saved.GetNrOfChannels()).Select(i => saved.GetChannel(i).channelName));
+        Assert.Equal(new[] { "OtherSpeedOfTheE", "IgnitionAdvance", "CoolantTemp" }, Enumerable.Range(0, saved.GetNrOfChannels()).Select(i => saved.GetChannel(i).channelName));
+        Assert.Equal("rev/minu", saved.GetChannel(0).unit);
     }
 }
