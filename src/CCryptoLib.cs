@@ -57,7 +57,7 @@ namespace ECULogger
             try
             {
                 uint decryptBufferSize = 0;
-                if (getReadFileBufferSize(file, ref decryptBufferSize) == 0)
+                if (getReadFileBufferSize(file, ref decryptBufferSize) == 0 && decryptBufferSize > 0)
                 {
                     byte[] ba = new byte[decryptBufferSize];
                     if (readFile(file, ref ba[0], ref decryptBufferSize) == 0)

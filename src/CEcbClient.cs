@@ -166,6 +166,7 @@ namespace ECULogger
                 }
                 else
                 {
+                    subKey.Close();
                     throw new ApplicationException(txtErrEcbNoCommServ);
                 }
 	        }
