@@ -46,7 +46,7 @@ namespace ECULogger {
               MDF.conversiontype_t conv;
               if(channel.gain2 == 0.0f && channel.offset2 == 1.0f)
               {
-                if(channel.gain1 == 1.0f && channel.offset2 == 0.0f)
+                if(channel.gain1 == 1.0f && channel.offset1 == 0.0f && !channel.zeroflag)
                 {
                   conv = MDF.conversiontype_t.onetoone;
                 }
@@ -114,7 +114,7 @@ namespace ECULogger {
               MDF.conversiontype_t conv;
               if(channel.gain2 == 0.0f && channel.offset2 == 1.0f)
               {
-                if(channel.gain1 == 1.0f && channel.offset2 == 0.0f)
+                if(channel.gain1 == 1.0f && channel.offset1 == 0.0f && !channel.zeroflag)
                 {
                   conv = MDF.conversiontype_t.onetoone;
                 }
@@ -182,7 +182,7 @@ namespace ECULogger {
               MDF.conversiontype_t conv;
               if(channel.gain2 == 0.0f && channel.offset2 == 1.0f)
               {
-                if(channel.gain1 == 1.0f && channel.offset2 == 0.0f)
+                if(channel.gain1 == 1.0f && channel.offset1 == 0.0f && !channel.zeroflag)
                 {
                   conv = MDF.conversiontype_t.onetoone;
                 }
@@ -250,7 +250,7 @@ namespace ECULogger {
               MDF.conversiontype_t conv;
               if(channel.gain2 == 0.0f && channel.offset2 == 1.0f)
               {
-                if(channel.gain1 == 1.0f && channel.offset2 == 0.0f)
+                if(channel.gain1 == 1.0f && channel.offset1 == 0.0f && !channel.zeroflag)
                 {
                   conv = MDF.conversiontype_t.onetoone;
                 }
@@ -318,7 +318,7 @@ namespace ECULogger {
               MDF.conversiontype_t conv;
               if(channel.gain2 == 0.0f && channel.offset2 == 1.0f)
               {
-                if(channel.gain1 == 1.0f && channel.offset2 == 0.0f)
+                if(channel.gain1 == 1.0f && channel.offset1 == 0.0f && !channel.zeroflag)
                 {
                   conv = MDF.conversiontype_t.onetoone;
                 }
@@ -386,7 +386,7 @@ namespace ECULogger {
               MDF.conversiontype_t conv;
               if(channel.gain2 == 0.0f && channel.offset2 == 1.0f)
               {
-                if(channel.gain1 == 1.0f && channel.offset2 == 0.0f)
+                if(channel.gain1 == 1.0f && channel.offset1 == 0.0f && !channel.zeroflag)
                 {
                   conv = MDF.conversiontype_t.onetoone;
                 }
@@ -454,7 +454,7 @@ namespace ECULogger {
               MDF.conversiontype_t conv;
               if(channel.gain2 == 0.0f && channel.offset2 == 1.0f)
               {
-                if(channel.gain1 == 1.0f && channel.offset2 == 0.0f)
+                if(channel.gain1 == 1.0f && channel.offset1 == 0.0f && !channel.zeroflag)
                 {
                   conv = MDF.conversiontype_t.onetoone;
                 }
@@ -522,7 +522,7 @@ namespace ECULogger {
               MDF.conversiontype_t conv;
               if(channel.gain2 == 0.0f && channel.offset2 == 1.0f)
               {
-                if(channel.gain1 == 1.0f && channel.offset2 == 0.0f)
+                if(channel.gain1 == 1.0f && channel.offset1 == 0.0f && !channel.zeroflag)
                 {
                   conv = MDF.conversiontype_t.onetoone;
                 }
@@ -584,9 +584,10 @@ namespace ECULogger {
           // create MDF
           if(arg.export == dataexport_t.EXPORT_MDF)
           {
+            MDF datachans = null;
             try
             {
-              var datachans = new MDF(
+              datachans = new MDF(
                 encoding,
                 arg.path,
                 "ECU Logger v5.2",
@@ -930,7 +931,7 @@ namespace ECULogger {
                   recframetime = 640;
                   frameflags = 0;
 
-                  progressReport = (((dataoffset + runpos - m_loggeddata_start) >> 7) * 100) / ((m_loggeddata_end - m_loggeddata_start) >> 7);
+                  progressReport = (((dataoffset + runpos - m_loggeddata_start) >> 7) * 100) / Math.Max(1, (m_loggeddata_end - m_loggeddata_start) >> 7);
                   if(progressReport != lastprogress)
                   {
                     lastprogress = progressReport;
@@ -1214,7 +1215,7 @@ namespace ECULogger {
                 recframetime = 640;
                 frameflags = 0;
 
-                progressReport = (((dataoffset + runpos - m_loggeddata_start) >> 7) * 100) / ((m_loggeddata_end - m_loggeddata_start) >> 7);
+                progressReport = (((dataoffset + runpos - m_loggeddata_start) >> 7) * 100) / Math.Max(1, (m_loggeddata_end - m_loggeddata_start) >> 7);
                 if (progressReport != lastprogress)
                 {
                   lastprogress = progressReport;
@@ -1314,11 +1315,13 @@ namespace ECULogger {
             {
               retstr = ex.Message;
               logDebugMsg("Error creating MDF " + Path.GetFileName(arg.path) + ": " + ex.Message);
+              datachans?.close();
             }
           }
           else if (arg.export == dataexport_t.EXPORT_2D)
           {
             // create 2D file
+            _2D new2d = null;
             try
             {
               // times
@@ -1348,7 +1351,7 @@ namespace ECULogger {
               var runbufpos = 0;
               var guardsize = 0;
 
-              var new2d = new _2D(
+              new2d = new _2D(
                 encoding,
                 arg.path,
                 200, // timestep [milliseconds]
@@ -1678,7 +1681,7 @@ namespace ECULogger {
                   recframetime = 640;
                   frameflags = 0;
 
-                  progressReport = (((dataoffset + runpos - m_loggeddata_start) >> 7) * 100) / ((m_loggeddata_end - m_loggeddata_start) >> 7);
+                  progressReport = (((dataoffset + runpos - m_loggeddata_start) >> 7) * 100) / Math.Max(1, (m_loggeddata_end - m_loggeddata_start) >> 7);
                   if (progressReport != lastprogress)
                   {
                     lastprogress = progressReport;
@@ -1974,7 +1977,7 @@ namespace ECULogger {
                 recframetime = 640;
                 frameflags = 0;
 
-                progressReport = (((dataoffset + runpos - m_loggeddata_start) >> 7) * 100) / ((m_loggeddata_end - m_loggeddata_start) >> 7);
+                progressReport = (((dataoffset + runpos - m_loggeddata_start) >> 7) * 100) / Math.Max(1, (m_loggeddata_end - m_loggeddata_start) >> 7);
                 if (progressReport != lastprogress)
                 {
                   lastprogress = progressReport;
@@ -2033,11 +2036,13 @@ namespace ECULogger {
             {
               retstr = ex.Message;
               logDebugMsg("Error creating 2D " + Path.GetFileName(arg.path) + ": " + ex.Message);
+              new2d?.close();
             }
           }
           else
           {
             // create CSV
+            CSV filewriter = null;
             try
             {
               // times
@@ -2055,7 +2060,7 @@ namespace ECULogger {
               var runbufpos = 0;
               var guardsize = 0;
 
-              var filewriter = new CSV(encoding, new CultureInfo("en-US"), arg.path, freqgroupcfg);
+              filewriter = new CSV(encoding, new CultureInfo("en-US"), arg.path, freqgroupcfg);
 
               // main loop
               for (i = 0; i < laptimetable.Count(); ++i)
@@ -2335,7 +2340,7 @@ namespace ECULogger {
                   minguardtime = 640;
                   frameflags = 0;
 
-                  progressReport = (((dataoffset + runpos - m_loggeddata_start) >> 7) * 100) / ((m_loggeddata_end - m_loggeddata_start) >> 7);
+                  progressReport = (((dataoffset + runpos - m_loggeddata_start) >> 7) * 100) / Math.Max(1, (m_loggeddata_end - m_loggeddata_start) >> 7);
                   if (progressReport != lastprogress)
                   {
                     lastprogress = progressReport;
@@ -2613,7 +2618,7 @@ namespace ECULogger {
                 minguardtime = 640;
                 frameflags = 0;
 
-                progressReport = (((dataoffset + runpos - m_loggeddata_start) >> 7) * 100) / ((m_loggeddata_end - m_loggeddata_start) >> 7);
+                progressReport = (((dataoffset + runpos - m_loggeddata_start) >> 7) * 100) / Math.Max(1, (m_loggeddata_end - m_loggeddata_start) >> 7);
                 if (progressReport != lastprogress)
                 {
                   lastprogress = progressReport;
@@ -2636,6 +2641,7 @@ namespace ECULogger {
             {
               retstr = ex.Message;
               logDebugMsg("Error creating CSV " + Path.GetFileName(arg.path) + ": " + ex.Message);
+              try { filewriter?.close(); } catch (ApplicationException) { }
             }
           }
 

@@ -192,10 +192,10 @@ namespace ECULogger
                     }
                 }
                 mDataRecordIndices[freqgroup]++;
-                // A sample in the last, slowest group closes a period and everything buffered is
-                // written out, so the faster groups' records for that period must already have
-                // arrived.
-                if (mDataRecordIndices.Last() > 0)
+                // A sample in the last, slowest group closes a period once group 0 has reached its
+                // time, and everything buffered is written out, so the faster groups' records for
+                // that period must already have arrived.
+                if (mDataRecordIndices.Last() > 0 && mTimestamps.First()[mDataRecordIndices.First() - 1] >= mTimestamps.Last()[0])
                 {
                     int[] indices = new int[mFreqGroups.Length];
                     for (int i = 0; i < mFreqGroups.Length; i++)
@@ -341,6 +341,7 @@ namespace ECULogger
             }
             catch (IOException)
             {
+                if (!keepOpen) mCsvFile.Close();
                 throw new ApplicationException(strings.txtErrExpWriteLastRecord);
             }
             if (!keepOpen) mCsvFile.Close();

@@ -316,6 +316,7 @@ namespace ECULogger
             }
             catch (IOException)
             {
+                mFile.Close();
                 throw new System.ApplicationException(strings.txtErrExpWriteHdrBlk + " " + file);
             }
         }

@@ -98,6 +98,7 @@ namespace ECULogger
             }
             catch (UnauthorizedAccessException)
             {
+                mFileHED.Close();
                 throw new ApplicationException(ECULogger.strings.txtErrFileAccess + " " + filenameLAP);
             }
 
@@ -112,6 +113,8 @@ namespace ECULogger
             }
             catch (UnauthorizedAccessException)
             {
+                mFileHED.Close();
+                mFileLAP.Close();
                 throw new ApplicationException(ECULogger.strings.txtErrFileAccess + " " + filenameLDF);
             }
             // 0 bis 10 [Align 2]: miscellaneous information
@@ -250,6 +253,7 @@ namespace ECULogger
                     }
                     catch (UnauthorizedAccessException)
                     {
+                        close();
                         throw new ApplicationException(ECULogger.strings.txtErrFileAccess + " " + filenameAXXX);
                     }
                     chan_cnt++;
@@ -411,7 +415,7 @@ namespace ECULogger
                 mFileHED.Write(bytes, 0, bytes.Length);
                 if (markers.Length > 0)
                 {
-                    uint fastest = markers[0];
+                    uint fastest = markers.Length > 1 ? markers[1] - markers[0] : markers[0];
                     for (uint i = 1; i < markers.Length; i++)
                     {
                         if (markers[i] - markers[i - 1] < fastest)
@@ -458,9 +462,10 @@ namespace ECULogger
         public void close()
         {
             foreach (System.IO.FileStream fs in mFilesAxxx)
-                fs.Close();
+                fs?.Close();
             if (mFileLAP != null)
                 mFileLAP.Close();
+            mFileHED.Close();
         }
     }
 }

@@ -241,4 +241,19 @@ public class ExportTests
         int first = kept.First(s => s.ch == "EngineSpeed").t;
         AssertHolds(format, path, format == "CSV" ? kept.Where(s => s.t >= first).ToList() : kept);
     }
+    [Fact]
+    public void ACsvSampleOfTheSlowGroupAheadOfTheFastGroupIsWrittenWhenTheFastGroupReachesIt()
+    {
+        // a 200 Hz and a 6 Hz channel: the 6 Hz sample at 15 ms comes after the 200 Hz ones at 5 and 10 ms
+        MDF.freqgroupconfig_t Group(string name, double interval) => new MDF.freqgroupconfig_t(1, interval, new[] { new MDF.datachannelconfig_t(
+            name, name, "", MDF.datatype_t.unsignedint, MDF.datasize_t.bit8, MDF.endianess_t.motorola, 0, 0, MDF.conversiontype_t.linear, "", "") });
+        string path = Path.Combine(Path.GetTempPath(), $"export_{Guid.NewGuid():N}.csv");
+        var csv = new CSV(Encoding.ASCII, CultureInfo.InvariantCulture, path, new[] { Group("Fast", 0.005), Group("Slow", 0.16) });
+        csv.writeRecord(0, 5, new byte[] { 1 }, true);
+        csv.writeRecord(0, 10, new byte[] { 2 }, true);
+        csv.writeRecord(1, 15, new byte[] { 9 }, true);
+        csv.writeRecord(0, 15, new byte[] { 3 }, true);
+        csv.close();
+        Assert.Equal(new[] { "0.005,1.00,9.00", "0.010,2.00,9.00", "0.015,3.00,9.00" }, File.ReadAllLines(path).Skip(1));
+    }
 }
