@@ -2,7 +2,7 @@
  * Buffers decoded samples for each frequency group and writes them as rows of a comma-separated
  * file whose time column follows group 0. The constructor opens and truncates the file and writes
  * the header. writeRecord decodes one raw record into scaled values, and whenever the last group
- * holds a sample it emits one row per group 0 sample and empties every buffer. close writes
+ * holds a sample that group 0 has reached in time, it emits one row per group 0 sample and empties every buffer. close writes
  * whatever is still buffered and closes the file. Groups must be ordered from shortest to longest
  * sample interval, because each buffer spans one period of the last group and slower groups are
  * linearly interpolated onto group 0's rows.
