@@ -241,6 +241,7 @@ public class ExportTests
         int first = kept.First(s => s.ch == "EngineSpeed").t;
         AssertHolds(format, path, format == "CSV" ? kept.Where(s => s.t >= first).ToList() : kept);
     }
+
     [Fact]
     public void ACsvSampleOfTheSlowGroupAheadOfTheFastGroupIsWrittenWhenTheFastGroupReachesIt()
     {
