@@ -20,6 +20,8 @@ static class Fixture
     {
         Install(Path.Combine(Root, "settings/registry/CurrentUser"), Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".mono/registry/CurrentUser"));
         Install(Path.Combine(Root, "settings/registry/LocalMachine"), "/etc/mono/registry/LocalMachine");
+        // the most-recent lists a run of the program left: a newer database there would be reloaded with a message box
+        Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\PelreRen Srl\ECUCommClient\ECULogger", false);
     }
 
     static string FindRoot(string dir) => File.Exists(Path.Combine(dir, "ECULogger.csproj")) ? dir : FindRoot(Path.GetDirectoryName(dir.TrimEnd('/')));
