@@ -2641,7 +2641,8 @@ namespace ECULogger {
             {
               retstr = ex.Message;
               logDebugMsg("Error creating CSV " + Path.GetFileName(arg.path) + ": " + ex.Message);
-              try { filewriter?.close(); } catch (ApplicationException) { }
+              // close writes the buffered rows: it may fail again, or find the file already closed by its own failure
+              try { filewriter?.close(); } catch (ApplicationException) { } catch (ObjectDisposedException) { }
             }
           }
 
