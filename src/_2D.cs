@@ -278,7 +278,7 @@ namespace ECULogger
                 for (int dc = 0; dc < fg_.datachannels.Length; dc++)
                 {
                     MDF.datachannelconfig_t dc_ = fg_.datachannels[dc];
-                    int datasize = (int)(dc_.datasize == MDF.datasize_t.bytesize ? 1 : dc_.datasize == MDF.datasize_t.integersize ? 4 : 2);
+                    int datasize = dc_.datasize == MDF.datasize_t.bytesize ? 1 : dc_.datasize == MDF.datasize_t.integersize ? 4 : 2;
                     if (recordindex + datasize > record.Length)
                         throw new ApplicationException(string.Format("{0} {1} ({2}: {3})", ECULogger.strings.txtErrExpRecOutOfRange, recordindex, ECULogger.strings.txtRecordLen, record.Length));
                     if (isBigEndian)
@@ -302,7 +302,7 @@ namespace ECULogger
                         {
                             if (dc_.datatype == MDF.datatype_t.signedtype)
                             {
-                                int val = (int)((record[recordindex] << 24) | (record[recordindex + 1] << 16) | (record[recordindex + 2] << 8) | record[recordindex + 3]);
+                                int val = (record[recordindex] << 24) | (record[recordindex + 1] << 16) | (record[recordindex + 2] << 8) | record[recordindex + 3];
                                 int range = (val > 32767) ? (32767) : ((val < -32768) ? (-32768) : (val));
                                 BinaryPrimitives.WriteUInt16LittleEndian(int2, (ushort)(range + 32768));
                                 mFilesAxxx[datachannelstart].Write(int2, 0, 2);
@@ -326,7 +326,7 @@ namespace ECULogger
                             }
                             else
                             {
-                                BinaryPrimitives.WriteUInt16LittleEndian(int2, (ushort)record[recordindex]);
+                                BinaryPrimitives.WriteUInt16LittleEndian(int2, record[recordindex]);
                                 mFilesAxxx[datachannelstart].Write(int2, 0, 2);
                             }
                             recordindex++;
@@ -352,7 +352,7 @@ namespace ECULogger
                         {
                             if (dc_.datatype == MDF.datatype_t.signedtype)
                             {
-                                int val = (int)((record[recordindex + 3] << 24) | (record[recordindex + 2] << 16) | (record[recordindex + 1] << 8) | record[recordindex]);
+                                int val = (record[recordindex + 3] << 24) | (record[recordindex + 2] << 16) | (record[recordindex + 1] << 8) | record[recordindex];
                                 int range = (val > 32767) ? (32767) : ((val < -32768) ? (-32768) : (val));
                                 BinaryPrimitives.WriteUInt16LittleEndian(int2, (ushort)(range + 32768));
                                 mFilesAxxx[datachannelstart].Write(int2, 0, 2);
@@ -376,7 +376,7 @@ namespace ECULogger
                             }
                             else
                             {
-                                BinaryPrimitives.WriteUInt16LittleEndian(int2, (ushort)record[recordindex]);
+                                BinaryPrimitives.WriteUInt16LittleEndian(int2, record[recordindex]);
                                 mFilesAxxx[datachannelstart].Write(int2, 0, 2);
                             }
                             recordindex++;
