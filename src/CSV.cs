@@ -244,7 +244,7 @@ namespace ECULogger
                                         // previous value to the next.
                                         ratio = mDataRecord.First().First().Length / mDataRecord[n][i].Length;
                                         offset = ratio - indices.First() % ratio;
-                                        stringbuf += string.Format(mCulture, ",{0:0.00}", mDataRecord[n][i][indices[n]] - (double)(diff * offset) / ratio);
+                                        stringbuf += string.Format(mCulture, ",{0:0.00}", mDataRecord[n][i][indices[n]] - diff * offset / ratio);
                                     }
                                 }
                             }
@@ -313,7 +313,7 @@ namespace ECULogger
                                             int ratio, offset;
                                             ratio = mDataRecord.First().First().Length / mDataRecord[n][i].Length;
                                             offset = ratio - indices.First() % ratio;
-                                            stringbuf += string.Format(mCulture, ",{0:0.00}", mDataRecord[n][i][indices[n]] - (double)(diff * offset) / ratio);
+                                            stringbuf += string.Format(mCulture, ",{0:0.00}", mDataRecord[n][i][indices[n]] - diff * offset / ratio);
                                         }
                                     }
                                 }
