@@ -781,9 +781,9 @@ namespace ECULogger {
                 tslap = laptimetable[i].Last();
 
                 if (guardsize > 0)
-                  dataoffset += (int)runbufpos + databufpagesize - guardsize;
+                  dataoffset += runbufpos + databufpagesize - guardsize;
                 else
-                  dataoffset += (int)runbufpos;
+                  dataoffset += runbufpos;
 
                 framecnt = 0;
                 runpos = 0;
@@ -940,9 +940,9 @@ namespace ECULogger {
                 }
 
                 if (guardsize > 0)
-                  dataoffset += (int)runbufpos + databufpagesize - guardsize;
+                  dataoffset += runbufpos + databufpagesize - guardsize;
                 else
-                  dataoffset += (int)runbufpos;
+                  dataoffset += runbufpos;
 
                 tslap = laptimetable[i].Last();
                 framecnt = 0;
@@ -1523,9 +1523,9 @@ namespace ECULogger {
                 tslap = laptimetable[i].Last();
 
                 if (guardsize > 0)
-                  dataoffset += (int)runbufpos + databufpagesize - guardsize;
+                  dataoffset += runbufpos + databufpagesize - guardsize;
                 else
-                  dataoffset += (int)runbufpos;
+                  dataoffset += runbufpos;
 
                 framecnt = 0;
                 runpos = 0;
@@ -1690,9 +1690,9 @@ namespace ECULogger {
                 }
 
                 if (guardsize > 0)
-                  dataoffset += (int)runbufpos + databufpagesize - guardsize;
+                  dataoffset += runbufpos + databufpagesize - guardsize;
                 else
-                  dataoffset += (int)runbufpos;
+                  dataoffset += runbufpos;
 
                 tslap = laptimetable[i].Last();
                 framecnt = 0;
@@ -2198,9 +2198,9 @@ namespace ECULogger {
                 tslap = laptimetable[i].Last();
 
                 if (guardsize > 0)
-                  dataoffset += (int)runbufpos + databufpagesize - guardsize;
+                  dataoffset += runbufpos + databufpagesize - guardsize;
                 else
-                  dataoffset += (int)runbufpos;
+                  dataoffset += runbufpos;
 
                 framecnt = 0;
                 runpos = 0;
@@ -2349,9 +2349,9 @@ namespace ECULogger {
                 }
 
                 if (guardsize > 0)
-                  dataoffset += (int)runbufpos + databufpagesize - guardsize;
+                  dataoffset += runbufpos + databufpagesize - guardsize;
                 else
-                  dataoffset += (int)runbufpos;
+                  dataoffset += runbufpos;
 
                 tslap = laptimetable[i].Last();
                 framecnt = 0;
