@@ -33,11 +33,11 @@ namespace ECULogger
             string filestub = Path.GetFileNameWithoutExtension(file);
 
             // write AIM session data
-            int totalruns = 0;
-            int lapcount = laptimes.Count();
-            for (int r = 0; r < lapcount; r++)
+            int totallaps = 0;
+            int runcount = laptimes.Count();
+            for (int r = 0; r < runcount; r++)
             {
-                totalruns += laptimes[r].Count();
+                totallaps += laptimes[r].Count();
             }
 
             datachannelCount = 0;
@@ -66,7 +66,7 @@ namespace ECULogger
             mFileHED.Write(temp, 0, temp.Length);
             temp = mEncoding.GetBytes("ECUInfo = " + ecuinfo + "\n");
             mFileHED.Write(temp, 0, temp.Length);
-            temp = mEncoding.GetBytes(string.Format("LoggerRuns = {0}\n\n", lapcount));
+            temp = mEncoding.GetBytes(string.Format("LoggerRuns = {0}\n\n", runcount));
             mFileHED.Write(temp, 0, temp.Length);
             temp = mEncoding.GetBytes("[CHANNELS]\n");
             mFileHED.Write(temp, 0, temp.Length);
@@ -105,11 +105,11 @@ namespace ECULogger
             // open session output file
             // same name as the session folder, but with extension LDF
             string filenameLDF = Path.Combine(file, Path.GetFileName(filestub) + ".LDF");
-            FileStream mFileLDF;
+            FileStream fileLDF;
             try
             {
-                mFileLDF = System.IO.File.OpenWrite(filenameLDF);
-                mFileLDF.SetLength(0);
+                fileLDF = System.IO.File.OpenWrite(filenameLDF);
+                fileLDF.SetLength(0);
             }
             catch (UnauthorizedAccessException)
             {
@@ -119,55 +119,55 @@ namespace ECULogger
             }
             // 0 bis 10 [Align 2]: miscellaneous information
             BinaryPrimitives.WriteInt32LittleEndian(int32, 0x40);
-            mFileLDF.Write(int32, 0, 4);
+            fileLDF.Write(int32, 0, 4);
             BinaryPrimitives.WriteInt32LittleEndian(int32, 100);
-            mFileLDF.Write(int32, 0, 4);
+            fileLDF.Write(int32, 0, 4);
             temp = mEncoding.GetBytes("2D");
-            mFileLDF.Write(temp, 0, temp.Length);
+            fileLDF.Write(temp, 0, temp.Length);
             for (int i = temp.Length; i < 16; i++)
-                mFileLDF.WriteByte(0);
+                fileLDF.WriteByte(0);
             BinaryPrimitives.WriteInt64LittleEndian(int64, 0);
-            mFileLDF.Write(int64, 0, 8);
+            fileLDF.Write(int64, 0, 8);
             for (int i = 0; i < 16; i++)
-                mFileLDF.WriteByte(0);
+                fileLDF.WriteByte(0);
             temp = mEncoding.GetBytes("EFI");
-            mFileLDF.Write(temp, 0, temp.Length);
+            fileLDF.Write(temp, 0, temp.Length);
             for (int i = temp.Length; i < 16; i++)
-                mFileLDF.WriteByte(0);
+                fileLDF.WriteByte(0);
             BinaryPrimitives.WriteInt32LittleEndian(int32, 0x48);
-            mFileLDF.Write(int32, 0, 4);
+            fileLDF.Write(int32, 0, 4);
             BinaryPrimitives.WriteInt32LittleEndian(int32, 0x100);
-            mFileLDF.Write(int32, 0, 4);
+            fileLDF.Write(int32, 0, 4);
             temp = mEncoding.GetBytes("Channels");
-            mFileLDF.Write(temp, 0, temp.Length);
+            fileLDF.Write(temp, 0, temp.Length);
             for (int i = temp.Length; i < 16; i++)
-                mFileLDF.WriteByte(0);
+                fileLDF.WriteByte(0);
             BinaryPrimitives.WriteInt16LittleEndian(int16, (short)datachannelCount);
-            mFileLDF.Write(int16, 0, 2);
+            fileLDF.Write(int16, 0, 2);
             BinaryPrimitives.WriteInt32LittleEndian(int32, 106);
-            mFileLDF.Write(int32, 0, 4);
+            fileLDF.Write(int32, 0, 4);
             BinaryPrimitives.WriteInt16LittleEndian(int16, 10);
-            mFileLDF.Write(int16, 0, 2);
+            fileLDF.Write(int16, 0, 2);
             BinaryPrimitives.WriteInt32LittleEndian(int32, 24);
-            mFileLDF.Write(int32, 0, 4);
+            fileLDF.Write(int32, 0, 4);
             BinaryPrimitives.WriteInt32LittleEndian(int32, 2);
-            mFileLDF.Write(int32, 0, 4);
+            fileLDF.Write(int32, 0, 4);
             BinaryPrimitives.WriteInt32LittleEndian(int32, 8);
-            mFileLDF.Write(int32, 0, 4);
+            fileLDF.Write(int32, 0, 4);
             BinaryPrimitives.WriteInt32LittleEndian(int32, 32);
-            mFileLDF.Write(int32, 0, 4);
+            fileLDF.Write(int32, 0, 4);
             BinaryPrimitives.WriteInt32LittleEndian(int32, 4);
-            mFileLDF.Write(int32, 0, 4);
+            fileLDF.Write(int32, 0, 4);
             BinaryPrimitives.WriteInt32LittleEndian(int32, 4);
-            mFileLDF.Write(int32, 0, 4);
+            fileLDF.Write(int32, 0, 4);
             BinaryPrimitives.WriteInt32LittleEndian(int32, 4);
-            mFileLDF.Write(int32, 0, 4);
+            fileLDF.Write(int32, 0, 4);
             BinaryPrimitives.WriteInt32LittleEndian(int32, 4);
-            mFileLDF.Write(int32, 0, 4);
+            fileLDF.Write(int32, 0, 4);
             BinaryPrimitives.WriteInt32LittleEndian(int32, 8);
-            mFileLDF.Write(int32, 0, 4);
+            fileLDF.Write(int32, 0, 4);
             BinaryPrimitives.WriteInt32LittleEndian(int32, 16);
-            mFileLDF.Write(int32, 0, 4);
+            fileLDF.Write(int32, 0, 4);
             chan_cnt = 0;
             m_FreqGroups = new MDF.freqgroupconfig_t[freqgroups.Length];
             for (int fg = 0; fg < freqgroups.Length; fg++)
@@ -178,64 +178,64 @@ namespace ECULogger
                 {
                     MDF.datachannelconfig_t datachn = freqgroup.datachannels[dc];
                     BinaryPrimitives.WriteInt32LittleEndian(int32, 106);
-                    mFileLDF.Write(int32, 0, 4);
+                    fileLDF.Write(int32, 0, 4);
                     BinaryPrimitives.WriteInt32LittleEndian(int32, 0x100);
-                    mFileLDF.Write(int32, 0, 4);
+                    fileLDF.Write(int32, 0, 4);
                     temp = mEncoding.GetBytes(datachn.displayname);
                     if (temp.Length > 16)
                     {
                         temp[15] = 0x7e;
-                        mFileLDF.Write(temp, 0, 16);
+                        fileLDF.Write(temp, 0, 16);
                     }
                     else
                     {
-                        mFileLDF.Write(temp, 0, temp.Length);
+                        fileLDF.Write(temp, 0, temp.Length);
                         for (int i = temp.Length; i < 16; i++)
-                            mFileLDF.WriteByte(0);
+                            fileLDF.WriteByte(0);
                     }
                     BinaryPrimitives.WriteInt16LittleEndian(int16, (short)chan_cnt);
-                    mFileLDF.Write(int16, 0, 2);
+                    fileLDF.Write(int16, 0, 2);
                     temp = mEncoding.GetBytes(datachn.unit);
                     if (temp.Length > 8)
                     {
                         temp[7] = 0x7e;
-                        mFileLDF.Write(temp, 0, 8);
+                        fileLDF.Write(temp, 0, 8);
                     }
                     else
                     {
-                        mFileLDF.Write(temp, 0, temp.Length);
+                        fileLDF.Write(temp, 0, temp.Length);
                         for (int i = temp.Length; i < 8; i++)
-                            mFileLDF.WriteByte(0);
+                            fileLDF.WriteByte(0);
                     }
                     BinaryPrimitives.WriteUInt64LittleEndian(int64, BitConverter.ToUInt64(BitConverter.GetBytes(datachn.gain1), 0));
-                    mFileLDF.Write(int64, 0, 8);
+                    fileLDF.Write(int64, 0, 8);
                     BinaryPrimitives.WriteUInt64LittleEndian(int64, BitConverter.ToUInt64(BitConverter.GetBytes(datachn.datatype == MDF.datatype_t.signedtype ? datachn.offset1 - 32768.0 * datachn.gain1 : datachn.offset1), 0));
-                    mFileLDF.Write(int64, 0, 8);
+                    fileLDF.Write(int64, 0, 8);
                     BinaryPrimitives.WriteUInt64LittleEndian(int64, BitConverter.ToUInt64(BitConverter.GetBytes(datachn.gain2), 0));
-                    mFileLDF.Write(int64, 0, 8);
+                    fileLDF.Write(int64, 0, 8);
                     BinaryPrimitives.WriteUInt64LittleEndian(int64, BitConverter.ToUInt64(BitConverter.GetBytes(datachn.datatype == MDF.datatype_t.signedtype ? datachn.offset2 - 32768.0 * datachn.gain2 : datachn.offset2), 0));
-                    mFileLDF.Write(int64, 0, 8);
+                    fileLDF.Write(int64, 0, 8);
                     BinaryPrimitives.WriteUInt32LittleEndian(int32, BitConverter.ToUInt32(BitConverter.GetBytes((float)freqgroup.frequency), 0));
-                    mFileLDF.Write(int32, 0, 4);
+                    fileLDF.Write(int32, 0, 4);
                     BinaryPrimitives.WriteInt32LittleEndian(int32, 2);
-                    mFileLDF.Write(int32, 0, 4);
+                    fileLDF.Write(int32, 0, 4);
                     temp = mEncoding.GetBytes("U");
-                    mFileLDF.Write(temp, 0, temp.Length);
+                    fileLDF.Write(temp, 0, temp.Length);
                     for (int i = temp.Length; i < 4; i++)
-                        mFileLDF.WriteByte(0);
+                        fileLDF.WriteByte(0);
                     BinaryPrimitives.WriteInt32LittleEndian(int32, 16);
-                    mFileLDF.Write(int32, 0, 4);
+                    fileLDF.Write(int32, 0, 4);
                     temp = mEncoding.GetBytes(string.Format("A{0:000}", chan_cnt));
-                    mFileLDF.Write(temp, 0, temp.Length);
+                    fileLDF.Write(temp, 0, temp.Length);
                     for (int i = temp.Length; i < 8; i++)
-                        mFileLDF.WriteByte(0);
+                        fileLDF.WriteByte(0);
                     for (int i = 0; i < 16; i++)
-                        mFileLDF.WriteByte(0);
+                        fileLDF.WriteByte(0);
                     chan_cnt++;
                 }
             }
             mFilesAxxx = new FileStream[chan_cnt];
-            mFileLDF.Close();
+            fileLDF.Close();
 
             // open AXXX files for each channel
             chan_cnt = 0;
@@ -273,19 +273,19 @@ namespace ECULogger
                 int datachannelstart = 0;
                 for (int fg = 0; fg < freqgroup; fg++)
                     datachannelstart += m_FreqGroups[fg].datachannels.Length;
-                MDF.freqgroupconfig_t fg_ = m_FreqGroups[freqgroup];
+                MDF.freqgroupconfig_t group = m_FreqGroups[freqgroup];
                 int recordindex = 0;
-                for (int dc = 0; dc < fg_.datachannels.Length; dc++)
+                for (int dc = 0; dc < group.datachannels.Length; dc++)
                 {
-                    MDF.datachannelconfig_t dc_ = fg_.datachannels[dc];
-                    int datasize = dc_.datasize == MDF.datasize_t.bytesize ? 1 : dc_.datasize == MDF.datasize_t.integersize ? 4 : 2;
+                    MDF.datachannelconfig_t datachn = group.datachannels[dc];
+                    int datasize = datachn.datasize == MDF.datasize_t.bytesize ? 1 : datachn.datasize == MDF.datasize_t.integersize ? 4 : 2;
                     if (recordindex + datasize > record.Length)
                         throw new ApplicationException(string.Format("{0} {1} ({2}: {3})", ECULogger.strings.txtErrExpRecOutOfRange, recordindex, ECULogger.strings.txtRecordLen, record.Length));
                     if (isBigEndian)
                     {
-                        if (dc_.datasize == MDF.datasize_t.shortsize)
+                        if (datachn.datasize == MDF.datasize_t.shortsize)
                         {
-                            if (dc_.datatype == MDF.datatype_t.signedtype)
+                            if (datachn.datatype == MDF.datatype_t.signedtype)
                             {
                                 int val = (short)((record[recordindex] << 8) | record[recordindex + 1]);
                                 BinaryPrimitives.WriteUInt16LittleEndian(int2, (ushort)(val + 32768));
@@ -298,9 +298,9 @@ namespace ECULogger
                             }
                             recordindex += 2;
                         }
-                        else if (dc_.datasize == MDF.datasize_t.integersize)
+                        else if (datachn.datasize == MDF.datasize_t.integersize)
                         {
-                            if (dc_.datatype == MDF.datatype_t.signedtype)
+                            if (datachn.datatype == MDF.datatype_t.signedtype)
                             {
                                 int val = (record[recordindex] << 24) | (record[recordindex + 1] << 16) | (record[recordindex + 2] << 8) | record[recordindex + 3];
                                 int range = (val > 32767) ? (32767) : ((val < -32768) ? (-32768) : (val));
@@ -318,7 +318,7 @@ namespace ECULogger
                         }
                         else
                         {
-                            if (dc_.datatype == MDF.datatype_t.signedtype)
+                            if (datachn.datatype == MDF.datatype_t.signedtype)
                             {
                                 int val = (sbyte)(record[recordindex]);
                                 BinaryPrimitives.WriteUInt16LittleEndian(int2, (ushort)(val + 32768));
@@ -334,9 +334,9 @@ namespace ECULogger
                     }
                     else
                     {
-                        if (dc_.datasize == MDF.datasize_t.shortsize)
+                        if (datachn.datasize == MDF.datasize_t.shortsize)
                         {
-                            if (dc_.datatype == MDF.datatype_t.signedtype)
+                            if (datachn.datatype == MDF.datatype_t.signedtype)
                             {
                                 int val = (short)((record[recordindex + 1] << 8) | record[recordindex]);
                                 BinaryPrimitives.WriteUInt16LittleEndian(int2, (ushort)(val + 32768));
@@ -348,9 +348,9 @@ namespace ECULogger
                             }
                             recordindex += 2;
                         }
-                        else if (dc_.datasize == MDF.datasize_t.integersize)
+                        else if (datachn.datasize == MDF.datasize_t.integersize)
                         {
-                            if (dc_.datatype == MDF.datatype_t.signedtype)
+                            if (datachn.datatype == MDF.datatype_t.signedtype)
                             {
                                 int val = (record[recordindex + 3] << 24) | (record[recordindex + 2] << 16) | (record[recordindex + 1] << 8) | record[recordindex];
                                 int range = (val > 32767) ? (32767) : ((val < -32768) ? (-32768) : (val));
@@ -368,7 +368,7 @@ namespace ECULogger
                         }
                         else
                         {
-                            if (dc_.datatype == MDF.datatype_t.signedtype)
+                            if (datachn.datatype == MDF.datatype_t.signedtype)
                             {
                                 int val = (sbyte)(record[recordindex]);
                                 BinaryPrimitives.WriteUInt16LittleEndian(int2, (ushort)(val + 32768));
@@ -421,31 +421,31 @@ namespace ECULogger
                         if (markers[i] - markers[i - 1] < fastest)
                             fastest = markers[i] - markers[i - 1];
                     }
-                    uint fastestMinutes = fastest / 3600000;
-                    uint fastestSeconds = (fastest - fastestMinutes * 3600000) / 60000;
-                    uint fastestSecTenths = fastest - fastestMinutes * 3600000 - fastestSeconds * 60000;
-                    bytes = mEncoding.GetBytes(string.Format("Fastest lap={0}{1}:{2:00.000}\n", fastestMinutes > 0 ? string.Format("{0}:", fastestMinutes) : "", fastestSeconds, fastestSecTenths / 1000.0));
+                    uint fastestHours = fastest / 3600000;
+                    uint fastestMinutes = (fastest - fastestHours * 3600000) / 60000;
+                    uint fastestMilliseconds = fastest - fastestHours * 3600000 - fastestMinutes * 60000;
+                    bytes = mEncoding.GetBytes(string.Format("Fastest lap={0}{1}:{2:00.000}\n", fastestHours > 0 ? string.Format("{0}:", fastestHours) : "", fastestMinutes, fastestMilliseconds / 1000.0));
                     mFileHED.Write(bytes, 0, bytes.Length);
 
                     uint hours = markers[0] / 3600000;
                     uint minutes = (markers[0] - hours * 3600000) / 60000;
-                    uint seconds = markers[0] - hours * 3600000 - minutes * 60000;
-                    bytes = mEncoding.GetBytes(string.Format("0={0}{1}:{2:00.000}\n", hours > 0 ? string.Format("{0}:", hours) : "", minutes, seconds / 1000.0));
+                    uint milliseconds = markers[0] - hours * 3600000 - minutes * 60000;
+                    bytes = mEncoding.GetBytes(string.Format("0={0}{1}:{2:00.000}\n", hours > 0 ? string.Format("{0}:", hours) : "", minutes, milliseconds / 1000.0));
                     mFileHED.Write(bytes, 0, bytes.Length);
                     for (uint i = 1; i < markers.Length; i++)
                     {
                         uint laptime = markers[i] - markers[i - 1];
                         hours = laptime / 3600000;
                         minutes = (laptime - hours * 3600000) / 60000;
-                        seconds = laptime - hours * 3600000 - minutes * 60000;
-                        bytes = mEncoding.GetBytes(string.Format("{0}={1}{2}:{3:00.000}\n", i, hours > 0 ? string.Format("{0}:", hours) : "", minutes, seconds / 1000.0));
+                        milliseconds = laptime - hours * 3600000 - minutes * 60000;
+                        bytes = mEncoding.GetBytes(string.Format("{0}={1}{2}:{3:00.000}\n", i, hours > 0 ? string.Format("{0}:", hours) : "", minutes, milliseconds / 1000.0));
                         mFileHED.Write(bytes, 0, bytes.Length);
                     }
                     uint lasttime = total - markers[markers.Length - 1];
                     hours = lasttime / 3600000;
                     minutes = (lasttime - hours * 3600000) / 60000;
-                    seconds = lasttime - hours * 3600000 - minutes * 60000;
-                    bytes = mEncoding.GetBytes(string.Format("{0}={1}{2}:{3:00.000}\n", markers.Length, hours > 0 ? string.Format("{0}:", hours) : "", minutes, seconds / 1000.0));
+                    milliseconds = lasttime - hours * 3600000 - minutes * 60000;
+                    bytes = mEncoding.GetBytes(string.Format("{0}={1}{2}:{3:00.000}\n", markers.Length, hours > 0 ? string.Format("{0}:", hours) : "", minutes, milliseconds / 1000.0));
                     mFileHED.Write(bytes, 0, bytes.Length);
                 }
 
