@@ -584,10 +584,10 @@ namespace ECULogger {
           // create MDF
           if(arg.export == dataexport_t.EXPORT_MDF)
           {
-            MDF datachans = null;
+            MDF newmdf = null;
             try
             {
-              datachans = new MDF(
+              newmdf = new MDF(
                 encoding,
                 arg.path,
                 "ECU Logger v5.2",
@@ -615,7 +615,7 @@ namespace ECULogger {
 
               uint tslap = 0;
               uint tsstint = 0;
-              uint minguardtime = 0;
+              uint logtime = 0;
 
               var dataoffset = 0;
               var i = 0;
@@ -625,7 +625,7 @@ namespace ECULogger {
 
               uint recframetime = 640;
 
-              var runbufpos = 0;
+              var runbufsize = 0;
               var guardsize = 0;
 
               // main loop
@@ -635,12 +635,12 @@ namespace ECULogger {
                   break;
 
                 // compute runbuf size
-                runbufpos = (int)(((laptimetable[i].Last() - tslap) * logframesize) / logframeduration);
-                if (dataoffset + runbufpos > m_loggeddata_end)
-                  runbufpos = m_loggeddata_end - dataoffset;
-                guardsize = runbufpos % databufpagesize;
+                runbufsize = (int)(((laptimetable[i].Last() - tslap) * logframesize) / logframeduration);
+                if (dataoffset + runbufsize > m_loggeddata_end)
+                  runbufsize = m_loggeddata_end - dataoffset;
+                guardsize = runbufsize % databufpagesize;
 
-                logDebugMsg(String.Format("Analyzing run {0}: {1} bytes (alignment: {2} bytes)", i + 1, runbufpos, guardsize));
+                logDebugMsg(String.Format("Analyzing run {0}: {1} bytes (alignment: {2} bytes)", i + 1, runbufsize, guardsize));
                 string outtextlap = "";
                 for(int iLap = 0; iLap < laptimetable[i].Count(); iLap++)
                 {
@@ -654,7 +654,7 @@ namespace ECULogger {
                   if((frameflags & 1) == 0)
                   {
                     frameflags |= 1;
-                    if(runpos + m_configfile.Get200HzSize() > runbufpos)
+                    if(runpos + m_configfile.Get200HzSize() > runbufsize)
                       break;
                     if(m_configfile.Get200HzSize() > 0)
                     {
@@ -668,7 +668,7 @@ namespace ECULogger {
                   if(((framecnt & 1) == 1) && (frameflags & 2) == 0)
                   {
                     frameflags |= 2;
-                    if(runpos + m_configfile.Get100HzSize() > runbufpos)
+                    if(runpos + m_configfile.Get100HzSize() > runbufsize)
                       break;
                     if(m_configfile.Get100HzSize() > 0)
                     {
@@ -682,7 +682,7 @@ namespace ECULogger {
                   if(((framecnt & 3) == 3) && (frameflags & 4) == 0)
                   {
                     frameflags |= 4;
-                    if(runpos + m_configfile.Get50HzSize() > runbufpos)
+                    if(runpos + m_configfile.Get50HzSize() > runbufsize)
                       break;
                     if(m_configfile.Get50HzSize() > 0)
                     {
@@ -696,7 +696,7 @@ namespace ECULogger {
                   if(((framecnt & 7) == 7) && (frameflags & 8) == 0)
                   {
                     frameflags |= 8;
-                    if(runpos + m_configfile.Get25HzSize() > runbufpos)
+                    if(runpos + m_configfile.Get25HzSize() > runbufsize)
                       break;
                     if(m_configfile.Get25HzSize() > 0)
                     {
@@ -710,7 +710,7 @@ namespace ECULogger {
                   if(((framecnt & 15) == 15) && (frameflags & 16) == 0)
                   {
                     frameflags |= 16;
-                    if(runpos + m_configfile.Get12HzSize() > runbufpos)
+                    if(runpos + m_configfile.Get12HzSize() > runbufsize)
                       break;
                     if(m_configfile.Get12HzSize() > 0)
                     {
@@ -724,7 +724,7 @@ namespace ECULogger {
                   if(((framecnt & 31) == 31) && (frameflags & 32) == 0)
                   {
                     frameflags |= 32;
-                    if(runpos + m_configfile.Get6HzSize() > runbufpos)
+                    if(runpos + m_configfile.Get6HzSize() > runbufsize)
                       break;
                     if(m_configfile.Get6HzSize() > 0)
                     {
@@ -738,7 +738,7 @@ namespace ECULogger {
                   if(((framecnt & 63) == 63) && (frameflags & 64) == 0)
                   {
                     frameflags |= 64;
-                    if(runpos + m_configfile.Get3HzSize() > runbufpos)
+                    if(runpos + m_configfile.Get3HzSize() > runbufsize)
                       break;
                     if(m_configfile.Get3HzSize() > 0)
                     {
@@ -752,7 +752,7 @@ namespace ECULogger {
                   if(((framecnt & 127) == 127) && (frameflags & 128) == 0)
                   {
                     frameflags |= 128;
-                    if(runpos + m_configfile.Get1HzSize() > runbufpos)
+                    if(runpos + m_configfile.Get1HzSize() > runbufsize)
                       break;
                     if(m_configfile.Get1HzSize() > 0)
                     {
@@ -763,7 +763,7 @@ namespace ECULogger {
                   // if after processing one frame (all Hz) there was data increase lap timestamp
                   if(recframetime < 640 || ((frameflags & 128) != 0 && m_configfile.Get1HzSize() > 0))
                   {
-                    minguardtime += recframetime;
+                    logtime += recframetime;
                   }
                   framecnt = (framecnt + 1) & 127;
                   recframetime = 640;
@@ -773,7 +773,7 @@ namespace ECULogger {
                 // no need to starting processing resulting datasets
                 if(dataoffset + runpos >= m_loggeddata_start)
                 {
-                  tsstint = minguardtime;
+                  tsstint = logtime;
                   break;
                 }
 
@@ -781,9 +781,9 @@ namespace ECULogger {
                 tslap = laptimetable[i].Last();
 
                 if (guardsize > 0)
-                  dataoffset += runbufpos + databufpagesize - guardsize;
+                  dataoffset += runbufsize + databufpagesize - guardsize;
                 else
-                  dataoffset += runbufpos;
+                  dataoffset += runbufsize;
 
                 framecnt = 0;
                 runpos = 0;
@@ -795,12 +795,12 @@ namespace ECULogger {
               for (; i < laptimetable.Count(); ++i)
               {
                 // compute runbuf size
-                runbufpos = (int)(((laptimetable[i].Last() - tslap) * logframesize) / logframeduration);
-                if (dataoffset + runbufpos > m_loggeddata_end)
-                  runbufpos = m_loggeddata_end - dataoffset;
-                guardsize = runbufpos % databufpagesize;
+                runbufsize = (int)(((laptimetable[i].Last() - tslap) * logframesize) / logframeduration);
+                if (dataoffset + runbufsize > m_loggeddata_end)
+                  runbufsize = m_loggeddata_end - dataoffset;
+                guardsize = runbufsize % databufpagesize;
 
-                logDebugMsg(String.Format("Converting run {0}: {1} bytes (alignment: {2} bytes)", i + 1, runbufpos, guardsize));
+                logDebugMsg(String.Format("Converting run {0}: {1} bytes (alignment: {2} bytes)", i + 1, runbufsize, guardsize));
                 string outtextlap = "";
                 for (int iLap = 0; iLap < laptimetable[i].Count(); iLap++)
                 {
@@ -814,12 +814,12 @@ namespace ECULogger {
                   if((frameflags & 1) == 0)
                   {
                     frameflags |= 1;
-                    if(runpos + m_configfile.Get200HzSize() > runbufpos)
+                    if(runpos + m_configfile.Get200HzSize() > runbufsize)
                       break;
                     if(m_configfile.Get200HzSize() > 0)
                     {
                       if (recframetime > 5) recframetime = 5;
-                      datachans.writeRecord(dfreqgrp200Hz, reciptr200Hz, minguardtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get200HzSize()).ToArray());
+                      newmdf.writeRecord(dfreqgrp200Hz, reciptr200Hz, logtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get200HzSize()).ToArray());
                       reciptr200Hz++;
                       runpos += m_configfile.Get200HzSize();
                     }
@@ -828,12 +828,12 @@ namespace ECULogger {
                   if(((framecnt & 1) == 1) && (frameflags & 2) == 0)
                   {
                     frameflags |= 2;
-                    if(runpos + m_configfile.Get100HzSize() > runbufpos)
+                    if(runpos + m_configfile.Get100HzSize() > runbufsize)
                       break;
                     if(m_configfile.Get100HzSize() > 0)
                     {
                       if (recframetime > 10) recframetime = 10;
-                      datachans.writeRecord(dfreqgrp100Hz, reciptr100Hz, minguardtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get100HzSize()).ToArray());
+                      newmdf.writeRecord(dfreqgrp100Hz, reciptr100Hz, logtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get100HzSize()).ToArray());
                       reciptr100Hz++;
                       runpos += m_configfile.Get100HzSize();
                     }
@@ -842,12 +842,12 @@ namespace ECULogger {
                   if(((framecnt & 3) == 3) && (frameflags & 4) == 0)
                   {
                     frameflags |= 4;
-                    if(runpos + m_configfile.Get50HzSize() > runbufpos)
+                    if(runpos + m_configfile.Get50HzSize() > runbufsize)
                       break;
                     if(m_configfile.Get50HzSize() > 0)
                     {
                       if (recframetime > 20) recframetime = 20;
-                      datachans.writeRecord(dfreqgrp50Hz, reciptr50Hz, minguardtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get50HzSize()).ToArray());
+                      newmdf.writeRecord(dfreqgrp50Hz, reciptr50Hz, logtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get50HzSize()).ToArray());
                       reciptr50Hz++;
                       runpos += m_configfile.Get50HzSize();
                     }
@@ -856,12 +856,12 @@ namespace ECULogger {
                   if(((framecnt & 7) == 7) && (frameflags & 8) == 0)
                   {
                     frameflags |= 8;
-                    if(runpos + m_configfile.Get25HzSize() > runbufpos)
+                    if(runpos + m_configfile.Get25HzSize() > runbufsize)
                       break;
                     if(m_configfile.Get25HzSize() > 0)
                     {
                       if (recframetime > 40) recframetime = 40;
-                      datachans.writeRecord(dfreqgrp25Hz, reciptr25Hz, minguardtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get25HzSize()).ToArray());
+                      newmdf.writeRecord(dfreqgrp25Hz, reciptr25Hz, logtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get25HzSize()).ToArray());
                       reciptr25Hz++;
                       runpos += m_configfile.Get25HzSize();
                     }
@@ -870,12 +870,12 @@ namespace ECULogger {
                   if(((framecnt & 15) == 15) && (frameflags & 16) == 0)
                   {
                     frameflags |= 16;
-                    if(runpos + m_configfile.Get12HzSize() > runbufpos)
+                    if(runpos + m_configfile.Get12HzSize() > runbufsize)
                       break;
                     if(m_configfile.Get12HzSize() > 0)
                     {
                       if (recframetime > 80) recframetime = 80;
-                      datachans.writeRecord(dfreqgrp12Hz, reciptr12Hz, minguardtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get12HzSize()).ToArray());
+                      newmdf.writeRecord(dfreqgrp12Hz, reciptr12Hz, logtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get12HzSize()).ToArray());
                       reciptr12Hz++;
                       runpos += m_configfile.Get12HzSize();
                     }
@@ -884,12 +884,12 @@ namespace ECULogger {
                   if(((framecnt & 31) == 31) && (frameflags & 32) == 0)
                   {
                     frameflags |= 32;
-                    if(runpos + m_configfile.Get6HzSize() > runbufpos)
+                    if(runpos + m_configfile.Get6HzSize() > runbufsize)
                       break;
                     if(m_configfile.Get6HzSize() > 0)
                     {
                       if (recframetime > 160) recframetime = 160;
-                      datachans.writeRecord(dfreqgrp6Hz, reciptr6Hz, minguardtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get6HzSize()).ToArray());
+                      newmdf.writeRecord(dfreqgrp6Hz, reciptr6Hz, logtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get6HzSize()).ToArray());
                       reciptr6Hz++;
                       runpos += m_configfile.Get6HzSize();
                     }
@@ -898,12 +898,12 @@ namespace ECULogger {
                   if(((framecnt & 63) == 63) && (frameflags & 64) == 0)
                   {
                     frameflags |= 64;
-                    if(runpos + m_configfile.Get3HzSize() > runbufpos)
+                    if(runpos + m_configfile.Get3HzSize() > runbufsize)
                       break;
                     if(m_configfile.Get3HzSize() > 0)
                     {
                       if (recframetime > 320) recframetime = 320;
-                      datachans.writeRecord(dfreqgrp3Hz, reciptr3Hz, minguardtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get3HzSize()).ToArray());
+                      newmdf.writeRecord(dfreqgrp3Hz, reciptr3Hz, logtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get3HzSize()).ToArray());
                       reciptr3Hz++;
                       runpos += m_configfile.Get3HzSize();
                     }
@@ -912,12 +912,12 @@ namespace ECULogger {
                   if(((framecnt & 127) == 127) && (frameflags & 128) == 0)
                   {
                     frameflags |= 128;
-                    if(runpos + m_configfile.Get1HzSize() > runbufpos)
+                    if(runpos + m_configfile.Get1HzSize() > runbufsize)
                       break;
                     if(m_configfile.Get1HzSize() > 0)
                     {
                       if (recframetime > 640) recframetime = 640;
-                      datachans.writeRecord(dfreqgrp1Hz, reciptr1Hz, minguardtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get1HzSize()).ToArray());
+                      newmdf.writeRecord(dfreqgrp1Hz, reciptr1Hz, logtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get1HzSize()).ToArray());
                       reciptr1Hz++;
                       runpos += m_configfile.Get1HzSize();
                     }
@@ -925,7 +925,7 @@ namespace ECULogger {
                   // if after processing one frame (all Hz) there was data increase lap timestamp
                   if(recframetime < 640 || ((frameflags & 128) != 0 && m_configfile.Get1HzSize() > 0))
                   {
-                    minguardtime += recframetime;
+                    logtime += recframetime;
                   }
                   framecnt = (framecnt + 1) & 127;
                   recframetime = 640;
@@ -940,9 +940,9 @@ namespace ECULogger {
                 }
 
                 if (guardsize > 0)
-                  dataoffset += runbufpos + databufpagesize - guardsize;
+                  dataoffset += runbufsize + databufpagesize - guardsize;
                 else
-                  dataoffset += runbufpos;
+                  dataoffset += runbufsize;
 
                 tslap = laptimetable[i].Last();
                 framecnt = 0;
@@ -953,11 +953,11 @@ namespace ECULogger {
 
               // rest
               if (m_loggeddata_end - dataoffset < databufpagesize)
-                runbufpos = 0;
+                runbufsize = 0;
               else
-                runbufpos = m_loggeddata_end - dataoffset - databufpagesize;
+                runbufsize = m_loggeddata_end - dataoffset - databufpagesize;
 
-              logDebugMsg(String.Format("    last lap: {0} bytes (alignment: {1} bytes)", runbufpos, runbufpos % databufpagesize));
+              logDebugMsg(String.Format("    last lap: {0} bytes (alignment: {1} bytes)", runbufsize, runbufsize % databufpagesize));
 
               if (dataoffset < m_loggeddata_start)
               {
@@ -967,7 +967,7 @@ namespace ECULogger {
                   if ((frameflags & 1) == 0)
                   {
                     frameflags |= 1;
-                    if (runpos + m_configfile.Get200HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get200HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get200HzSize() > 0)
                     {
@@ -982,7 +982,7 @@ namespace ECULogger {
                   if (((framecnt & 1) == 1) && (frameflags & 2) == 0)
                   {
                     frameflags |= 2;
-                    if (runpos + m_configfile.Get100HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get100HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get100HzSize() > 0)
                     {
@@ -997,7 +997,7 @@ namespace ECULogger {
                   if (((framecnt & 3) == 3) && (frameflags & 4) == 0)
                   {
                     frameflags |= 4;
-                    if (runpos + m_configfile.Get50HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get50HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get50HzSize() > 0)
                     {
@@ -1012,7 +1012,7 @@ namespace ECULogger {
                   if (((framecnt & 7) == 7) && (frameflags & 8) == 0)
                   {
                     frameflags |= 8;
-                    if (runpos + m_configfile.Get25HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get25HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get25HzSize() > 0)
                     {
@@ -1027,7 +1027,7 @@ namespace ECULogger {
                   if (((framecnt & 15) == 15) && (frameflags & 16) == 0)
                   {
                     frameflags |= 16;
-                    if (runpos + m_configfile.Get12HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get12HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get12HzSize() > 0)
                     {
@@ -1042,7 +1042,7 @@ namespace ECULogger {
                   if (((framecnt & 31) == 31) && (frameflags & 32) == 0)
                   {
                     frameflags |= 32;
-                    if (runpos + m_configfile.Get6HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get6HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get6HzSize() > 0)
                     {
@@ -1057,7 +1057,7 @@ namespace ECULogger {
                   if (((framecnt & 63) == 63) && (frameflags & 64) == 0)
                   {
                     frameflags |= 64;
-                    if (runpos + m_configfile.Get3HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get3HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get3HzSize() > 0)
                     {
@@ -1072,7 +1072,7 @@ namespace ECULogger {
                   if (((framecnt & 127) == 127) && (frameflags & 128) == 0)
                   {
                     frameflags |= 128;
-                    if (runpos + m_configfile.Get1HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get1HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get1HzSize() > 0)
                     {
@@ -1080,15 +1080,15 @@ namespace ECULogger {
                       if (recframetime > 640) recframetime = 640;
                     }
                   }
-                  minguardtime += recframetime;
+                  logtime += recframetime;
                   framecnt = (framecnt + 1) & 127;
                   recframetime = 640;
                   frameflags = 0;
                 } while (dataoffset + runpos < m_loggeddata_start);
 
                 if (dataoffset + runpos < m_loggeddata_start)
-                  dataoffset += runbufpos;
-                tsstint = minguardtime;
+                  dataoffset += runbufsize;
+                tsstint = logtime;
               }
 
               // convert required data
@@ -1098,12 +1098,12 @@ namespace ECULogger {
                 if((frameflags & 1) == 0)
                 {
                   frameflags |= 1;
-                  if(runpos + m_configfile.Get200HzSize() > runbufpos)
+                  if(runpos + m_configfile.Get200HzSize() > runbufsize)
                     break;
                   if(m_configfile.Get200HzSize() > 0)
                   {
                     if (recframetime > 5) recframetime = 5;
-                    datachans.writeRecord(dfreqgrp200Hz, reciptr200Hz, minguardtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get200HzSize()).ToArray());
+                    newmdf.writeRecord(dfreqgrp200Hz, reciptr200Hz, logtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get200HzSize()).ToArray());
                     reciptr200Hz++;
                     runpos += m_configfile.Get200HzSize();
                   }
@@ -1112,12 +1112,12 @@ namespace ECULogger {
                 if(((framecnt & 1) == 1) && (frameflags & 2) == 0)
                 {
                   frameflags |= 2;
-                  if(runpos + m_configfile.Get100HzSize() > runbufpos)
+                  if(runpos + m_configfile.Get100HzSize() > runbufsize)
                     break;
                   if(m_configfile.Get100HzSize() > 0)
                   {
                     if (recframetime > 10) recframetime = 10;
-                    datachans.writeRecord(dfreqgrp100Hz, reciptr100Hz, minguardtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get100HzSize()).ToArray());
+                    newmdf.writeRecord(dfreqgrp100Hz, reciptr100Hz, logtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get100HzSize()).ToArray());
                     reciptr100Hz++;
                     runpos += m_configfile.Get100HzSize();
                   }
@@ -1126,12 +1126,12 @@ namespace ECULogger {
                 if(((framecnt & 3) == 3) && (frameflags & 4) == 0)
                 {
                   frameflags |= 4;
-                  if(runpos + m_configfile.Get50HzSize() > runbufpos)
+                  if(runpos + m_configfile.Get50HzSize() > runbufsize)
                     break;
                   if(m_configfile.Get50HzSize() > 0)
                   {
                     if (recframetime > 20) recframetime = 20;
-                    datachans.writeRecord(dfreqgrp50Hz, reciptr50Hz, minguardtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get50HzSize()).ToArray());
+                    newmdf.writeRecord(dfreqgrp50Hz, reciptr50Hz, logtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get50HzSize()).ToArray());
                     reciptr50Hz++;
                     runpos += m_configfile.Get50HzSize();
                   }
@@ -1140,12 +1140,12 @@ namespace ECULogger {
                 if(((framecnt & 7) == 7) && (frameflags & 8) == 0)
                 {
                   frameflags |= 8;
-                  if(runpos + m_configfile.Get25HzSize() > runbufpos)
+                  if(runpos + m_configfile.Get25HzSize() > runbufsize)
                     break;
                   if(m_configfile.Get25HzSize() > 0)
                   {
                     if (recframetime > 40) recframetime = 40;
-                    datachans.writeRecord(dfreqgrp25Hz, reciptr25Hz, minguardtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get25HzSize()).ToArray());
+                    newmdf.writeRecord(dfreqgrp25Hz, reciptr25Hz, logtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get25HzSize()).ToArray());
                     reciptr25Hz++;
                     runpos += m_configfile.Get25HzSize();
                   }
@@ -1154,12 +1154,12 @@ namespace ECULogger {
                 if(((framecnt & 15) == 15) && (frameflags & 16) == 0)
                 {
                   frameflags |= 16;
-                  if(runpos + m_configfile.Get12HzSize() > runbufpos)
+                  if(runpos + m_configfile.Get12HzSize() > runbufsize)
                     break;
                   if(m_configfile.Get12HzSize() > 0)
                   {
                     if (recframetime > 80) recframetime = 80;
-                    datachans.writeRecord(dfreqgrp12Hz, reciptr12Hz, minguardtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get12HzSize()).ToArray());
+                    newmdf.writeRecord(dfreqgrp12Hz, reciptr12Hz, logtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get12HzSize()).ToArray());
                     reciptr12Hz++;
                     runpos += m_configfile.Get12HzSize();
                   }
@@ -1168,12 +1168,12 @@ namespace ECULogger {
                 if(((framecnt & 31) == 31) && (frameflags & 32) == 0)
                 {
                   frameflags |= 32;
-                  if(runpos + m_configfile.Get6HzSize() > runbufpos)
+                  if(runpos + m_configfile.Get6HzSize() > runbufsize)
                     break;
                   if(m_configfile.Get6HzSize() > 0)
                   {
                     if (recframetime > 160) recframetime = 160;
-                    datachans.writeRecord(dfreqgrp6Hz, reciptr6Hz, minguardtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get6HzSize()).ToArray());
+                    newmdf.writeRecord(dfreqgrp6Hz, reciptr6Hz, logtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get6HzSize()).ToArray());
                     reciptr6Hz++;
                     runpos += m_configfile.Get6HzSize();
                   }
@@ -1182,12 +1182,12 @@ namespace ECULogger {
                 if(((framecnt & 63) == 63) && (frameflags & 64) == 0)
                 {
                   frameflags |= 64;
-                  if(runpos + m_configfile.Get3HzSize() > runbufpos)
+                  if(runpos + m_configfile.Get3HzSize() > runbufsize)
                     break;
                   if(m_configfile.Get3HzSize() > 0)
                   {
                     if (recframetime > 320) recframetime = 320;
-                    datachans.writeRecord(dfreqgrp3Hz, reciptr3Hz, minguardtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get3HzSize()).ToArray());
+                    newmdf.writeRecord(dfreqgrp3Hz, reciptr3Hz, logtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get3HzSize()).ToArray());
                     reciptr3Hz++;
                     runpos += m_configfile.Get3HzSize();
                   }
@@ -1196,12 +1196,12 @@ namespace ECULogger {
                 if(((framecnt & 127) == 127) && (frameflags & 128) == 0)
                 {
                   frameflags |= 128;
-                  if(runpos + m_configfile.Get1HzSize() > runbufpos)
+                  if(runpos + m_configfile.Get1HzSize() > runbufsize)
                     break;
                   if(m_configfile.Get1HzSize() > 0)
                   {
                     if (recframetime > 640) recframetime = 640;
-                    datachans.writeRecord(dfreqgrp1Hz, reciptr1Hz, minguardtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get1HzSize()).ToArray());
+                    newmdf.writeRecord(dfreqgrp1Hz, reciptr1Hz, logtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get1HzSize()).ToArray());
                     reciptr1Hz++;
                     runpos += m_configfile.Get1HzSize();
                   }
@@ -1209,7 +1209,7 @@ namespace ECULogger {
 
                 if (recframetime < 640 || ((frameflags & 128) != 0 && m_configfile.Get1HzSize() > 0))
                 {
-                  minguardtime += recframetime;
+                  logtime += recframetime;
                 }
                 framecnt = (framecnt + 1) & 127;
                 recframetime = 640;
@@ -1223,7 +1223,7 @@ namespace ECULogger {
                 }
               }
 
-              dataoffset += runbufpos;
+              dataoffset += runbufsize;
 
               // create markers and close mdf file
               var numMarkers = 0;
@@ -1232,7 +1232,7 @@ namespace ECULogger {
               {
                 for (int iLap = 0; iLap < laptimetable[i].Count(); iLap++)
                 {
-                  if(laptimetable[i][iLap] >= tsstint && laptimetable[i][iLap] <= minguardtime)
+                  if(laptimetable[i][iLap] >= tsstint && laptimetable[i][iLap] <= logtime)
                   {
                     numMarkers++;
                   }
@@ -1246,59 +1246,59 @@ namespace ECULogger {
               {
                 for (int iLap = 0; iLap < laptimetable[i].Count(); iLap++)
                 {
-                  if (laptimetable[i][iLap] >= tsstint && laptimetable[i][iLap] <= minguardtime)
+                  if (laptimetable[i][iLap] >= tsstint && laptimetable[i][iLap] <= logtime)
                   {
                     triggerdata[markerindex] = new MDF.markerconfig_t(String.Format("run {0} lap {1}", i + 1, iLap + 1), (laptimetable[i][iLap]) / 1000.0);
                     markerindex++;
-                    logDebugMsg(String.Format("marker added: {0:0.0} sec (total log duration: {1:0.0} sec)", laptimetable[i][iLap] / 1000.0, minguardtime / 1000.0));
+                    logDebugMsg(String.Format("marker added: {0:0.0} sec (total log duration: {1:0.0} sec)", laptimetable[i][iLap] / 1000.0, logtime / 1000.0));
                   }
                   else
                   {
-                    logDebugMsg(String.Format("marker out of range: {0:0.0} sec (total log duration: {1:0.0} sec)", laptimetable[i][iLap] / 1000.0, minguardtime / 1000.0));
+                    logDebugMsg(String.Format("marker out of range: {0:0.0} sec (total log duration: {1:0.0} sec)", laptimetable[i][iLap] / 1000.0, logtime / 1000.0));
                   }
                 }
               }
 
-              datachans.writeTriggers(triggerdata);
+              newmdf.writeTriggers(triggerdata);
 
               if(m_configfile.Get200HzCount() > 0)
               {
-                datachans.writeRecordCount(dfreqgrp200Hz, reciptr200Hz);
+                newmdf.writeRecordCount(dfreqgrp200Hz, reciptr200Hz);
                 logDebugMsg(String.Format("200Hz record count set to: {0}", reciptr200Hz));
               }
               if(m_configfile.Get100HzCount() > 0)
               {
-                datachans.writeRecordCount(dfreqgrp100Hz, reciptr100Hz);
+                newmdf.writeRecordCount(dfreqgrp100Hz, reciptr100Hz);
                 logDebugMsg(String.Format("100Hz record count set to: {0}", reciptr100Hz));
               }
               if(m_configfile.Get50HzCount() > 0)
               {
-                datachans.writeRecordCount(dfreqgrp50Hz, reciptr50Hz);
+                newmdf.writeRecordCount(dfreqgrp50Hz, reciptr50Hz);
                 logDebugMsg(String.Format("50Hz record count set to: {0}", reciptr50Hz));
               }
               if(m_configfile.Get25HzCount() > 0)
               {
-                datachans.writeRecordCount(dfreqgrp25Hz, reciptr25Hz);
+                newmdf.writeRecordCount(dfreqgrp25Hz, reciptr25Hz);
                 logDebugMsg(String.Format("25Hz record count set to: {0}", reciptr25Hz));
               }
               if(m_configfile.Get12HzCount() > 0)
               {
-                datachans.writeRecordCount(dfreqgrp12Hz, reciptr12Hz);
+                newmdf.writeRecordCount(dfreqgrp12Hz, reciptr12Hz);
                 logDebugMsg(String.Format("12Hz record count set to: {0}", reciptr12Hz));
               }
               if(m_configfile.Get6HzCount() > 0)
               {
-                datachans.writeRecordCount(dfreqgrp6Hz, reciptr6Hz);
+                newmdf.writeRecordCount(dfreqgrp6Hz, reciptr6Hz);
                 logDebugMsg(String.Format("6Hz record count set to: {0}", reciptr6Hz));
               }
               if(m_configfile.Get3HzCount() > 0)
               {
-                datachans.writeRecordCount(dfreqgrp3Hz, reciptr3Hz);
+                newmdf.writeRecordCount(dfreqgrp3Hz, reciptr3Hz);
                 logDebugMsg(String.Format("3Hz record count set to: {0}", reciptr3Hz));
               }
               if(m_configfile.Get1HzCount() > 0)
               {
-                datachans.writeRecordCount(dfreqgrp1Hz, reciptr1Hz);
+                newmdf.writeRecordCount(dfreqgrp1Hz, reciptr1Hz);
                 logDebugMsg(String.Format("1Hz record count set to: {0}", reciptr1Hz));
               }
 
@@ -1307,7 +1307,7 @@ namespace ECULogger {
               m_exportjob_create.ReportProgress(100);
 
               // close data file
-              datachans.close();
+              newmdf.close();
 
               logDebugMsg("MDF - created succesfully, saved to: " + arg.path);
             }
@@ -1315,7 +1315,7 @@ namespace ECULogger {
             {
               retstr = ex.Message;
               logDebugMsg("Error creating MDF " + Path.GetFileName(arg.path) + ": " + ex.Message);
-              datachans?.close();
+              newmdf?.close();
             }
           }
           else if (arg.export == dataexport_t.EXPORT_2D)
@@ -1327,18 +1327,18 @@ namespace ECULogger {
               // times
               var laptimetable = arg.laptimetable;
 
-              var x200Hz = 0;
-              var x100Hz = 0;
-              var x50Hz = 0;
-              var x25Hz = 0;
-              var x12Hz = 0;
-              var x6Hz = 0;
-              var x3Hz = 0;
-              var x1Hz = 0;
+              var reciptr200Hz = 0;
+              var reciptr100Hz = 0;
+              var reciptr50Hz = 0;
+              var reciptr25Hz = 0;
+              var reciptr12Hz = 0;
+              var reciptr6Hz = 0;
+              var reciptr3Hz = 0;
+              var reciptr1Hz = 0;
 
               uint tslap = 0;
               uint tsstint = 0;
-              uint minguardtime = 0;
+              uint logtime = 0;
 
               var dataoffset = 0;
               var i = 0;
@@ -1348,7 +1348,7 @@ namespace ECULogger {
 
               uint recframetime = 640;
 
-              var runbufpos = 0;
+              var runbufsize = 0;
               var guardsize = 0;
 
               new2d = new _2D(
@@ -1370,12 +1370,12 @@ namespace ECULogger {
                   break;
 
                 // compute runbuf size
-                runbufpos = (int)(((laptimetable[i].Last() - tslap) * logframesize) / logframeduration);
-                if (dataoffset + runbufpos > m_loggeddata_end)
-                  runbufpos = m_loggeddata_end - dataoffset;
-                guardsize = runbufpos % databufpagesize;
+                runbufsize = (int)(((laptimetable[i].Last() - tslap) * logframesize) / logframeduration);
+                if (dataoffset + runbufsize > m_loggeddata_end)
+                  runbufsize = m_loggeddata_end - dataoffset;
+                guardsize = runbufsize % databufpagesize;
 
-                logDebugMsg(String.Format("Analyzing run {0}: {1} bytes (alignment: {2} bytes)", i + 1, runbufpos, guardsize));
+                logDebugMsg(String.Format("Analyzing run {0}: {1} bytes (alignment: {2} bytes)", i + 1, runbufsize, guardsize));
                 string outtextlap = "";
                 for (int iLap = 0; iLap < laptimetable[i].Count(); iLap++)
                 {
@@ -1389,7 +1389,7 @@ namespace ECULogger {
                   if ((frameflags & 1) == 0)
                   {
                     frameflags |= 1;
-                    if (runpos + m_configfile.Get200HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get200HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get200HzSize() > 0)
                     {
@@ -1404,7 +1404,7 @@ namespace ECULogger {
                   if (((framecnt & 1) == 1) && (frameflags & 2) == 0)
                   {
                     frameflags |= 2;
-                    if (runpos + m_configfile.Get100HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get100HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get100HzSize() > 0)
                     {
@@ -1419,7 +1419,7 @@ namespace ECULogger {
                   if (((framecnt & 3) == 3) && (frameflags & 4) == 0)
                   {
                     frameflags |= 4;
-                    if (runpos + m_configfile.Get50HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get50HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get50HzSize() > 0)
                     {
@@ -1434,7 +1434,7 @@ namespace ECULogger {
                   if (((framecnt & 7) == 7) && (frameflags & 8) == 0)
                   {
                     frameflags |= 8;
-                    if (runpos + m_configfile.Get25HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get25HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get25HzSize() > 0)
                     {
@@ -1449,7 +1449,7 @@ namespace ECULogger {
                   if (((framecnt & 15) == 15) && (frameflags & 16) == 0)
                   {
                     frameflags |= 16;
-                    if (runpos + m_configfile.Get12HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get12HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get12HzSize() > 0)
                     {
@@ -1464,7 +1464,7 @@ namespace ECULogger {
                   if (((framecnt & 31) == 31) && (frameflags & 32) == 0)
                   {
                     frameflags |= 32;
-                    if (runpos + m_configfile.Get6HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get6HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get6HzSize() > 0)
                     {
@@ -1479,7 +1479,7 @@ namespace ECULogger {
                   if (((framecnt & 63) == 63) && (frameflags & 64) == 0)
                   {
                     frameflags |= 64;
-                    if (runpos + m_configfile.Get3HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get3HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get3HzSize() > 0)
                     {
@@ -1494,7 +1494,7 @@ namespace ECULogger {
                   if (((framecnt & 127) == 127) && (frameflags & 128) == 0)
                   {
                     frameflags |= 128;
-                    if (runpos + m_configfile.Get1HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get1HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get1HzSize() > 0)
                     {
@@ -1505,7 +1505,7 @@ namespace ECULogger {
                   // if after processing one frame (all Hz) there was data increase lap timestamp
                   if (recframetime < 640 || ((frameflags & 128) != 0 && m_configfile.Get1HzSize() > 0))
                   {
-                    minguardtime += recframetime;
+                    logtime += recframetime;
                   }
                   framecnt = (framecnt + 1) & 127;
                   recframetime = 640;
@@ -1515,7 +1515,7 @@ namespace ECULogger {
                 // no need to starting processing resulting datasets
                 if (dataoffset + runpos >= m_loggeddata_start)
                 {
-                  tsstint = minguardtime;
+                  tsstint = logtime;
                   break;
                 }
 
@@ -1523,9 +1523,9 @@ namespace ECULogger {
                 tslap = laptimetable[i].Last();
 
                 if (guardsize > 0)
-                  dataoffset += runbufpos + databufpagesize - guardsize;
+                  dataoffset += runbufsize + databufpagesize - guardsize;
                 else
-                  dataoffset += runbufpos;
+                  dataoffset += runbufsize;
 
                 framecnt = 0;
                 runpos = 0;
@@ -1537,12 +1537,12 @@ namespace ECULogger {
               for (; i < laptimetable.Count(); ++i)
               {
                 // compute runbuf size
-                runbufpos = (int)(((laptimetable[i].Last() - tslap) * logframesize) / logframeduration);
-                if (dataoffset + runbufpos > m_loggeddata_end)
-                  runbufpos = m_loggeddata_end - dataoffset;
-                guardsize = runbufpos % databufpagesize;
+                runbufsize = (int)(((laptimetable[i].Last() - tslap) * logframesize) / logframeduration);
+                if (dataoffset + runbufsize > m_loggeddata_end)
+                  runbufsize = m_loggeddata_end - dataoffset;
+                guardsize = runbufsize % databufpagesize;
 
-                logDebugMsg(String.Format("Converting run {0}: {1} bytes (alignment: {2} bytes)", i + 1, runbufpos, guardsize));
+                logDebugMsg(String.Format("Converting run {0}: {1} bytes (alignment: {2} bytes)", i + 1, runbufsize, guardsize));
                 string outtextlap = "";
                 for (int iLap = 0; iLap < laptimetable[i].Count(); iLap++)
                 {
@@ -1556,13 +1556,13 @@ namespace ECULogger {
                   if ((frameflags & 1) == 0)
                   {
                     frameflags |= 1;
-                    if (runpos + m_configfile.Get200HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get200HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get200HzSize() > 0)
                     {
-                      if (x200Hz == 0) new2d.writeRecord(dfreqgrp200Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get200HzSize()).ToArray(), database_isBigEndian);
+                      if (reciptr200Hz == 0) new2d.writeRecord(dfreqgrp200Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get200HzSize()).ToArray(), database_isBigEndian);
                       new2d.writeRecord(dfreqgrp200Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get200HzSize()).ToArray(), database_isBigEndian);
-                      x200Hz++;
+                      reciptr200Hz++;
                       runpos += m_configfile.Get200HzSize();
                       if (recframetime > 5) recframetime = 5;
                     }
@@ -1571,13 +1571,13 @@ namespace ECULogger {
                   if (((framecnt & 1) == 1) && (frameflags & 2) == 0)
                   {
                     frameflags |= 2;
-                    if (runpos + m_configfile.Get100HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get100HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get100HzSize() > 0)
                     {
-                      if (x100Hz == 0) new2d.writeRecord(dfreqgrp100Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get100HzSize()).ToArray(), database_isBigEndian);
+                      if (reciptr100Hz == 0) new2d.writeRecord(dfreqgrp100Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get100HzSize()).ToArray(), database_isBigEndian);
                       new2d.writeRecord(dfreqgrp100Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get100HzSize()).ToArray(), database_isBigEndian);
-                      x100Hz++;
+                      reciptr100Hz++;
                       runpos += m_configfile.Get100HzSize();
                       if (recframetime > 10) recframetime = 10;
                     }
@@ -1586,13 +1586,13 @@ namespace ECULogger {
                   if (((framecnt & 3) == 3) && (frameflags & 4) == 0)
                   {
                     frameflags |= 4;
-                    if (runpos + m_configfile.Get50HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get50HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get50HzSize() > 0)
                     {
-                      if (x50Hz == 0) new2d.writeRecord(dfreqgrp50Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get50HzSize()).ToArray(), database_isBigEndian);
+                      if (reciptr50Hz == 0) new2d.writeRecord(dfreqgrp50Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get50HzSize()).ToArray(), database_isBigEndian);
                       new2d.writeRecord(dfreqgrp50Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get50HzSize()).ToArray(), database_isBigEndian);
-                      x50Hz++;
+                      reciptr50Hz++;
                       runpos += m_configfile.Get50HzSize();
                       if (recframetime > 20) recframetime = 20;
                     }
@@ -1601,13 +1601,13 @@ namespace ECULogger {
                   if (((framecnt & 7) == 7) && (frameflags & 8) == 0)
                   {
                     frameflags |= 8;
-                    if (runpos + m_configfile.Get25HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get25HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get25HzSize() > 0)
                     {
-                      if (x25Hz == 0) new2d.writeRecord(dfreqgrp25Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get25HzSize()).ToArray(), database_isBigEndian);
+                      if (reciptr25Hz == 0) new2d.writeRecord(dfreqgrp25Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get25HzSize()).ToArray(), database_isBigEndian);
                       new2d.writeRecord(dfreqgrp25Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get25HzSize()).ToArray(), database_isBigEndian);
-                      x25Hz++;
+                      reciptr25Hz++;
                       runpos += m_configfile.Get25HzSize();
                       if (recframetime > 40) recframetime = 40;
                     }
@@ -1616,13 +1616,13 @@ namespace ECULogger {
                   if (((framecnt & 15) == 15) && (frameflags & 16) == 0)
                   {
                     frameflags |= 16;
-                    if (runpos + m_configfile.Get12HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get12HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get12HzSize() > 0)
                     {
-                      if (x12Hz == 0) new2d.writeRecord(dfreqgrp12Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get12HzSize()).ToArray(), database_isBigEndian);
+                      if (reciptr12Hz == 0) new2d.writeRecord(dfreqgrp12Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get12HzSize()).ToArray(), database_isBigEndian);
                       new2d.writeRecord(dfreqgrp12Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get12HzSize()).ToArray(), database_isBigEndian);
-                      x12Hz++;
+                      reciptr12Hz++;
                       runpos += m_configfile.Get12HzSize();
                       if (recframetime > 80) recframetime = 80;
                     }
@@ -1631,13 +1631,13 @@ namespace ECULogger {
                   if (((framecnt & 31) == 31) && (frameflags & 32) == 0)
                   {
                     frameflags |= 32;
-                    if (runpos + m_configfile.Get6HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get6HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get6HzSize() > 0)
                     {
-                      if (x6Hz == 0) new2d.writeRecord(dfreqgrp6Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get6HzSize()).ToArray(), database_isBigEndian);
+                      if (reciptr6Hz == 0) new2d.writeRecord(dfreqgrp6Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get6HzSize()).ToArray(), database_isBigEndian);
                       new2d.writeRecord(dfreqgrp6Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get6HzSize()).ToArray(), database_isBigEndian);
-                      x6Hz++;
+                      reciptr6Hz++;
                       runpos += m_configfile.Get6HzSize();
                       if (recframetime > 160) recframetime = 160;
                     }
@@ -1646,13 +1646,13 @@ namespace ECULogger {
                   if (((framecnt & 63) == 63) && (frameflags & 64) == 0)
                   {
                     frameflags |= 64;
-                    if (runpos + m_configfile.Get3HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get3HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get3HzSize() > 0)
                     {
-                      if (x3Hz == 0) new2d.writeRecord(dfreqgrp3Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get3HzSize()).ToArray(), database_isBigEndian);
+                      if (reciptr3Hz == 0) new2d.writeRecord(dfreqgrp3Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get3HzSize()).ToArray(), database_isBigEndian);
                       new2d.writeRecord(dfreqgrp3Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get3HzSize()).ToArray(), database_isBigEndian);
-                      x3Hz++;
+                      reciptr3Hz++;
                       runpos += m_configfile.Get3HzSize();
                       if (recframetime > 320) recframetime = 320;
                     }
@@ -1661,13 +1661,13 @@ namespace ECULogger {
                   if (((framecnt & 127) == 127) && (frameflags & 128) == 0)
                   {
                     frameflags |= 128;
-                    if (runpos + m_configfile.Get1HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get1HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get1HzSize() > 0)
                     {
-                      if (x1Hz == 0) new2d.writeRecord(dfreqgrp1Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get1HzSize()).ToArray(), database_isBigEndian);
+                      if (reciptr1Hz == 0) new2d.writeRecord(dfreqgrp1Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get1HzSize()).ToArray(), database_isBigEndian);
                       new2d.writeRecord(dfreqgrp1Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get1HzSize()).ToArray(), database_isBigEndian);
-                      x1Hz++;
+                      reciptr1Hz++;
                       runpos += m_configfile.Get1HzSize();
                       if (recframetime > 640) recframetime = 640;
                     }
@@ -1675,7 +1675,7 @@ namespace ECULogger {
                   // if after processing one frame (all Hz) there was data increase lap timestamp
                   if (recframetime < 640 || ((frameflags & 128) != 0 && m_configfile.Get1HzSize() > 0))
                   {
-                    minguardtime += recframetime;
+                    logtime += recframetime;
                   }
                   framecnt = (framecnt + 1) & 127;
                   recframetime = 640;
@@ -1690,9 +1690,9 @@ namespace ECULogger {
                 }
 
                 if (guardsize > 0)
-                  dataoffset += runbufpos + databufpagesize - guardsize;
+                  dataoffset += runbufsize + databufpagesize - guardsize;
                 else
-                  dataoffset += runbufpos;
+                  dataoffset += runbufsize;
 
                 tslap = laptimetable[i].Last();
                 framecnt = 0;
@@ -1703,11 +1703,11 @@ namespace ECULogger {
 
               // rest
               if (m_loggeddata_end - dataoffset < databufpagesize)
-                runbufpos = 0;
+                runbufsize = 0;
               else
-                runbufpos = m_loggeddata_end - dataoffset - databufpagesize;
+                runbufsize = m_loggeddata_end - dataoffset - databufpagesize;
 
-              logDebugMsg(String.Format("    last lap: {0} bytes (alignment: {1} bytes)", runbufpos, runbufpos % databufpagesize));
+              logDebugMsg(String.Format("    last lap: {0} bytes (alignment: {1} bytes)", runbufsize, runbufsize % databufpagesize));
 
               if (dataoffset < m_loggeddata_start)
               {
@@ -1718,7 +1718,7 @@ namespace ECULogger {
                   if ((frameflags & 1) == 0)
                   {
                     frameflags |= 1;
-                    if (runpos + m_configfile.Get200HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get200HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get200HzSize() > 0)
                     {
@@ -1733,7 +1733,7 @@ namespace ECULogger {
                   if (((framecnt & 1) == 1) && (frameflags & 2) == 0)
                   {
                     frameflags |= 2;
-                    if (runpos + m_configfile.Get100HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get100HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get100HzSize() > 0)
                     {
@@ -1748,7 +1748,7 @@ namespace ECULogger {
                   if (((framecnt & 3) == 3) && (frameflags & 4) == 0)
                   {
                     frameflags |= 4;
-                    if (runpos + m_configfile.Get50HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get50HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get50HzSize() > 0)
                     {
@@ -1763,7 +1763,7 @@ namespace ECULogger {
                   if (((framecnt & 7) == 7) && (frameflags & 8) == 0)
                   {
                     frameflags |= 8;
-                    if (runpos + m_configfile.Get25HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get25HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get25HzSize() > 0)
                     {
@@ -1778,7 +1778,7 @@ namespace ECULogger {
                   if (((framecnt & 15) == 15) && (frameflags & 16) == 0)
                   {
                     frameflags |= 16;
-                    if (runpos + m_configfile.Get12HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get12HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get12HzSize() > 0)
                     {
@@ -1793,7 +1793,7 @@ namespace ECULogger {
                   if (((framecnt & 31) == 31) && (frameflags & 32) == 0)
                   {
                     frameflags |= 32;
-                    if (runpos + m_configfile.Get6HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get6HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get6HzSize() > 0)
                     {
@@ -1808,7 +1808,7 @@ namespace ECULogger {
                   if (((framecnt & 63) == 63) && (frameflags & 64) == 0)
                   {
                     frameflags |= 64;
-                    if (runpos + m_configfile.Get3HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get3HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get3HzSize() > 0)
                     {
@@ -1823,7 +1823,7 @@ namespace ECULogger {
                   if (((framecnt & 127) == 127) && (frameflags & 128) == 0)
                   {
                     frameflags |= 128;
-                    if (runpos + m_configfile.Get1HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get1HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get1HzSize() > 0)
                     {
@@ -1833,7 +1833,7 @@ namespace ECULogger {
                   }
                   if (recframetime < 640 || ((frameflags & 128) != 0 && m_configfile.Get1HzSize() > 0))
                   {
-                    minguardtime += recframetime;
+                    logtime += recframetime;
                   }
                   framecnt = (framecnt + 1) & 127;
                   recframetime = 640;
@@ -1841,8 +1841,8 @@ namespace ECULogger {
                 } while (dataoffset + runpos < m_loggeddata_start);
 
                 if (dataoffset + runpos < m_loggeddata_start)
-                  dataoffset += runbufpos;
-                tsstint = minguardtime;
+                  dataoffset += runbufsize;
+                tsstint = logtime;
               }
 
               // convert required data
@@ -1852,13 +1852,13 @@ namespace ECULogger {
                 if ((frameflags & 1) == 0)
                 {
                   frameflags |= 1;
-                  if (runpos + m_configfile.Get200HzSize() > runbufpos)
+                  if (runpos + m_configfile.Get200HzSize() > runbufsize)
                     break;
                   if (m_configfile.Get200HzSize() > 0)
                   {
-                    if (x200Hz == 0) new2d.writeRecord(dfreqgrp200Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get200HzSize()).ToArray(), database_isBigEndian);
+                    if (reciptr200Hz == 0) new2d.writeRecord(dfreqgrp200Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get200HzSize()).ToArray(), database_isBigEndian);
                     new2d.writeRecord(dfreqgrp200Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get200HzSize()).ToArray(), database_isBigEndian);
-                    x200Hz++;
+                    reciptr200Hz++;
                     runpos += m_configfile.Get200HzSize();
                     if (recframetime > 5) recframetime = 5;
                   }
@@ -1867,13 +1867,13 @@ namespace ECULogger {
                 if (((framecnt & 1) == 1) && (frameflags & 2) == 0)
                 {
                   frameflags |= 2;
-                  if (runpos + m_configfile.Get100HzSize() > runbufpos)
+                  if (runpos + m_configfile.Get100HzSize() > runbufsize)
                     break;
                   if (m_configfile.Get100HzSize() > 0)
                   {
-                    if (x100Hz == 0) new2d.writeRecord(dfreqgrp100Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get100HzSize()).ToArray(), database_isBigEndian);
+                    if (reciptr100Hz == 0) new2d.writeRecord(dfreqgrp100Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get100HzSize()).ToArray(), database_isBigEndian);
                     new2d.writeRecord(dfreqgrp100Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get100HzSize()).ToArray(), database_isBigEndian);
-                    x100Hz++;
+                    reciptr100Hz++;
                     runpos += m_configfile.Get100HzSize();
                     if (recframetime > 10) recframetime = 10;
                   }
@@ -1882,13 +1882,13 @@ namespace ECULogger {
                 if (((framecnt & 3) == 3) && (frameflags & 4) == 0)
                 {
                   frameflags |= 4;
-                  if (runpos + m_configfile.Get50HzSize() > runbufpos)
+                  if (runpos + m_configfile.Get50HzSize() > runbufsize)
                     break;
                   if (m_configfile.Get50HzSize() > 0)
                   {
-                    if (x50Hz == 0) new2d.writeRecord(dfreqgrp50Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get50HzSize()).ToArray(), database_isBigEndian);
+                    if (reciptr50Hz == 0) new2d.writeRecord(dfreqgrp50Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get50HzSize()).ToArray(), database_isBigEndian);
                     new2d.writeRecord(dfreqgrp50Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get50HzSize()).ToArray(), database_isBigEndian);
-                    x50Hz++;
+                    reciptr50Hz++;
                     runpos += m_configfile.Get50HzSize();
                     if (recframetime > 20) recframetime = 20;
                   }
@@ -1897,13 +1897,13 @@ namespace ECULogger {
                 if (((framecnt & 7) == 7) && (frameflags & 8) == 0)
                 {
                   frameflags |= 8;
-                  if (runpos + m_configfile.Get25HzSize() > runbufpos)
+                  if (runpos + m_configfile.Get25HzSize() > runbufsize)
                     break;
                   if (m_configfile.Get25HzSize() > 0)
                   {
-                    if (x25Hz == 0) new2d.writeRecord(dfreqgrp25Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get25HzSize()).ToArray(), database_isBigEndian);
+                    if (reciptr25Hz == 0) new2d.writeRecord(dfreqgrp25Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get25HzSize()).ToArray(), database_isBigEndian);
                     new2d.writeRecord(dfreqgrp25Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get25HzSize()).ToArray(), database_isBigEndian);
-                    x25Hz++;
+                    reciptr25Hz++;
                     runpos += m_configfile.Get25HzSize();
                     if (recframetime > 40) recframetime = 40;
                   }
@@ -1912,13 +1912,13 @@ namespace ECULogger {
                 if (((framecnt & 15) == 15) && (frameflags & 16) == 0)
                 {
                   frameflags |= 16;
-                  if (runpos + m_configfile.Get12HzSize() > runbufpos)
+                  if (runpos + m_configfile.Get12HzSize() > runbufsize)
                     break;
                   if (m_configfile.Get12HzSize() > 0)
                   {
-                    if (x12Hz == 0) new2d.writeRecord(dfreqgrp12Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get12HzSize()).ToArray(), database_isBigEndian);
+                    if (reciptr12Hz == 0) new2d.writeRecord(dfreqgrp12Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get12HzSize()).ToArray(), database_isBigEndian);
                     new2d.writeRecord(dfreqgrp12Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get12HzSize()).ToArray(), database_isBigEndian);
-                    x12Hz++;
+                    reciptr12Hz++;
                     runpos += m_configfile.Get12HzSize();
                     if (recframetime > 80) recframetime = 80;
                   }
@@ -1927,13 +1927,13 @@ namespace ECULogger {
                 if (((framecnt & 31) == 31) && (frameflags & 32) == 0)
                 {
                   frameflags |= 32;
-                  if (runpos + m_configfile.Get6HzSize() > runbufpos)
+                  if (runpos + m_configfile.Get6HzSize() > runbufsize)
                     break;
                   if (m_configfile.Get6HzSize() > 0)
                   {
-                    if (x6Hz == 0) new2d.writeRecord(dfreqgrp6Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get6HzSize()).ToArray(), database_isBigEndian);
+                    if (reciptr6Hz == 0) new2d.writeRecord(dfreqgrp6Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get6HzSize()).ToArray(), database_isBigEndian);
                     new2d.writeRecord(dfreqgrp6Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get6HzSize()).ToArray(), database_isBigEndian);
-                    x6Hz++;
+                    reciptr6Hz++;
                     runpos += m_configfile.Get6HzSize();
                     if (recframetime > 160) recframetime = 160;
                   }
@@ -1942,13 +1942,13 @@ namespace ECULogger {
                 if (((framecnt & 63) == 63) && (frameflags & 64) == 0)
                 {
                   frameflags |= 64;
-                  if (runpos + m_configfile.Get3HzSize() > runbufpos)
+                  if (runpos + m_configfile.Get3HzSize() > runbufsize)
                     break;
                   if (m_configfile.Get3HzSize() > 0)
                   {
-                    if (x3Hz == 0) new2d.writeRecord(dfreqgrp3Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get3HzSize()).ToArray(), database_isBigEndian);
+                    if (reciptr3Hz == 0) new2d.writeRecord(dfreqgrp3Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get3HzSize()).ToArray(), database_isBigEndian);
                     new2d.writeRecord(dfreqgrp3Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get3HzSize()).ToArray(), database_isBigEndian);
-                    x3Hz++;
+                    reciptr3Hz++;
                     runpos += m_configfile.Get3HzSize();
                     if (recframetime > 320) recframetime = 320;
                   }
@@ -1957,13 +1957,13 @@ namespace ECULogger {
                 if (((framecnt & 127) == 127) && (frameflags & 128) == 0)
                 {
                   frameflags |= 128;
-                  if (runpos + m_configfile.Get1HzSize() > runbufpos)
+                  if (runpos + m_configfile.Get1HzSize() > runbufsize)
                     break;
                   if (m_configfile.Get1HzSize() > 0)
                   {
-                    if (x1Hz == 0) new2d.writeRecord(dfreqgrp1Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get1HzSize()).ToArray(), database_isBigEndian);
+                    if (reciptr1Hz == 0) new2d.writeRecord(dfreqgrp1Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get1HzSize()).ToArray(), database_isBigEndian);
                     new2d.writeRecord(dfreqgrp1Hz, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get1HzSize()).ToArray(), database_isBigEndian);
-                    x1Hz++;
+                    reciptr1Hz++;
                     runpos += m_configfile.Get1HzSize();
                     if (recframetime > 640) recframetime = 640;
                   }
@@ -1971,7 +1971,7 @@ namespace ECULogger {
 
                 if (recframetime < 640 || ((frameflags & 128) != 0 && m_configfile.Get1HzSize() > 0))
                 {
-                  minguardtime += recframetime;
+                  logtime += recframetime;
                 }
                 framecnt = (framecnt + 1) & 127;
                 recframetime = 640;
@@ -1985,7 +1985,7 @@ namespace ECULogger {
                 }
               }
 
-              dataoffset += runbufpos;
+              dataoffset += runbufsize;
 
               // trigger data
               var numMarkers = 0;
@@ -1994,7 +1994,7 @@ namespace ECULogger {
               {
                 for(int iLap = 0; iLap < laptimetable[i].Count(); iLap++)
                 {
-                  if(laptimetable[i][iLap] >= tsstint && laptimetable[i][iLap] <= minguardtime)
+                  if(laptimetable[i][iLap] >= tsstint && laptimetable[i][iLap] <= logtime)
                   {
                     numMarkers++;
                   }
@@ -2008,20 +2008,20 @@ namespace ECULogger {
               {
                 for(int iLap = 0; iLap < laptimetable[i].Count(); iLap++)
                 {
-                  if(laptimetable[i][iLap] >= tsstint && laptimetable[i][iLap] <= minguardtime)
+                  if(laptimetable[i][iLap] >= tsstint && laptimetable[i][iLap] <= logtime)
                   {
                     triggerdata[markerindex] = laptimetable[i][iLap] - tsstint;
                     markerindex++;
-                    logDebugMsg(String.Format("marker added: {0:0.0} sec (total log duration: {1:0.0} sec)", laptimetable[i][iLap] / 1000.0, minguardtime / 1000.0));
+                    logDebugMsg(String.Format("marker added: {0:0.0} sec (total log duration: {1:0.0} sec)", laptimetable[i][iLap] / 1000.0, logtime / 1000.0));
                   }
                   else
                   {
-                    logDebugMsg(String.Format("marker out of range: {0:0.0} sec (total log duration: {1:0.0} sec)", laptimetable[i][iLap] / 1000.0, minguardtime / 1000.0));
+                    logDebugMsg(String.Format("marker out of range: {0:0.0} sec (total log duration: {1:0.0} sec)", laptimetable[i][iLap] / 1000.0, logtime / 1000.0));
                   }
                 }
               }
 
-              new2d.writeTriggers(triggerdata, minguardtime);
+              new2d.writeTriggers(triggerdata, logtime);
 
               logDebugMsg(String.Format("2D - processed {0} / {1} bytes", dataoffset, loggeddatasize));
 
@@ -2049,15 +2049,15 @@ namespace ECULogger {
               var laptimetable = arg.laptimetable;
 
               uint tslap = 0;
-              uint timestep = 0;
-              uint minguardtime = 640;
+              uint logtime = 0;
+              uint recframetime = 640;
 
               var dataoffset = 0;
               var i = 0;
               var framecnt = 0;
               var runpos = 0;
               var frameflags = 0;
-              var runbufpos = 0;
+              var runbufsize = 0;
               var guardsize = 0;
 
               filewriter = new CSV(encoding, new CultureInfo("en-US"), arg.path, freqgroupcfg);
@@ -2069,12 +2069,12 @@ namespace ECULogger {
                   break;
 
                 // compute runbuf size
-                runbufpos = (int)(((laptimetable[i].Last() - tslap) * logframesize) / logframeduration);
-                if (dataoffset + runbufpos > m_loggeddata_end)
-                  runbufpos = m_loggeddata_end - dataoffset;
-                guardsize = runbufpos % databufpagesize;
+                runbufsize = (int)(((laptimetable[i].Last() - tslap) * logframesize) / logframeduration);
+                if (dataoffset + runbufsize > m_loggeddata_end)
+                  runbufsize = m_loggeddata_end - dataoffset;
+                guardsize = runbufsize % databufpagesize;
 
-                logDebugMsg(String.Format("Analyzing run {0}: {1} bytes (alignment: {2} bytes)", i + 1, runbufpos, guardsize));
+                logDebugMsg(String.Format("Analyzing run {0}: {1} bytes (alignment: {2} bytes)", i + 1, runbufsize, guardsize));
                 string outtextlap = "";
                 for (int iLap = 0; iLap < laptimetable[i].Count(); iLap++)
                 {
@@ -2088,105 +2088,105 @@ namespace ECULogger {
                   if((frameflags & 1) == 0)
                   {
                     frameflags |= 1;
-                    if(runpos + m_configfile.Get200HzSize() > runbufpos)
+                    if(runpos + m_configfile.Get200HzSize() > runbufsize)
                       break;
                     if(m_configfile.Get200HzSize() > 0)
                     {
                       runpos += m_configfile.Get200HzSize();
-                      if (minguardtime > 5) minguardtime = 5;
+                      if (recframetime > 5) recframetime = 5;
                     }
                   }
                   // 100Hz
                   if(((framecnt & 1) == 1) && (frameflags & 2) == 0)
                   {
                     frameflags |= 2;
-                    if(runpos + m_configfile.Get100HzSize() > runbufpos)
+                    if(runpos + m_configfile.Get100HzSize() > runbufsize)
                       break;
                     if(m_configfile.Get100HzSize() > 0)
                     {
                       runpos += m_configfile.Get100HzSize();
-                      if (minguardtime > 10) minguardtime = 10;
+                      if (recframetime > 10) recframetime = 10;
                     }
                   }
                   // 50Hz
                   if(((framecnt & 3) == 3) && (frameflags & 4) == 0)
                   {
                     frameflags |= 4;
-                    if(runpos + m_configfile.Get50HzSize() > runbufpos)
+                    if(runpos + m_configfile.Get50HzSize() > runbufsize)
                       break;
                     if(m_configfile.Get50HzSize() > 0)
                     {
                       runpos += m_configfile.Get50HzSize();
-                      if (minguardtime > 20) minguardtime = 20;
+                      if (recframetime > 20) recframetime = 20;
                     }
                   }
                   // 25Hz
                   if(((framecnt & 7) == 7) && (frameflags & 8) == 0)
                   {
                     frameflags |= 8;
-                    if(runpos + m_configfile.Get25HzSize() > runbufpos)
+                    if(runpos + m_configfile.Get25HzSize() > runbufsize)
                       break;
                     if(m_configfile.Get25HzSize() > 0)
                     {
                       runpos += m_configfile.Get25HzSize();
-                      if (minguardtime > 40) minguardtime = 40;
+                      if (recframetime > 40) recframetime = 40;
                     }
                   }
                   // 12Hz
                   if(((framecnt & 15) == 15) && (frameflags & 16) == 0)
                   {
                     frameflags |= 16;
-                    if(runpos + m_configfile.Get12HzSize() > runbufpos)
+                    if(runpos + m_configfile.Get12HzSize() > runbufsize)
                       break;
                     if(m_configfile.Get12HzSize() > 0)
                     {
                       runpos += m_configfile.Get12HzSize();
-                      if (minguardtime > 80) minguardtime = 80;
+                      if (recframetime > 80) recframetime = 80;
                     }
                   }
                   // 6Hz
                   if(((framecnt & 31) == 31) && (frameflags & 32) == 0)
                   {
                     frameflags |= 32;
-                    if(runpos + m_configfile.Get6HzSize() > runbufpos)
+                    if(runpos + m_configfile.Get6HzSize() > runbufsize)
                       break;
                     if(m_configfile.Get6HzSize() > 0)
                     {
                       runpos += m_configfile.Get6HzSize();
-                      if (minguardtime > 160) minguardtime = 160;
+                      if (recframetime > 160) recframetime = 160;
                     }
                   }
                   // 3Hz
                   if(((framecnt & 63) == 63) && (frameflags & 64) == 0)
                   {
                     frameflags |= 64;
-                    if(runpos + m_configfile.Get3HzSize() > runbufpos)
+                    if(runpos + m_configfile.Get3HzSize() > runbufsize)
                       break;
                     if(m_configfile.Get3HzSize() > 0)
                     {
                       runpos += m_configfile.Get3HzSize();
-                      if (minguardtime > 320) minguardtime = 320;
+                      if (recframetime > 320) recframetime = 320;
                     }
                   }
                   // 1Hz
                   if(((framecnt & 127) == 127) && (frameflags & 128) == 0)
                   {
                     frameflags |= 128;
-                    if(runpos + m_configfile.Get1HzSize() > runbufpos)
+                    if(runpos + m_configfile.Get1HzSize() > runbufsize)
                       break;
                     if(m_configfile.Get1HzSize() > 0)
                     {
                       runpos += m_configfile.Get1HzSize();
-                      if (minguardtime > 640) minguardtime = 640;
+                      if (recframetime > 640) recframetime = 640;
                     }
                   }
                   // if after processing one frame (all Hz) there was data increase lap timestamp
-                  if(minguardtime < 640 || ((frameflags & 128) != 0 && m_configfile.Get1HzSize() > 0))
+                  if(recframetime < 640 || ((frameflags & 128) != 0 && m_configfile.Get1HzSize() > 0))
                   {
-                    timestep += minguardtime;
+                    logtime += recframetime;
                   }
                   framecnt = (framecnt + 1) & 127;
-                  minguardtime = 640;
+                  recframetime = 640;
                   frameflags = 0;
                 } while (dataoffset + runpos < m_loggeddata_start || framecnt != 0);
 
@@ -2198,13 +2198,13 @@ namespace ECULogger {
                 tslap = laptimetable[i].Last();
 
                 if (guardsize > 0)
-                  dataoffset += runbufpos + databufpagesize - guardsize;
+                  dataoffset += runbufsize + databufpagesize - guardsize;
                 else
-                  dataoffset += runbufpos;
+                  dataoffset += runbufsize;
 
                 framecnt = 0;
                 runpos = 0;
-                minguardtime = 640;
+                recframetime = 640;
                 frameflags = 0;
               }
 
@@ -2212,12 +2212,12 @@ namespace ECULogger {
               for (; i < laptimetable.Count(); ++i)
               {
                 // compute runbuf size
-                runbufpos = (int)(((laptimetable[i].Last() - tslap) * logframesize) / logframeduration);
-                if (dataoffset + runbufpos > m_loggeddata_end)
-                  runbufpos = m_loggeddata_end - dataoffset;
-                guardsize = runbufpos % databufpagesize;
+                runbufsize = (int)(((laptimetable[i].Last() - tslap) * logframesize) / logframeduration);
+                if (dataoffset + runbufsize > m_loggeddata_end)
+                  runbufsize = m_loggeddata_end - dataoffset;
+                guardsize = runbufsize % databufpagesize;
 
-                logDebugMsg(String.Format("Converting run {0}: {1} bytes (alignment: {2} bytes)", i + 1, runbufpos, guardsize));
+                logDebugMsg(String.Format("Converting run {0}: {1} bytes (alignment: {2} bytes)", i + 1, runbufsize, guardsize));
                 string outtextlap = "";
                 for (int iLap = 0; iLap < laptimetable[i].Count(); iLap++)
                 {
@@ -2231,12 +2231,12 @@ namespace ECULogger {
                   if((frameflags & 1) == 0)
                   {
                     frameflags |= 1;
-                    if(runpos + m_configfile.Get200HzSize() > runbufpos)
+                    if(runpos + m_configfile.Get200HzSize() > runbufsize)
                       break;
                     if(m_configfile.Get200HzSize() > 0)
                     {
-                      if (minguardtime > 5) minguardtime = 5;
-                      filewriter.writeRecord(dfreqgrp200Hz, timestep + minguardtime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get200HzSize()).ToArray(), database_isBigEndian);
+                      if (recframetime > 5) recframetime = 5;
+                      filewriter.writeRecord(dfreqgrp200Hz, logtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get200HzSize()).ToArray(), database_isBigEndian);
                       runpos += m_configfile.Get200HzSize();
                     }
                   }
@@ -2244,12 +2244,12 @@ namespace ECULogger {
                   if(((framecnt & 1) == 1) && (frameflags & 2) == 0)
                   {
                     frameflags |= 2;
-                    if(runpos + m_configfile.Get100HzSize() > runbufpos)
+                    if(runpos + m_configfile.Get100HzSize() > runbufsize)
                       break;
                     if(m_configfile.Get100HzSize() > 0)
                     {
-                      if (minguardtime > 10) minguardtime = 10;
-                      filewriter.writeRecord(dfreqgrp100Hz, timestep + minguardtime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get100HzSize()).ToArray(), database_isBigEndian);
+                      if (recframetime > 10) recframetime = 10;
+                      filewriter.writeRecord(dfreqgrp100Hz, logtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get100HzSize()).ToArray(), database_isBigEndian);
                       runpos += m_configfile.Get100HzSize();
                     }
                   }
@@ -2257,12 +2257,12 @@ namespace ECULogger {
                   if(((framecnt & 3) == 3) && (frameflags & 4) == 0)
                   {
                     frameflags |= 4;
-                    if(runpos + m_configfile.Get50HzSize() > runbufpos)
+                    if(runpos + m_configfile.Get50HzSize() > runbufsize)
                       break;
                     if(m_configfile.Get50HzSize() > 0)
                     {
-                      if (minguardtime > 20) minguardtime = 20;
-                      filewriter.writeRecord(dfreqgrp50Hz, timestep + minguardtime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get50HzSize()).ToArray(), database_isBigEndian);
+                      if (recframetime > 20) recframetime = 20;
+                      filewriter.writeRecord(dfreqgrp50Hz, logtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get50HzSize()).ToArray(), database_isBigEndian);
                       runpos += m_configfile.Get50HzSize();
                     }
                   }
@@ -2270,12 +2270,12 @@ namespace ECULogger {
                   if(((framecnt & 7) == 7) && (frameflags & 8) == 0)
                   {
                     frameflags |= 8;
-                    if(runpos + m_configfile.Get25HzSize() > runbufpos)
+                    if(runpos + m_configfile.Get25HzSize() > runbufsize)
                       break;
                     if(m_configfile.Get25HzSize() > 0)
                     {
-                      if (minguardtime > 40) minguardtime = 40;
-                      filewriter.writeRecord(dfreqgrp25Hz, timestep + minguardtime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get25HzSize()).ToArray(), database_isBigEndian);
+                      if (recframetime > 40) recframetime = 40;
+                      filewriter.writeRecord(dfreqgrp25Hz, logtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get25HzSize()).ToArray(), database_isBigEndian);
                       runpos += m_configfile.Get25HzSize();
                     }
                   }
@@ -2283,12 +2283,12 @@ namespace ECULogger {
                   if(((framecnt & 15) == 15) && (frameflags & 16) == 0)
                   {
                     frameflags |= 16;
-                    if(runpos + m_configfile.Get12HzSize() > runbufpos)
+                    if(runpos + m_configfile.Get12HzSize() > runbufsize)
                       break;
                     if(m_configfile.Get12HzSize() > 0)
                     {
-                      if (minguardtime > 80) minguardtime = 80;
-                      filewriter.writeRecord(dfreqgrp12Hz, timestep + minguardtime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get12HzSize()).ToArray(), database_isBigEndian);
+                      if (recframetime > 80) recframetime = 80;
+                      filewriter.writeRecord(dfreqgrp12Hz, logtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get12HzSize()).ToArray(), database_isBigEndian);
                       runpos += m_configfile.Get12HzSize();
                     }
                   }
@@ -2296,12 +2296,12 @@ namespace ECULogger {
                   if(((framecnt & 31) == 31) && (frameflags & 32) == 0)
                   {
                     frameflags |= 32;
-                    if(runpos + m_configfile.Get6HzSize() > runbufpos)
+                    if(runpos + m_configfile.Get6HzSize() > runbufsize)
                       break;
                     if(m_configfile.Get6HzSize() > 0)
                     {
-                      if (minguardtime > 160) minguardtime = 160;
-                      filewriter.writeRecord(dfreqgrp6Hz, timestep + minguardtime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get6HzSize()).ToArray(), database_isBigEndian);
+                      if (recframetime > 160) recframetime = 160;
+                      filewriter.writeRecord(dfreqgrp6Hz, logtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get6HzSize()).ToArray(), database_isBigEndian);
                       runpos += m_configfile.Get6HzSize();
                     }
                   }
@@ -2309,12 +2309,12 @@ namespace ECULogger {
                   if(((framecnt & 63) == 63) && (frameflags & 64) == 0)
                   {
                     frameflags |= 64;
-                    if(runpos + m_configfile.Get3HzSize() > runbufpos)
+                    if(runpos + m_configfile.Get3HzSize() > runbufsize)
                       break;
                     if(m_configfile.Get3HzSize() > 0)
                     {
-                      if (minguardtime > 320) minguardtime = 320;
-                      filewriter.writeRecord(dfreqgrp3Hz, timestep + minguardtime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get3HzSize()).ToArray(), database_isBigEndian);
+                      if (recframetime > 320) recframetime = 320;
+                      filewriter.writeRecord(dfreqgrp3Hz, logtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get3HzSize()).ToArray(), database_isBigEndian);
                       runpos += m_configfile.Get3HzSize();
                     }
                   }
@@ -2322,22 +2322,22 @@ namespace ECULogger {
                   if(((framecnt & 127) == 127) && (frameflags & 128) == 0)
                   {
                     frameflags |= 128;
-                    if(runpos + m_configfile.Get1HzSize() > runbufpos)
+                    if(runpos + m_configfile.Get1HzSize() > runbufsize)
                       break;
                     if(m_configfile.Get1HzSize() > 0)
                     {
-                      if (minguardtime > 640) minguardtime = 640;
-                      filewriter.writeRecord(dfreqgrp1Hz, timestep + minguardtime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get1HzSize()).ToArray(), database_isBigEndian);
+                      if (recframetime > 640) recframetime = 640;
+                      filewriter.writeRecord(dfreqgrp1Hz, logtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get1HzSize()).ToArray(), database_isBigEndian);
                       runpos += m_configfile.Get1HzSize();
                     }
                   }
 
-                  if (minguardtime < 640 || ((frameflags & 128) != 0 && m_configfile.Get1HzSize() > 0))
+                  if (recframetime < 640 || ((frameflags & 128) != 0 && m_configfile.Get1HzSize() > 0))
                   {
-                    timestep += minguardtime;
+                    logtime += recframetime;
                   }
                   framecnt = (framecnt + 1) & 127;
-                  minguardtime = 640;
+                  recframetime = 640;
                   frameflags = 0;
 
                   progressReport = (((dataoffset + runpos - m_loggeddata_start) >> 7) * 100) / Math.Max(1, (m_loggeddata_end - m_loggeddata_start) >> 7);
@@ -2349,24 +2349,24 @@ namespace ECULogger {
                 }
 
                 if (guardsize > 0)
-                  dataoffset += runbufpos + databufpagesize - guardsize;
+                  dataoffset += runbufsize + databufpagesize - guardsize;
                 else
-                  dataoffset += runbufpos;
+                  dataoffset += runbufsize;
 
                 tslap = laptimetable[i].Last();
                 framecnt = 0;
                 runpos = 0;
-                minguardtime = 640;
+                recframetime = 640;
                 frameflags = 0;
               }
 
               // rest
               if (m_loggeddata_end - dataoffset < databufpagesize)
-                runbufpos = 0;
+                runbufsize = 0;
               else
-                runbufpos = m_loggeddata_end - dataoffset - databufpagesize;
+                runbufsize = m_loggeddata_end - dataoffset - databufpagesize;
 
-              logDebugMsg(String.Format("    last lap: {0} bytes (alignment: {1} bytes)", runbufpos, runbufpos % databufpagesize));
+              logDebugMsg(String.Format("    last lap: {0} bytes (alignment: {1} bytes)", runbufsize, runbufsize % databufpagesize));
 
               if (dataoffset < m_loggeddata_start)
               {
@@ -2376,12 +2376,12 @@ namespace ECULogger {
                   if ((frameflags & 1) == 0)
                   {
                     frameflags |= 1;
-                    if (runpos + m_configfile.Get200HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get200HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get200HzSize() > 0)
                     {
                       runpos += m_configfile.Get200HzSize();
-                      if (minguardtime > 5) minguardtime = 5;
+                      if (recframetime > 5) recframetime = 5;
                     }
 
                     if (dataoffset + runpos >= m_loggeddata_start)
@@ -2391,12 +2391,12 @@ namespace ECULogger {
                   if (((framecnt & 1) == 1) && (frameflags & 2) == 0)
                   {
                     frameflags |= 2;
-                    if (runpos + m_configfile.Get100HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get100HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get100HzSize() > 0)
                     {
                       runpos += m_configfile.Get100HzSize();
-                      if (minguardtime > 10) minguardtime = 10;
+                      if (recframetime > 10) recframetime = 10;
                     }
 
                     if (dataoffset + runpos >= m_loggeddata_start)
@@ -2406,12 +2406,12 @@ namespace ECULogger {
                   if (((framecnt & 3) == 3) && (frameflags & 4) == 0)
                   {
                     frameflags |= 4;
-                    if (runpos + m_configfile.Get50HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get50HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get50HzSize() > 0)
                     {
                       runpos += m_configfile.Get50HzSize();
-                      if (minguardtime > 20) minguardtime = 20;
+                      if (recframetime > 20) recframetime = 20;
                     }
 
                     if (dataoffset + runpos >= m_loggeddata_start)
@@ -2421,12 +2421,12 @@ namespace ECULogger {
                   if (((framecnt & 7) == 7) && (frameflags & 8) == 0)
                   {
                     frameflags |= 8;
-                    if (runpos + m_configfile.Get25HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get25HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get25HzSize() > 0)
                     {
                       runpos += m_configfile.Get25HzSize();
-                      if (minguardtime > 40) minguardtime = 40;
+                      if (recframetime > 40) recframetime = 40;
                     }
 
                     if (dataoffset + runpos >= m_loggeddata_start)
@@ -2436,12 +2436,12 @@ namespace ECULogger {
                   if (((framecnt & 15) == 15) && (frameflags & 16) == 0)
                   {
                     frameflags |= 16;
-                    if (runpos + m_configfile.Get12HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get12HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get12HzSize() > 0)
                     {
                       runpos += m_configfile.Get12HzSize();
-                      if (minguardtime > 80) minguardtime = 80;
+                      if (recframetime > 80) recframetime = 80;
                     }
 
                     if (dataoffset + runpos >= m_loggeddata_start)
@@ -2451,12 +2451,12 @@ namespace ECULogger {
                   if (((framecnt & 31) == 31) && (frameflags & 32) == 0)
                   {
                     frameflags |= 32;
-                    if (runpos + m_configfile.Get6HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get6HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get6HzSize() > 0)
                     {
                       runpos += m_configfile.Get6HzSize();
-                      if (minguardtime > 160) minguardtime = 160;
+                      if (recframetime > 160) recframetime = 160;
                     }
 
                     if (dataoffset + runpos >= m_loggeddata_start)
@@ -2466,12 +2466,12 @@ namespace ECULogger {
                   if (((framecnt & 63) == 63) && (frameflags & 64) == 0)
                   {
                     frameflags |= 64;
-                    if (runpos + m_configfile.Get3HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get3HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get3HzSize() > 0)
                     {
                       runpos += m_configfile.Get3HzSize();
-                      if (minguardtime > 320) minguardtime = 320;
+                      if (recframetime > 320) recframetime = 320;
                     }
 
                     if (dataoffset + runpos >= m_loggeddata_start)
@@ -2481,25 +2481,25 @@ namespace ECULogger {
                   if (((framecnt & 127) == 127) && (frameflags & 128) == 0)
                   {
                     frameflags |= 128;
-                    if (runpos + m_configfile.Get1HzSize() > runbufpos)
+                    if (runpos + m_configfile.Get1HzSize() > runbufsize)
                       break;
                     if (m_configfile.Get1HzSize() > 0)
                     {
                       runpos += m_configfile.Get1HzSize();
-                      if (minguardtime > 640) minguardtime = 640;
+                      if (recframetime > 640) recframetime = 640;
                     }
                   }
-                  if (minguardtime < 640 || ((frameflags & 128) != 0 && m_configfile.Get1HzSize() > 0))
+                  if (recframetime < 640 || ((frameflags & 128) != 0 && m_configfile.Get1HzSize() > 0))
                   {
-                    timestep += minguardtime;
+                    logtime += recframetime;
                   }
                   framecnt = (framecnt + 1) & 127;
-                  minguardtime = 640;
+                  recframetime = 640;
                   frameflags = 0;
                 } while (dataoffset + runpos < m_loggeddata_start);
 
                 if (dataoffset + runpos < m_loggeddata_start)
-                  dataoffset += runbufpos;
+                  dataoffset += runbufsize;
               }
 
               // convert required data
@@ -2509,12 +2509,12 @@ namespace ECULogger {
                 if ((frameflags & 1) == 0)
                 {
                   frameflags |= 1;
-                  if (runpos + m_configfile.Get200HzSize() > runbufpos)
+                  if (runpos + m_configfile.Get200HzSize() > runbufsize)
                     break;
                   if (m_configfile.Get200HzSize() > 0)
                   {
-                    if (minguardtime > 5) minguardtime = 5;
-                    filewriter.writeRecord(dfreqgrp200Hz, timestep + minguardtime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get200HzSize()).ToArray(), database_isBigEndian);
+                    if (recframetime > 5) recframetime = 5;
+                    filewriter.writeRecord(dfreqgrp200Hz, logtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get200HzSize()).ToArray(), database_isBigEndian);
                     runpos += m_configfile.Get200HzSize();
                   }
                 }
@@ -2522,12 +2522,12 @@ namespace ECULogger {
                 if (((framecnt & 1) == 1) && (frameflags & 2) == 0)
                 {
                   frameflags |= 2;
-                  if (runpos + m_configfile.Get100HzSize() > runbufpos)
+                  if (runpos + m_configfile.Get100HzSize() > runbufsize)
                     break;
                   if (m_configfile.Get100HzSize() > 0)
                   {
-                    if (minguardtime > 10) minguardtime = 10;
-                    filewriter.writeRecord(dfreqgrp100Hz, timestep + minguardtime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get100HzSize()).ToArray(), database_isBigEndian);
+                    if (recframetime > 10) recframetime = 10;
+                    filewriter.writeRecord(dfreqgrp100Hz, logtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get100HzSize()).ToArray(), database_isBigEndian);
                     runpos += m_configfile.Get100HzSize();
                   }
                 }
@@ -2535,12 +2535,12 @@ namespace ECULogger {
                 if (((framecnt & 3) == 3) && (frameflags & 4) == 0)
                 {
                   frameflags |= 4;
-                  if (runpos + m_configfile.Get50HzSize() > runbufpos)
+                  if (runpos + m_configfile.Get50HzSize() > runbufsize)
                     break;
                   if (m_configfile.Get50HzSize() > 0)
                   {
-                    if (minguardtime > 20) minguardtime = 20;
-                    filewriter.writeRecord(dfreqgrp50Hz, timestep + minguardtime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get50HzSize()).ToArray(), database_isBigEndian);
+                    if (recframetime > 20) recframetime = 20;
+                    filewriter.writeRecord(dfreqgrp50Hz, logtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get50HzSize()).ToArray(), database_isBigEndian);
                     runpos += m_configfile.Get50HzSize();
                   }
                 }
@@ -2548,12 +2548,12 @@ namespace ECULogger {
                 if (((framecnt & 7) == 7) && (frameflags & 8) == 0)
                 {
                   frameflags |= 8;
-                  if (runpos + m_configfile.Get25HzSize() > runbufpos)
+                  if (runpos + m_configfile.Get25HzSize() > runbufsize)
                     break;
                   if (m_configfile.Get25HzSize() > 0)
                   {
-                    if (minguardtime > 40) minguardtime = 40;
-                    filewriter.writeRecord(dfreqgrp25Hz, timestep + minguardtime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get25HzSize()).ToArray(), database_isBigEndian);
+                    if (recframetime > 40) recframetime = 40;
+                    filewriter.writeRecord(dfreqgrp25Hz, logtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get25HzSize()).ToArray(), database_isBigEndian);
                     runpos += m_configfile.Get25HzSize();
                   }
                 }
@@ -2561,12 +2561,12 @@ namespace ECULogger {
                 if (((framecnt & 15) == 15) && (frameflags & 16) == 0)
                 {
                   frameflags |= 16;
-                  if (runpos + m_configfile.Get12HzSize() > runbufpos)
+                  if (runpos + m_configfile.Get12HzSize() > runbufsize)
                     break;
                   if (m_configfile.Get12HzSize() > 0)
                   {
-                    if (minguardtime > 80) minguardtime = 80;
-                    filewriter.writeRecord(dfreqgrp12Hz, timestep + minguardtime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get12HzSize()).ToArray(), database_isBigEndian);
+                    if (recframetime > 80) recframetime = 80;
+                    filewriter.writeRecord(dfreqgrp12Hz, logtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get12HzSize()).ToArray(), database_isBigEndian);
                     runpos += m_configfile.Get12HzSize();
                   }
                 }
@@ -2574,12 +2574,12 @@ namespace ECULogger {
                 if (((framecnt & 31) == 31) && (frameflags & 32) == 0)
                 {
                   frameflags |= 32;
-                  if (runpos + m_configfile.Get6HzSize() > runbufpos)
+                  if (runpos + m_configfile.Get6HzSize() > runbufsize)
                     break;
                   if (m_configfile.Get6HzSize() > 0)
                   {
-                    if (minguardtime > 160) minguardtime = 160;
-                    filewriter.writeRecord(dfreqgrp6Hz, timestep + minguardtime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get6HzSize()).ToArray(), database_isBigEndian);
+                    if (recframetime > 160) recframetime = 160;
+                    filewriter.writeRecord(dfreqgrp6Hz, logtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get6HzSize()).ToArray(), database_isBigEndian);
                     runpos += m_configfile.Get6HzSize();
                   }
                 }
@@ -2587,12 +2587,12 @@ namespace ECULogger {
                 if (((framecnt & 63) == 63) && (frameflags & 64) == 0)
                 {
                   frameflags |= 64;
-                  if (runpos + m_configfile.Get3HzSize() > runbufpos)
+                  if (runpos + m_configfile.Get3HzSize() > runbufsize)
                     break;
                   if (m_configfile.Get3HzSize() > 0)
                   {
-                    if (minguardtime > 320) minguardtime = 320;
-                    filewriter.writeRecord(dfreqgrp3Hz, timestep + minguardtime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get3HzSize()).ToArray(), database_isBigEndian);
+                    if (recframetime > 320) recframetime = 320;
+                    filewriter.writeRecord(dfreqgrp3Hz, logtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get3HzSize()).ToArray(), database_isBigEndian);
                     runpos += m_configfile.Get3HzSize();
                   }
                 }
@@ -2600,22 +2600,22 @@ namespace ECULogger {
                 if (((framecnt & 127) == 127) && (frameflags & 128) == 0)
                 {
                   frameflags |= 128;
-                  if (runpos + m_configfile.Get1HzSize() > runbufpos)
+                  if (runpos + m_configfile.Get1HzSize() > runbufsize)
                     break;
                   if (m_configfile.Get1HzSize() > 0)
                   {
-                    if (minguardtime > 640) minguardtime = 640;
-                    filewriter.writeRecord(dfreqgrp1Hz, timestep + minguardtime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get1HzSize()).ToArray(), database_isBigEndian);
+                    if (recframetime > 640) recframetime = 640;
+                    filewriter.writeRecord(dfreqgrp1Hz, logtime + recframetime, m_loggeddata.AsSpan(dataoffset + runpos, m_configfile.Get1HzSize()).ToArray(), database_isBigEndian);
                     runpos += m_configfile.Get1HzSize();
                   }
                 }
 
-                if (minguardtime < 640 || ((frameflags & 128) != 0 && m_configfile.Get1HzSize() > 0))
+                if (recframetime < 640 || ((frameflags & 128) != 0 && m_configfile.Get1HzSize() > 0))
                 {
-                  timestep += minguardtime;
+                  logtime += recframetime;
                 }
                 framecnt = (framecnt + 1) & 127;
-                minguardtime = 640;
+                recframetime = 640;
                 frameflags = 0;
 
                 progressReport = (((dataoffset + runpos - m_loggeddata_start) >> 7) * 100) / Math.Max(1, (m_loggeddata_end - m_loggeddata_start) >> 7);
@@ -2626,7 +2626,7 @@ namespace ECULogger {
                 }
               }
 
-              dataoffset += runbufpos;
+              dataoffset += runbufsize;
 
               logDebugMsg(String.Format("CSV - processed {0} / {1} bytes", dataoffset, loggeddatasize));
 
