@@ -147,20 +147,20 @@ namespace ECULogger
 
         public MDF(Encoding encoding, string file, string author, string organisation, string project, string vehicle, string date, string time, string timerid, string filecomment, freqgroupconfig_t[] freqgroups)
         {
-            int channelsleft = 0;
+            int datachannelcount = 0;
 
             mEncoding = encoding;
 
             foreach (freqgroupconfig_t group in freqgroups)
             {
-                channelsleft += group.datachannels.Length;
+                datachannelcount += group.datachannels.Length;
             }
             mDgBlocks = new DGBLOCK[freqgroups.Length];
             mCgBlocks = new CGBLOCK[freqgroups.Length];
             mChannelGroupComments = new TXBLOCK[freqgroups.Length];
             mFrequencies = new double[freqgroups.Length];
-            mDisplayNames = new TXBLOCK[channelsleft];
-            mChannelComments = new TXBLOCK[channelsleft];
+            mDisplayNames = new TXBLOCK[datachannelcount];
+            mChannelComments = new TXBLOCK[datachannelcount];
 
             // create a file
             try
