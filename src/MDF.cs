@@ -1006,7 +1006,7 @@ namespace ECULogger
                 cc_exp2 = exp2;
                 cc_gain2 = gain2;
                 cc_offset2 = offset2;
-                block_size = 2 + 2 + 2 + 8 + 8 + 20 + 2 + 2 + parameters * 8;
+                block_size = 2 + 2 + 2 + 8 + 8 + 20 + 2 + 2 + parameters * parameters_size;
             }
 
             public byte[] getBytes()
@@ -1048,24 +1048,24 @@ namespace ECULogger
                 if(conversion_type == conversiontype_t.linear)
                 {
                     BitConverter.GetBytes(cc_offset1).CopyTo(bytes, index);
-                    index += 8;
+                    index += parameters_size;
                     BitConverter.GetBytes(cc_gain1).CopyTo(bytes, index);
-                    index += 8;
+                    index += parameters_size;
                 }
                 else if(conversion_type == conversiontype_t.rational)
                 {
                     BitConverter.GetBytes(cc_exp1).CopyTo(bytes, index);
-                    index += 8;
+                    index += parameters_size;
                     BitConverter.GetBytes(cc_gain1).CopyTo(bytes, index);
-                    index += 8;
+                    index += parameters_size;
                     BitConverter.GetBytes(cc_offset1).CopyTo(bytes, index);
-                    index += 8;
+                    index += parameters_size;
                     BitConverter.GetBytes(cc_exp2).CopyTo(bytes, index);
-                    index += 8;
+                    index += parameters_size;
                     BitConverter.GetBytes(cc_gain2).CopyTo(bytes, index);
-                    index += 8;
+                    index += parameters_size;
                     BitConverter.GetBytes(cc_offset2).CopyTo(bytes, index);
-                    index += 8;
+                    index += parameters_size;
                 }
                 
                 return bytes;
