@@ -61,8 +61,7 @@ namespace ECULogger
         /// </summary>
         public const int ECUCONFIG_MAX_LAPS = ((ECUCONFIG_LAPS_SIZE - 4) / 4);
         /// <summary>
-        /// Value 16; used as the byte width of a channel name field and as the 16× multiplier in
-        /// GetRealTimeLogFrameInfo.
+        /// Value 16; used as the byte width of a channel name field.
         /// </summary>
         public const int ECUCONFIG_FREQCHCNT_OFFSET = 16;
         /// <summary>
@@ -489,35 +488,33 @@ namespace ECULogger
                 }
             }
 
-            // ECUCONFIG_FREQCHCNT_OFFSET (16) and ECUCONFIG_MAX_CHANNELS (64) supply the 16 and 64
-            // of the repeat sequence 1, 2, 4, 8, 16, 32, 64, 128 in these sums.
             if (realtimef1ChNum > 0)
             {
                 return (size1 +
-                        2 * size3 + 4 * size6 + 8 * size12 + ECUCONFIG_FREQCHCNT_OFFSET * size25 + 32 * size50 +
-                        ECUCONFIG_MAX_CHANNELS * size100 + 128 * size200,
+                        2 * size3 + 4 * size6 + 8 * size12 + 16 * size25 + 32 * size50 +
+                        64 * size100 + 128 * size200,
                         640);
             }
 
             if (realtimef3ChNum > 0)
             {
                 return (size3 +
-                        2 * size6 + 4 * size12 + 8 * size25 + ECUCONFIG_FREQCHCNT_OFFSET * size50 + 32 * size100 +
-                        ECUCONFIG_MAX_CHANNELS * size200,
+                        2 * size6 + 4 * size12 + 8 * size25 + 16 * size50 + 32 * size100 +
+                        64 * size200,
                         320);
             }
 
             if (realtimef6ChNum > 0)
             {
                 return (size6 +
-                        2 * size12 + 4 * size25 + 8 * size50 + ECUCONFIG_FREQCHCNT_OFFSET * size100 + 32 * size200,
+                        2 * size12 + 4 * size25 + 8 * size50 + 16 * size100 + 32 * size200,
                         160);
             }
 
             if (realtimef12ChNum > 0)
             {
                 return ( size12 +
-                         2 * size25 + 4 * size50 + 8 * size100 + ECUCONFIG_FREQCHCNT_OFFSET * size200,
+                         2 * size25 + 4 * size50 + 8 * size100 + 16 * size200,
                          80);
             }
 
