@@ -617,7 +617,7 @@ namespace ECULogger
 
             m_ecuconfig.delayLogTime = configdata[pos];
             // delayLogTime is in tenths, so a byte of 25 is traced as 2.5.
-            logDebugMsg(string.Format("delay stop logger: {0:0.0}", (float)m_ecuconfig.delayLogTime / 10.0));
+            logDebugMsg(string.Format("delay stop logger: {0:0.0}", m_ecuconfig.delayLogTime / 10.0));
             pos++;
 
             m_ecuconfig.triggerAddrIndex = BinaryPrimitives.ReadInt16BigEndian(new ReadOnlySpan<byte>(configdata, pos, 2));
@@ -834,8 +834,8 @@ namespace ECULogger
                 }
 
                 // calculate the translation to logged values to physical values
-                float calc_0 = ((float)m_ecuconfig.dataInfo[i].zeroconst * m_ecuconfig.dataInfo[i].gain1 + m_ecuconfig.dataInfo[i].offset1) /
-                               ((float)m_ecuconfig.dataInfo[i].zeroconst * m_ecuconfig.dataInfo[i].gain2 + m_ecuconfig.dataInfo[i].offset2);
+                float calc_0 = (m_ecuconfig.dataInfo[i].zeroconst * m_ecuconfig.dataInfo[i].gain1 + m_ecuconfig.dataInfo[i].offset1) /
+                               (m_ecuconfig.dataInfo[i].zeroconst * m_ecuconfig.dataInfo[i].gain2 + m_ecuconfig.dataInfo[i].offset2);
                 // calc_0 is the physical value of zeroconst: with zeroconst 100, gain1 0.5,
                 // offset1 0, gain2 0 and offset2 1 it is 50. A zero divisor yields an infinite or
                 // NaN float in the trace, not an exception.
@@ -878,26 +878,26 @@ namespace ECULogger
             // fields 0, give 1 + 10 + 2 + 3 + 4 = 20 before the record bytes.
             // SaveECUConfigChannelInfo builds the same sum.
             chksum += (UInt16)m_ecuconfig.triggerMode;
-            chksum += (UInt16)m_ecuconfig.delayLogTime;
+            chksum += m_ecuconfig.delayLogTime;
             chksum += (UInt16)m_ecuconfig.triggerAddrIndex;
             chksum += (UInt16)m_ecuconfig.triggerLow;
             chksum += (UInt16)m_ecuconfig.triggerHigh;
-            chksum += (UInt16)m_ecuconfig.spareLog1;
-            chksum += (UInt16)m_ecuconfig.spareLog2;
-            chksum += (UInt16)m_ecuconfig.spareLog3;
-            chksum += (UInt16)m_ecuconfig.spareLog4;
-            chksum += (UInt16)m_ecuconfig.f200ChNum;
-            chksum += (UInt16)m_ecuconfig.f100ChNum;
-            chksum += (UInt16)m_ecuconfig.f50ChNum;
-            chksum += (UInt16)m_ecuconfig.f25ChNum;
-            chksum += (UInt16)m_ecuconfig.f12ChNum;
-            chksum += (UInt16)m_ecuconfig.f6ChNum;
-            chksum += (UInt16)m_ecuconfig.f3ChNum;
-            chksum += (UInt16)m_ecuconfig.f1ChNum;
+            chksum += m_ecuconfig.spareLog1;
+            chksum += m_ecuconfig.spareLog2;
+            chksum += m_ecuconfig.spareLog3;
+            chksum += m_ecuconfig.spareLog4;
+            chksum += m_ecuconfig.f200ChNum;
+            chksum += m_ecuconfig.f100ChNum;
+            chksum += m_ecuconfig.f50ChNum;
+            chksum += m_ecuconfig.f25ChNum;
+            chksum += m_ecuconfig.f12ChNum;
+            chksum += m_ecuconfig.f6ChNum;
+            chksum += m_ecuconfig.f3ChNum;
+            chksum += m_ecuconfig.f1ChNum;
             for (Int32 i = 0; i < ECUCONFIG_MAX_CHANNELS; i++)
                 chksum += (UInt16)m_ecuconfig.chList[i];
 			for (Int32 i = 0; i < (configdata.Length - 2); i++)
-                chksum += (UInt16)configdata[i];
+                chksum += configdata[i];
 
             // A mismatch is traced and recorded, but the parsed values are kept.
             if (chksum != m_ecuconfig.checksum)
@@ -1092,7 +1092,7 @@ namespace ECULogger
                 pos++;
 
                 m_ecuconfig.delayLogTime = ecusetup[pos];
-                logDebugMsg(string.Format("delay stop logger: {0:0.0} sec", (float)m_ecuconfig.delayLogTime / 10.0));
+                logDebugMsg(string.Format("delay stop logger: {0:0.0} sec", m_ecuconfig.delayLogTime / 10.0));
                 pos++;
 
                 // The trigger address is 2 bytes little-endian here and each threshold 4 bytes,
@@ -1267,8 +1267,8 @@ namespace ECULogger
                     pos += 1;
 
                     // calculate the translation to logged values to physical values
-                    float calc_0 = ((float)m_ecuconfig.dataInfo[i].zeroconst * m_ecuconfig.dataInfo[i].gain1 + m_ecuconfig.dataInfo[i].offset1) /
-                                   ((float)m_ecuconfig.dataInfo[i].zeroconst * m_ecuconfig.dataInfo[i].gain2 + m_ecuconfig.dataInfo[i].offset2);
+                    float calc_0 = (m_ecuconfig.dataInfo[i].zeroconst * m_ecuconfig.dataInfo[i].gain1 + m_ecuconfig.dataInfo[i].offset1) /
+                                   (m_ecuconfig.dataInfo[i].zeroconst * m_ecuconfig.dataInfo[i].gain2 + m_ecuconfig.dataInfo[i].offset2);
                     logDebugMsg(string.Format("    ch {0}: {1}, {2}, addr: {3}, bytes:{4}, ", i + 1,
                                                                                               m_ecuconfig.dataInfo[i].name,
                                                                                               m_ecuconfig.dataInfo[i].unit,
@@ -1558,26 +1558,26 @@ namespace ECULogger
             // passes that check while chList entries past maxchannels are 0. The result is also
             // kept in m_ecuconfig.checksum.
             chksum += (UInt16)m_ecuconfig.triggerMode;
-            chksum += (UInt16)m_ecuconfig.delayLogTime;
+            chksum += m_ecuconfig.delayLogTime;
             chksum += (UInt16)m_ecuconfig.triggerAddrIndex;
             chksum += (UInt16)m_ecuconfig.triggerLow;
             chksum += (UInt16)m_ecuconfig.triggerHigh;
-            chksum += (UInt16)m_ecuconfig.spareLog1;
-            chksum += (UInt16)m_ecuconfig.spareLog2;
-            chksum += (UInt16)m_ecuconfig.spareLog3;
-            chksum += (UInt16)m_ecuconfig.spareLog4;
-            chksum += (UInt16)m_ecuconfig.f200ChNum;
-            chksum += (UInt16)m_ecuconfig.f100ChNum;
-            chksum += (UInt16)m_ecuconfig.f50ChNum;
-            chksum += (UInt16)m_ecuconfig.f25ChNum;
-            chksum += (UInt16)m_ecuconfig.f12ChNum;
-            chksum += (UInt16)m_ecuconfig.f6ChNum;
-            chksum += (UInt16)m_ecuconfig.f3ChNum;
-            chksum += (UInt16)m_ecuconfig.f1ChNum;
+            chksum += m_ecuconfig.spareLog1;
+            chksum += m_ecuconfig.spareLog2;
+            chksum += m_ecuconfig.spareLog3;
+            chksum += m_ecuconfig.spareLog4;
+            chksum += m_ecuconfig.f200ChNum;
+            chksum += m_ecuconfig.f100ChNum;
+            chksum += m_ecuconfig.f50ChNum;
+            chksum += m_ecuconfig.f25ChNum;
+            chksum += m_ecuconfig.f12ChNum;
+            chksum += m_ecuconfig.f6ChNum;
+            chksum += m_ecuconfig.f3ChNum;
+            chksum += m_ecuconfig.f1ChNum;
             for (int i = 0; i < maxchannels; i++)
                 chksum += (UInt16)m_ecuconfig.chList[i];
             for (int i = 0; i < size; i++)
-                chksum += (UInt16)infobuffer[i];
+                chksum += infobuffer[i];
 
             m_ecuconfig.checksum = chksum;
             BinaryPrimitives.WriteUInt16BigEndian(infobuffer.AsSpan(size, 2), m_ecuconfig.checksum);
@@ -1639,7 +1639,7 @@ namespace ECULogger
             }
             for (int j = laptimes; j < ECUCONFIG_MAX_LAPS; j++)
             {
-                BinaryPrimitives.WriteUInt32LittleEndian(ecubuffer.AsSpan(pos, 4), (UInt32)0);
+                BinaryPrimitives.WriteUInt32LittleEndian(ecubuffer.AsSpan(pos, 4), 0);
                 pos += 4;
             }
 
@@ -1700,7 +1700,7 @@ namespace ECULogger
             }
             for (i = (uint)GetChannelCount(); i < maxchannels; i++)
             {
-                BinaryPrimitives.WriteUInt32BigEndian(ecubuffer.AsSpan(pos, 4), (UInt32)0);
+                BinaryPrimitives.WriteUInt32BigEndian(ecubuffer.AsSpan(pos, 4), 0);
                 pos += 4;
             }
 
@@ -1726,8 +1726,8 @@ namespace ECULogger
                 // Packs decimals into the low 4 bits with complement2 as 0x10 and zeroflag as
                 // 0x20, then a zero pad byte; decimals 2 with both flags gives 0x32.
                 ecubuffer[pos] = (byte)((m_ecuconfig.dataInfo[i].decimals & 0x0f) |
-                                       (m_ecuconfig.dataInfo[i].complement2 ? (byte)0x10 : (byte)0x00) |
-                                       (m_ecuconfig.dataInfo[i].zeroflag ? (byte)0x20 : (byte)0x00));
+                                       (m_ecuconfig.dataInfo[i].complement2 ? 0x10 : 0x00) |
+                                       (m_ecuconfig.dataInfo[i].zeroflag ? 0x20 : 0x00));
                 pos++;
                 ecubuffer[pos] = 0;
                 pos++;
@@ -2027,8 +2027,8 @@ namespace ECULogger
 
             datainfo_t ch = m_ecuconfig.dataInfo[m_ecuconfig.triggerIndex];
 
-            return (ch.gain1 * (float)m_ecuconfig.triggerLow + ch.offset1) /
-                   (ch.gain2 * (float)m_ecuconfig.triggerLow + ch.offset2);
+            return (ch.gain1 * m_ecuconfig.triggerLow + ch.offset1) /
+                   (ch.gain2 * m_ecuconfig.triggerLow + ch.offset2);
         }
 
         /// <summary>
@@ -2041,8 +2041,8 @@ namespace ECULogger
 
             datainfo_t ch = m_ecuconfig.dataInfo[m_ecuconfig.triggerIndex];
 
-            return (ch.gain1 * (float)m_ecuconfig.triggerHigh + ch.offset1) /
-                   (ch.gain2 * (float)m_ecuconfig.triggerHigh + ch.offset2);
+            return (ch.gain1 * m_ecuconfig.triggerHigh + ch.offset1) /
+                   (ch.gain2 * m_ecuconfig.triggerHigh + ch.offset2);
         }
 
         public Int16 GetTriggerChannelAddress()
