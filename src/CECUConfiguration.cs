@@ -1049,8 +1049,7 @@ namespace ECULogger
                 // Only the first min(absoluteLap, 207) times are read; the rest are set to 0 while
                 // pos still skips their bytes, so the lap table keeps its fixed span. Dump lap
                 // times are little-endian, unlike those in LoadECUConfigLaps.
-                int itemp = m_ecuconfig.absoluteLap < ECUCONFIG_MAX_LAPS ? m_ecuconfig.absoluteLap : ECUCONFIG_MAX_LAPS;
-                int laptimes = itemp;
+                int laptimes = m_ecuconfig.absoluteLap < ECUCONFIG_MAX_LAPS ? m_ecuconfig.absoluteLap : ECUCONFIG_MAX_LAPS;
                 string s = "lap time table:\n";
                 for (Int32 i = 0; i < laptimes; i++)
                 {
@@ -1630,8 +1629,7 @@ namespace ECULogger
             pos++;
             // Only min(absoluteLap, 207) times are written; the remaining slots are zero, so the
             // lap table keeps its full 207 slots.
-            int itemp = m_ecuconfig.absoluteLap < ECUCONFIG_MAX_LAPS ? m_ecuconfig.absoluteLap : ECUCONFIG_MAX_LAPS;
-            int laptimes = itemp;
+            int laptimes = m_ecuconfig.absoluteLap < ECUCONFIG_MAX_LAPS ? m_ecuconfig.absoluteLap : ECUCONFIG_MAX_LAPS;
             for (int j = 0; j < laptimes; j++)
             {
                 BinaryPrimitives.WriteUInt32LittleEndian(ecubuffer.AsSpan(pos, 4), m_ecuconfig.lapTimes[j]);
