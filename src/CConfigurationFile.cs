@@ -547,7 +547,7 @@ namespace ECULogger
                 }
                 else
                 {
-                    if (filedata[lmcdctmpIndex] == (byte)1)
+                    if (filedata[lmcdctmpIndex] == 1)
                     {
                         loadedchannel.zeroflag = true;
                         lmcdtmp.nrOfOffsetCorrChannels++;
@@ -1052,7 +1052,7 @@ namespace ECULogger
             float delf;
             bool res = false;
 
-            delf = ((float)delay + 0.05f) * 10.0f;
+            delf = (delay + 0.05f) * 10.0f;
             if (delf > 255.0f)
             {
                 res = true;
@@ -1110,7 +1110,7 @@ namespace ECULogger
         {
             if (this.m_configdata.triggerIndex < 0)
             {
-                return (float)this.m_configdata.triggerThresholdLow;
+                return this.m_configdata.triggerThresholdLow;
             }
             else
             {
@@ -1190,7 +1190,7 @@ namespace ECULogger
         {
             if (this.m_configdata.triggerIndex < 0)
             {
-                return (float)this.m_configdata.triggerThresholdHigh;
+                return this.m_configdata.triggerThresholdHigh;
             }
             else
             {
@@ -3416,35 +3416,35 @@ namespace ECULogger
         {
             if (this.m_cnt1Hz > 0) // 1Hz+3Hz+6Hz+12Hz+25Hz+50Hz+100Hz+200Hz
             {
-                return (this.m_size1Hz + 2 * this.m_size3Hz + 4 * this.m_size6Hz + 8 * this.m_size12Hz + 16 * this.m_size25Hz + 32 * this.m_size50Hz + 64 * this.m_size100Hz + 128 * this.m_size200Hz, (UInt32)640);
+                return (this.m_size1Hz + 2 * this.m_size3Hz + 4 * this.m_size6Hz + 8 * this.m_size12Hz + 16 * this.m_size25Hz + 32 * this.m_size50Hz + 64 * this.m_size100Hz + 128 * this.m_size200Hz, 640);
             }
             else if (this.m_cnt3Hz > 0)
             {
-                return (this.m_size3Hz + 2 * this.m_size6Hz + 4 * this.m_size12Hz + 8 * this.m_size25Hz + 16 * this.m_size50Hz + 32 * this.m_size100Hz + 64 * this.m_size200Hz, (UInt32)320);
+                return (this.m_size3Hz + 2 * this.m_size6Hz + 4 * this.m_size12Hz + 8 * this.m_size25Hz + 16 * this.m_size50Hz + 32 * this.m_size100Hz + 64 * this.m_size200Hz, 320);
             }
             else if (this.m_cnt6Hz > 0)
             {
-                return (this.m_size6Hz + 2 * this.m_size12Hz + 4 * this.m_size25Hz + 8 * this.m_size50Hz + 16 * this.m_size100Hz + 32 * this.m_size200Hz, (UInt32)160);
+                return (this.m_size6Hz + 2 * this.m_size12Hz + 4 * this.m_size25Hz + 8 * this.m_size50Hz + 16 * this.m_size100Hz + 32 * this.m_size200Hz, 160);
             }
             else if (this.m_cnt12Hz > 0)
             {
-                return (this.m_size12Hz + 2 * this.m_size25Hz + 4 * this.m_size50Hz + 8 * this.m_size100Hz + 16 * this.m_size200Hz, (UInt32)80);
+                return (this.m_size12Hz + 2 * this.m_size25Hz + 4 * this.m_size50Hz + 8 * this.m_size100Hz + 16 * this.m_size200Hz, 80);
             }
             else if (this.m_cnt25Hz > 0)
             {
-                return (this.m_size25Hz + 2 * this.m_size50Hz + 4 * this.m_size100Hz + 8 * this.m_size200Hz, (UInt32)40);
+                return (this.m_size25Hz + 2 * this.m_size50Hz + 4 * this.m_size100Hz + 8 * this.m_size200Hz, 40);
             }
             else if (this.m_cnt50Hz > 0)
             {
-                return (this.m_size50Hz + 2 * this.m_size100Hz + 4 * this.m_size200Hz, (UInt32)20);
+                return (this.m_size50Hz + 2 * this.m_size100Hz + 4 * this.m_size200Hz, 20);
             }
             else if (this.m_cnt100Hz > 0)
             {
-                return (this.m_size100Hz + 2 * this.m_size200Hz, (UInt32)10);
+                return (this.m_size100Hz + 2 * this.m_size200Hz, 10);
             }
             else if (this.m_cnt200Hz > 0)
             {
-                return (this.m_size200Hz, (UInt32)5);
+                return (this.m_size200Hz, 5);
             }
             else
             {
