@@ -155,7 +155,7 @@ namespace ECULogger
             RegistryKey subKey = Registry.LocalMachine.OpenSubKey(CommServerRegKey);
             if (subKey != null)
 	        {
-                commServerPath = (subKey.GetValue("FileName") as object);
+                commServerPath = subKey.GetValue("FileName");
                 if (commServerPath != null)
                 {
                     subKey.Close();
@@ -366,7 +366,7 @@ namespace ECULogger
             {
                 for (; failcount > 0; failcount--)
                 {
-                    if (ecbObj_letturaBloccoMemoriaECU((byte)(CANid>>3), (uint)(tableaddr + (chIndex * 6)), 6, -1, ref ret[0]) != 0)
+                    if (ecbObj_letturaBloccoMemoriaECU((byte)(CANid>>3), tableaddr + (chIndex * 6), 6, -1, ref ret[0]) != 0)
                     {
                         var addr = bigEndian ? BinaryPrimitives.ReadUInt32BigEndian(ret.AsSpan(0, 4)) : BinaryPrimitives.ReadUInt32LittleEndian(ret.AsSpan(0, 4));
                         var dt = ret[4];
@@ -557,7 +557,7 @@ namespace ECULogger
             {
                 for (; failcount>0; failcount--)
                 {
-                    if (ecbObj_letturaBloccoMemoriaECU((byte)(CANid >> 3), (uint)memaddr, sizeof(uint), -1, ref buffer[0]) != 0)
+                    if (ecbObj_letturaBloccoMemoriaECU((byte)(CANid >> 3), memaddr, sizeof(uint), -1, ref buffer[0]) != 0)
                         {
                         uint val;
                         if (bigEndian)
@@ -592,7 +592,7 @@ namespace ECULogger
             {
                 for (; failcount > 0; failcount--)
                 {
-                    if (ecbObj_letturaBloccoMemoriaECU((byte)(CANid >> 3), (uint)memaddr, sizeof(short), -1, ref buffer[0]) != 0)
+                    if (ecbObj_letturaBloccoMemoriaECU((byte)(CANid >> 3), memaddr, sizeof(short), -1, ref buffer[0]) != 0)
                     {
                         short val;
                         if (bigEndian)
@@ -627,7 +627,7 @@ namespace ECULogger
             {
                 for (; failcount > 0; failcount--)
                 {
-                    if (ecbObj_letturaBloccoMemoriaECU((byte)(CANid >> 3), (uint)memaddr, sizeof(ushort), -1, ref buffer[0]) != 0)
+                    if (ecbObj_letturaBloccoMemoriaECU((byte)(CANid >> 3), memaddr, sizeof(ushort), -1, ref buffer[0]) != 0)
                     {
                         ushort val;
                         if (bigEndian)
@@ -662,7 +662,7 @@ namespace ECULogger
             {
                 for (; failcount > 0; failcount--)
                 {
-                    if (ecbObj_letturaBloccoMemoriaECU((byte)(CANid>>3), (uint)memaddr, 1, -1, ref buffer[0]) != 0)
+                    if (ecbObj_letturaBloccoMemoriaECU((byte)(CANid>>3), memaddr, 1, -1, ref buffer[0]) != 0)
                     {
                         return (buffer[0], MaxRetriesMemoryRead - failcount);    // number of retries the read passed
                     }
@@ -688,7 +688,7 @@ namespace ECULogger
             {
                 for (; failcount > 0; failcount--)
                 {
-                    if (ecbObj_letturaBloccoMemoriaECU((byte)(CANid>>3), (uint)memaddr, 1, -1, ref buffer[0]) != 0)
+                    if (ecbObj_letturaBloccoMemoriaECU((byte)(CANid>>3), memaddr, 1, -1, ref buffer[0]) != 0)
                     {
                         return ((sbyte)buffer[0], MaxRetriesMemoryRead - failcount);    // number of retries the read passed
                     }
@@ -875,7 +875,7 @@ namespace ECULogger
             {
                 for (; failcount>0; failcount--)
                 {
-                    if (ecbObj_WriteBufferPV1((byte)(CANid >> 3), (uint)memaddr, ref buffer[0], buffer.Length, 1) != 0)
+                    if (ecbObj_WriteBufferPV1((byte)(CANid >> 3), memaddr, ref buffer[0], buffer.Length, 1) != 0)
                     {
                         return MaxRetriesMemoryRead - failcount;    // number of retries the write passed 
                     }
