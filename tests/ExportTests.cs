@@ -40,7 +40,7 @@ public class ExportTests
     }
 
     // The form with the channels of the groups from `first` on configured and a dump written as the
-    // download does (CMainForm.6): the file header, the configuration the form writes to the ECU with the
+    // download does (CMainForm.EcuJobResults): the file header, the configuration the form writes to the ECU with the
     // logger header and lap block, then the logged bytes. Lap times are in 5 ms steps.
     internal static string Dump(CMainForm form, byte[] data, int memory, bool reverse, int first, params uint[] laps)
     {
