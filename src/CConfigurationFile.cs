@@ -123,7 +123,7 @@ namespace ECULogger
         public void LoadConfigurationFile(String configfile)
         {
             int flength;
-            configfile_t lmcdtmp = new configfile_t();
+            configfile_t loadedconfig = new configfile_t();
             List<String> errors = new List<String>();
             Int32 lentmp;
             String chstr;
@@ -145,7 +145,7 @@ namespace ECULogger
             UInt32 size3Hz = 0;
             int cnt1Hz = 0;
             UInt32 size1Hz = 0;
-            int lmcdctmpIndex = 0;
+            int fileindex = 0;
 
             setDefaults();
             using FileStream fconfig = File.OpenRead(configfile);
@@ -169,107 +169,107 @@ namespace ECULogger
             }
             fconfig.Close();
 
-            if ((lmcdctmpIndex + 1) > flength)
+            if ((fileindex + 1) > flength)
             {
                 errors.Add(strings.txtErrCfgFileDevTypeLen);
             }
-            else if (!Enum.IsDefined(typeof(configfile_device_t), (int)filedata[lmcdctmpIndex]))
+            else if (!Enum.IsDefined(typeof(configfile_device_t), (int)filedata[fileindex]))
             {
-                errors.Add(string.Format("{0} {1}", strings.txtErrCfgFileDevTypeInvalid, filedata[lmcdctmpIndex]));
+                errors.Add(string.Format("{0} {1}", strings.txtErrCfgFileDevTypeInvalid, filedata[fileindex]));
             }
             else
             {
-                lmcdtmp.deviceType = (configfile_device_t)filedata[lmcdctmpIndex];
-                this.logDebugMsg(string.Format("    device type: {0}", lmcdtmp.deviceType));
+                loadedconfig.deviceType = (configfile_device_t)filedata[fileindex];
+                this.logDebugMsg(string.Format("    device type: {0}", loadedconfig.deviceType));
             }
-            lmcdctmpIndex++;
+            fileindex++;
 
-            if (lmcdtmp.deviceType == configfile_device_t.elf)
+            if (loadedconfig.deviceType == configfile_device_t.elf)
             {
-                if ((lmcdctmpIndex + 4) > flength)
+                if ((fileindex + 4) > flength)
                 {
                     errors.Add(strings.txtErrCfgFileElfNameSizeLen);
-                    lmcdctmpIndex += 4;
+                    fileindex += 4;
                 }
                 else
                 {
-                    lentmp = BinaryPrimitives.ReadInt32BigEndian(new ReadOnlySpan<byte>(filedata, lmcdctmpIndex, 4));
-                    lmcdctmpIndex += 4;
-                    if ((lmcdctmpIndex + lentmp) > flength)
+                    lentmp = BinaryPrimitives.ReadInt32BigEndian(new ReadOnlySpan<byte>(filedata, fileindex, 4));
+                    fileindex += 4;
+                    if ((fileindex + lentmp) > flength)
                     {
                         errors.Add(strings.txtErrCfgFileElfNameLen);
                     }
                     else
                     {
 
-                        lmcdtmp.elfName = Encoding.BigEndianUnicode.GetString(filedata, lmcdctmpIndex, lentmp);
-                        if (lmcdtmp.elfName == null)
+                        loadedconfig.elfName = Encoding.BigEndianUnicode.GetString(filedata, fileindex, lentmp);
+                        if (loadedconfig.elfName == null)
                         {
                             errors.Add(strings.txtErrCfgFileElfNameFormat);
                         }
-                        else if (lmcdtmp.elfName.Length != (lentmp / 2))
+                        else if (loadedconfig.elfName.Length != (lentmp / 2))
                         {
                             errors.Add(strings.txtErrCfgFileElfNameTransl);
                         }
                         else
                         {
-                            this.logDebugMsg("    elf name: " + lmcdtmp.elfName);
+                            this.logDebugMsg("    elf name: " + loadedconfig.elfName);
                         }
                     }
-                    lmcdctmpIndex += lentmp;
+                    fileindex += lentmp;
                 }
             }
             else
             {
-                lmcdtmp.elfName = "";
+                loadedconfig.elfName = "";
             }
 
 
 
-            if ((lmcdctmpIndex + 1) > flength)
+            if ((fileindex + 1) > flength)
             {
                 errors.Add(strings.txtErrCfgFileTriggerModeLen);
             }
-            else if (!Enum.IsDefined(typeof(triggermode_t), (int)filedata[lmcdctmpIndex]))
+            else if (!Enum.IsDefined(typeof(triggermode_t), (int)filedata[fileindex]))
             {
-                errors.Add(string.Format("{0} {1}", strings.txtErrCfgTriggerModeInvalid, filedata[lmcdctmpIndex]));
+                errors.Add(string.Format("{0} {1}", strings.txtErrCfgTriggerModeInvalid, filedata[fileindex]));
             }
             else
             {
-                lmcdtmp.triggerMode = (triggermode_t)filedata[lmcdctmpIndex];
-                this.logDebugMsg(string.Format("    trigger mode: {0}", lmcdtmp.triggerMode));
+                loadedconfig.triggerMode = (triggermode_t)filedata[fileindex];
+                this.logDebugMsg(string.Format("    trigger mode: {0}", loadedconfig.triggerMode));
             }
-            lmcdctmpIndex++;
+            fileindex++;
 
-            if ((lmcdctmpIndex + 1) > flength)
+            if ((fileindex + 1) > flength)
             {
                 errors.Add(strings.txtErrCfgFileDelayLen);
             }
             else
             {
-                lmcdtmp.stopLoggingDelay = (filedata[lmcdctmpIndex]);
-                this.logDebugMsg(string.Format("    start/stop delay: {0:0.00} sec", lmcdtmp.stopLoggingDelay / 10.0));
+                loadedconfig.stopLoggingDelay = (filedata[fileindex]);
+                this.logDebugMsg(string.Format("    start/stop delay: {0:0.00} sec", loadedconfig.stopLoggingDelay / 10.0));
             }
-            lmcdctmpIndex++;
+            fileindex++;
 
-            if ((lmcdctmpIndex + 4) > flength)
+            if ((fileindex + 4) > flength)
             {
                 errors.Add(strings.txtErrCfgFileTriggerTagSizeLen);
                 tagstr = "";
-                lmcdctmpIndex += 4;
+                fileindex += 4;
             }
             else
             {
-                lentmp = BinaryPrimitives.ReadInt32BigEndian(new ReadOnlySpan<byte>(filedata, lmcdctmpIndex, 4));
-                lmcdctmpIndex += 4;
-                if ((lmcdctmpIndex + lentmp) > flength)
+                lentmp = BinaryPrimitives.ReadInt32BigEndian(new ReadOnlySpan<byte>(filedata, fileindex, 4));
+                fileindex += 4;
+                if ((fileindex + lentmp) > flength)
                 {
                     errors.Add(strings.txtErrCfgFileTriggerTagLen);
                     tagstr = "";
                 }
                 else
                 {
-                    tagstr = Encoding.BigEndianUnicode.GetString(filedata, lmcdctmpIndex, lentmp);
+                    tagstr = Encoding.BigEndianUnicode.GetString(filedata, fileindex, lentmp);
                     if (tagstr == null)
                     {
                         tagstr = "";
@@ -284,44 +284,44 @@ namespace ECULogger
                         this.logDebugMsg("    channel tag: " + tagstr);
                     }
                 }
-                lmcdctmpIndex += lentmp;
+                fileindex += lentmp;
             }
 
 
 
-            if ((lmcdctmpIndex + 4) > flength)
+            if ((fileindex + 4) > flength)
             {
                 errors.Add(strings.txtErrCfgThresLowLen);
             }
             else
             {
-                lmcdtmp.triggerThresholdLow = BinaryPrimitives.ReadUInt32BigEndian(new ReadOnlySpan<byte>(filedata, lmcdctmpIndex, 4));
-                this.logDebugMsg(string.Format("    triggerThresholdLow(unscaled): {0}", lmcdtmp.triggerThresholdLow));
+                loadedconfig.triggerThresholdLow = BinaryPrimitives.ReadUInt32BigEndian(new ReadOnlySpan<byte>(filedata, fileindex, 4));
+                this.logDebugMsg(string.Format("    triggerThresholdLow(unscaled): {0}", loadedconfig.triggerThresholdLow));
             }
-            lmcdctmpIndex += 4;
+            fileindex += 4;
 
 
-            if ((lmcdctmpIndex + 4) > flength)
+            if ((fileindex + 4) > flength)
             {
                 errors.Add(strings.txtErrCfgThresHighLen);
             }
             else
             {
-                lmcdtmp.triggerThresholdHigh = BinaryPrimitives.ReadUInt32BigEndian(new ReadOnlySpan<byte>(filedata, lmcdctmpIndex, 4));
-                this.logDebugMsg(string.Format("    triggerThresholdHigh(unscaled): {0}", lmcdtmp.triggerThresholdHigh));
+                loadedconfig.triggerThresholdHigh = BinaryPrimitives.ReadUInt32BigEndian(new ReadOnlySpan<byte>(filedata, fileindex, 4));
+                this.logDebugMsg(string.Format("    triggerThresholdHigh(unscaled): {0}", loadedconfig.triggerThresholdHigh));
             }
-            lmcdctmpIndex += 4;
+            fileindex += 4;
 
 
 
             Int32 nr = 0;
-            if ((lmcdctmpIndex + 4) > flength)
+            if ((fileindex + 4) > flength)
             {
                 errors.Add(strings.txtErrCfgNrChannelsLen);
             }
             else
             {
-                nr = BinaryPrimitives.ReadInt32BigEndian(new ReadOnlySpan<byte>(filedata, lmcdctmpIndex, 4));
+                nr = BinaryPrimitives.ReadInt32BigEndian(new ReadOnlySpan<byte>(filedata, fileindex, 4));
                 if (nr > 64)
                 {
                     errors.Add(strings.txtErrCfgNrChannelsInvalid);
@@ -329,9 +329,9 @@ namespace ECULogger
                 }
                 this.logDebugMsg(string.Format("    nrOfChannels: {0}", nr));
             }
-            lmcdctmpIndex += 4;
+            fileindex += 4;
 
-            lmcdtmp.nrOfOffsetCorrChannels = 0;
+            loadedconfig.nrOfOffsetCorrChannels = 0;
             for (UInt32 i = 0; i < nr; i++)
             {
                 channelinfo_t loadedchannel = new channelinfo_t();
@@ -340,40 +340,40 @@ namespace ECULogger
                 string strdescr = string.Format("    ch{0}", i + 1);
 
 
-                if ((lmcdctmpIndex + 4) > flength)
+                if ((fileindex + 4) > flength)
                 {
                     errors.Add(String.Format("{0} {1}, {2}", strings.txtCh, i + 1, strings.txtErrCfgDbIndexLen));
                     strdescr += ", TabIndex: XXX";
                 }
                 else
                 {
-                    loadedchannel.databaseIndex = BinaryPrimitives.ReadUInt32BigEndian(new ReadOnlySpan<byte>(filedata, lmcdctmpIndex, 4));
+                    loadedchannel.databaseIndex = BinaryPrimitives.ReadUInt32BigEndian(new ReadOnlySpan<byte>(filedata, fileindex, 4));
                     strdescr += string.Format(", TabIndex: {0}", loadedchannel.databaseIndex);
                 }
-                lmcdctmpIndex += 4;
+                fileindex += 4;
 
-                if ((lmcdctmpIndex + 4) > flength)
+                if ((fileindex + 4) > flength)
                 {
                     errors.Add(String.Format("{0} {1}, {2}", strings.txtCh, i + 1, strings.txtErrCfgSizeLen));
                     strdescr += ", Ch size: XXX bytes";
                 }
                 else
                 {
-                    loadedchannel.channelSize = BinaryPrimitives.ReadUInt32BigEndian(new ReadOnlySpan<byte>(filedata, lmcdctmpIndex, 4));
+                    loadedchannel.channelSize = BinaryPrimitives.ReadUInt32BigEndian(new ReadOnlySpan<byte>(filedata, fileindex, 4));
                     strdescr += string.Format(", Ch size: {0} bytes", loadedchannel.channelSize);
                 }
-                lmcdctmpIndex += 4;
+                fileindex += 4;
 
-                if ((lmcdctmpIndex + 4) > flength)
+                if ((fileindex + 4) > flength)
                 {
                     errors.Add(String.Format("{0} {1}, {2}", strings.txtCh, i + 1, strings.txtErrCfgAddrLen));
                     strdescr += ", addr: XXX";
                 }
                 else
                 {
-                    if (lmcdtmp.deviceType == configfile_device_t.elf)
+                    if (loadedconfig.deviceType == configfile_device_t.elf)
                     {
-                        loadedchannel.channelAddress = BinaryPrimitives.ReadUInt32BigEndian(new ReadOnlySpan<byte>(filedata, lmcdctmpIndex, 4));
+                        loadedchannel.channelAddress = BinaryPrimitives.ReadUInt32BigEndian(new ReadOnlySpan<byte>(filedata, fileindex, 4));
                     }
                     else
                     {
@@ -381,32 +381,32 @@ namespace ECULogger
                     }
                     strdescr += string.Format(", addr: 0x{0:x8}", loadedchannel.channelAddress);
                 }
-                lmcdctmpIndex += 4;
+                fileindex += 4;
 
-                if ((lmcdctmpIndex + 4) > flength)
+                if ((fileindex + 4) > flength)
                 {
                     errors.Add(String.Format("{0} {1}, {2}", strings.txtCh, i + 1, strings.txtErrCfgTypSpeedLen));
                     strdescr += ", Typ Interval: XXX msec";
                 }
                 else
                 {
-                    loadedchannel.typicalSpeed = BinaryPrimitives.ReadUInt32BigEndian(new ReadOnlySpan<byte>(filedata, lmcdctmpIndex, 4));
+                    loadedchannel.typicalSpeed = BinaryPrimitives.ReadUInt32BigEndian(new ReadOnlySpan<byte>(filedata, fileindex, 4));
                     if (loadedchannel.typicalSpeed < 5)
                     {
                         loadedchannel.typicalSpeed = 5;
                     }
                     strdescr += string.Format(", Typ Interval: {0} msec", loadedchannel.typicalSpeed);
                 }
-                lmcdctmpIndex += 4;
+                fileindex += 4;
 
-                if ((lmcdctmpIndex + 4) > flength)
+                if ((fileindex + 4) > flength)
                 {
                     errors.Add(String.Format("{0} {1}, {2}", strings.txtCh, i + 1, strings.txtErrCfgSpeedLen));
                     strdescr += ", Sel Interval: XXX msec";
                 }
                 else
                 {
-                    loadedchannel.selectedSpeed = BinaryPrimitives.ReadUInt32BigEndian(new ReadOnlySpan<byte>(filedata, lmcdctmpIndex, 4));
+                    loadedchannel.selectedSpeed = BinaryPrimitives.ReadUInt32BigEndian(new ReadOnlySpan<byte>(filedata, fileindex, 4));
                     if (loadedchannel.selectedSpeed < 7)
                     {
                         loadedchannel.selectedSpeed = 5;
@@ -457,16 +457,16 @@ namespace ECULogger
                     }
                     strdescr += string.Format(", Sel Interval: {0} msec", loadedchannel.selectedSpeed);
                 }
-                lmcdctmpIndex += 4;
+                fileindex += 4;
 
-                if ((lmcdctmpIndex + 4) > flength)
+                if ((fileindex + 4) > flength)
                 {
                     errors.Add(String.Format("{0} {1}, {2}", strings.txtCh, i + 1, strings.txtErrCfgChTypeLen));
                     strdescr += ", Ch type: XXX";
                 }
                 else
                 {
-                    UInt32 chtyptmp = (BinaryPrimitives.ReadUInt32BigEndian(new ReadOnlySpan<byte>(filedata, lmcdctmpIndex, 4)) >> 8) & 0xff;
+                    UInt32 chtyptmp = (BinaryPrimitives.ReadUInt32BigEndian(new ReadOnlySpan<byte>(filedata, fileindex, 4)) >> 8) & 0xff;
                     if (!Enum.IsDefined(typeof(channeltype_t), (int)chtyptmp))
                     {
                         errors.Add(String.Format("{0} {1}, {2} {3}", strings.txtCh, i + 1, strings.txtErrCfgFileChTypeInvalid, chtyptmp));
@@ -478,9 +478,9 @@ namespace ECULogger
                         strdescr += string.Format(", Ch type: {0}", loadedchannel.channelType);
                     }
                 }
-                lmcdctmpIndex += 4;
+                fileindex += 4;
 
-                if ((lmcdctmpIndex + 4) > flength)
+                if ((fileindex + 4) > flength)
                 {
                     errors.Add(String.Format("{0} {1}, {2}", strings.txtCh, i + 1, strings.txtErrCfgGain1Len));
                     strdescr += ", G1: XXX";
@@ -488,14 +488,14 @@ namespace ECULogger
                 else
                 {
                     UInt32 intnum;
-                    intnum = BinaryPrimitives.ReadUInt32BigEndian(new ReadOnlySpan<byte>(filedata, lmcdctmpIndex, 4));
+                    intnum = BinaryPrimitives.ReadUInt32BigEndian(new ReadOnlySpan<byte>(filedata, fileindex, 4));
                     loadedchannel.gain1 = BitConverter.ToSingle(BitConverter.GetBytes(intnum), 0);
                     strdescr += string.Format(", G1: {0}", loadedchannel.gain1);
                 }
-                lmcdctmpIndex += 4;
+                fileindex += 4;
 
 
-                if ((lmcdctmpIndex + 4) > flength)
+                if ((fileindex + 4) > flength)
                 {
                     errors.Add(String.Format("{0} {1}, {2}", strings.txtCh, i + 1, strings.txtErrCfgOffset1Len));
                     strdescr += ", O1: XXX";
@@ -503,14 +503,14 @@ namespace ECULogger
                 else
                 {
                     UInt32 intnum;
-                    intnum = BinaryPrimitives.ReadUInt32BigEndian(new ReadOnlySpan<byte>(filedata, lmcdctmpIndex, 4));
+                    intnum = BinaryPrimitives.ReadUInt32BigEndian(new ReadOnlySpan<byte>(filedata, fileindex, 4));
                     loadedchannel.offset1 = BitConverter.ToSingle(BitConverter.GetBytes(intnum), 0);
                     strdescr += string.Format(", O1: {0}", loadedchannel.offset1);
                 }
-                lmcdctmpIndex += 4;
+                fileindex += 4;
 
 
-                if ((lmcdctmpIndex + 4) > flength)
+                if ((fileindex + 4) > flength)
                 {
                     errors.Add(String.Format("{0} {1}, {2}", strings.txtCh, i + 1, strings.txtErrCfgGain2Len));
                     strdescr += ", G2: XXX";
@@ -518,14 +518,14 @@ namespace ECULogger
                 else
                 {
                     UInt32 intnum;
-                    intnum = BinaryPrimitives.ReadUInt32BigEndian(new ReadOnlySpan<byte>(filedata, lmcdctmpIndex, 4));
+                    intnum = BinaryPrimitives.ReadUInt32BigEndian(new ReadOnlySpan<byte>(filedata, fileindex, 4));
                     loadedchannel.gain2 = BitConverter.ToSingle(BitConverter.GetBytes(intnum), 0);
                     strdescr += string.Format(", G2: {0}", loadedchannel.gain2);
                 }
-                lmcdctmpIndex += 4;
+                fileindex += 4;
 
 
-                if ((lmcdctmpIndex + 4) > flength)
+                if ((fileindex + 4) > flength)
                 {
                     errors.Add(String.Format("{0} {1}, {2}", strings.txtCh, i + 1, strings.txtErrCfgOffset2Len));
                     strdescr += ", O2: XXX";
@@ -533,24 +533,24 @@ namespace ECULogger
                 else
                 {
                     UInt32 intnum;
-                    intnum = BinaryPrimitives.ReadUInt32BigEndian(new ReadOnlySpan<byte>(filedata, lmcdctmpIndex, 4));
+                    intnum = BinaryPrimitives.ReadUInt32BigEndian(new ReadOnlySpan<byte>(filedata, fileindex, 4));
                     loadedchannel.offset2 = BitConverter.ToSingle(BitConverter.GetBytes(intnum), 0);
                     strdescr += string.Format(", O2: {0}", loadedchannel.offset2);
                 }
-                lmcdctmpIndex += 4;
+                fileindex += 4;
 
 
-                if ((lmcdctmpIndex + 1) > flength)
+                if ((fileindex + 1) > flength)
                 {
                     errors.Add(String.Format("{0} {1}, {2}", strings.txtCh, i + 1, strings.txtErrCfgZeroFlgLen));
                     strdescr += ", zero: XXX";
                 }
                 else
                 {
-                    if (filedata[lmcdctmpIndex] == 1)
+                    if (filedata[fileindex] == 1)
                     {
                         loadedchannel.zeroflag = true;
-                        lmcdtmp.nrOfOffsetCorrChannels++;
+                        loadedconfig.nrOfOffsetCorrChannels++;
                         strdescr += ", zero: yes";
                     }
                     else
@@ -559,35 +559,35 @@ namespace ECULogger
                         strdescr += ", zero: no";
                     }
                 }
-                lmcdctmpIndex++;
+                fileindex++;
 
 
-                if ((lmcdctmpIndex + 4) > flength)
+                if ((fileindex + 4) > flength)
                 {
                     errors.Add(String.Format("{0} {1}, {2}", strings.txtCh, i + 1, strings.txtErrCfgZeroConstLen));
                     strdescr += "    zeroconst(unscaled) : XXX";
                 }
                 else
                 {
-                    loadedchannel.zeroconst = BinaryPrimitives.ReadUInt32BigEndian(new ReadOnlySpan<byte>(filedata, lmcdctmpIndex, 4));
+                    loadedchannel.zeroconst = BinaryPrimitives.ReadUInt32BigEndian(new ReadOnlySpan<byte>(filedata, fileindex, 4));
                     strdescr += string.Format("    zeroconst(unscaled) : {0}", loadedchannel.zeroconst);
                 }
-                lmcdctmpIndex += 4;
+                fileindex += 4;
 
-                lmcdctmpIndex++;
+                fileindex++;
 
-                if ((lmcdctmpIndex + 4) > flength)
+                if ((fileindex + 4) > flength)
                 {
                     errors.Add(String.Format("{0} {1}, {2}", strings.txtCh, i + 1, strings.txtErrCfgFileFactorySizeLen));
                     strdescr += ", factoryName: XXX";
                     lentmp = 0;
-                    lmcdctmpIndex += 4;
+                    fileindex += 4;
                 }
                 else
                 {
-                    lentmp = BinaryPrimitives.ReadInt32BigEndian(new ReadOnlySpan<byte>(filedata, lmcdctmpIndex, 4));
-                    lmcdctmpIndex += 4;
-                    if ((lmcdctmpIndex + lentmp) > flength)
+                    lentmp = BinaryPrimitives.ReadInt32BigEndian(new ReadOnlySpan<byte>(filedata, fileindex, 4));
+                    fileindex += 4;
+                    if ((fileindex + lentmp) > flength)
                     {
                         errors.Add(String.Format("{0} {1}, {2}", strings.txtCh, i + 1, strings.txtErrCfgFileFactoryLen));
                         loadedchannel.factoryName = "";
@@ -596,7 +596,7 @@ namespace ECULogger
                     else
                     {
 
-                        loadedchannel.factoryName = Encoding.BigEndianUnicode.GetString(filedata, lmcdctmpIndex, lentmp);
+                        loadedchannel.factoryName = Encoding.BigEndianUnicode.GetString(filedata, fileindex, lentmp);
                         if (loadedchannel.factoryName == null)
                         {
                             errors.Add(String.Format("{0} {1}, {2}", strings.txtCh, i + 1, strings.txtErrCfgFileFactoryFormat));
@@ -613,21 +613,21 @@ namespace ECULogger
                             strdescr += ", factoryName: " + loadedchannel.factoryName;
                         }
                     }
-                    lmcdctmpIndex += lentmp;
+                    fileindex += lentmp;
                 }
 
-                if ((lmcdctmpIndex + 4) > flength)
+                if ((fileindex + 4) > flength)
                 {
                     errors.Add(String.Format("{0} {1}, {2}", strings.txtCh, i + 1, strings.txtErrCfgFileUnitSizeLen));
                     strdescr += ", unit: XXX";
                     lentmp = 0;
-                    lmcdctmpIndex += 4;
+                    fileindex += 4;
                 }
                 else
                 {
-                    lentmp = BinaryPrimitives.ReadInt32BigEndian(new ReadOnlySpan<byte>(filedata, lmcdctmpIndex, 4));
-                    lmcdctmpIndex += 4;
-                    if ((lmcdctmpIndex + lentmp) > flength)
+                    lentmp = BinaryPrimitives.ReadInt32BigEndian(new ReadOnlySpan<byte>(filedata, fileindex, 4));
+                    fileindex += 4;
+                    if ((fileindex + lentmp) > flength)
                     {
                         errors.Add(String.Format("{0} {1}, {2}", strings.txtCh, i + 1, strings.txtErrCfgFileUnitLen));
                         loadedchannel.unit = "";
@@ -635,7 +635,7 @@ namespace ECULogger
                     }
                     else
                     {
-                        loadedchannel.unit = Encoding.BigEndianUnicode.GetString(filedata, lmcdctmpIndex, lentmp);
+                        loadedchannel.unit = Encoding.BigEndianUnicode.GetString(filedata, fileindex, lentmp);
                         if (loadedchannel.unit == null)
                         {
                             errors.Add(String.Format("{0} {1}, {2}", strings.txtCh, i + 1, strings.txtErrCfgFileUnitFormat));
@@ -652,21 +652,21 @@ namespace ECULogger
                             strdescr += ", unit: " + loadedchannel.unit;
                         }
                     }
-                    lmcdctmpIndex += lentmp;
+                    fileindex += lentmp;
                 }
 
-                if ((lmcdctmpIndex + 4) > flength)
+                if ((fileindex + 4) > flength)
                 {
                     errors.Add(String.Format("{0} {1}, {2}", strings.txtCh, i + 1, strings.txtErrCfgFileNameSizeLen));
                     strdescr += ", name: XXX";
                     lentmp = 0;
-                    lmcdctmpIndex += 4;
+                    fileindex += 4;
                 }
                 else
                 {
-                    lentmp = BinaryPrimitives.ReadInt32BigEndian(new ReadOnlySpan<byte>(filedata, lmcdctmpIndex, 4));
-                    lmcdctmpIndex += 4;
-                    if ((lmcdctmpIndex + lentmp) > flength)
+                    lentmp = BinaryPrimitives.ReadInt32BigEndian(new ReadOnlySpan<byte>(filedata, fileindex, 4));
+                    fileindex += 4;
+                    if ((fileindex + lentmp) > flength)
                     {
                         errors.Add(String.Format("{0} {1}, {2}", strings.txtCh, i + 1, strings.txtErrCfgFileNameLen));
                         loadedchannel.channelName = "";
@@ -674,7 +674,7 @@ namespace ECULogger
                     }
                     else
                     {
-                        loadedchannel.channelName = Encoding.BigEndianUnicode.GetString(filedata, lmcdctmpIndex, lentmp);
+                        loadedchannel.channelName = Encoding.BigEndianUnicode.GetString(filedata, fileindex, lentmp);
                         if (loadedchannel.channelName == null)
                         {
                             errors.Add(String.Format("{0} {1}, {2}", strings.txtCh, i + 1, strings.txtErrCfgFileNameFormat));
@@ -691,21 +691,21 @@ namespace ECULogger
                             strdescr += ", name: " + loadedchannel.channelName;
                         }
                     }
-                    lmcdctmpIndex += lentmp;
+                    fileindex += lentmp;
                 }
 
-                if ((lmcdctmpIndex + 4) > flength)
+                if ((fileindex + 4) > flength)
                 {
                     errors.Add(String.Format("{0} {1}, {2}", strings.txtCh, i + 1, strings.txtErrCfgFileDescSizeLen));
                     strdescr += ", desc: XXX";
                     lentmp = 0;
-                    lmcdctmpIndex += 4;
+                    fileindex += 4;
                 }
                 else
                 {
-                    lentmp = BinaryPrimitives.ReadInt32BigEndian(new ReadOnlySpan<byte>(filedata, lmcdctmpIndex, 4));
-                    lmcdctmpIndex += 4;
-                    if ((lmcdctmpIndex + lentmp) > flength)
+                    lentmp = BinaryPrimitives.ReadInt32BigEndian(new ReadOnlySpan<byte>(filedata, fileindex, 4));
+                    fileindex += 4;
+                    if ((fileindex + lentmp) > flength)
                     {
                         errors.Add(String.Format("{0} {1}, {2}", strings.txtCh, i + 1, strings.txtErrCfgFileDescLen));
                         loadedchannel.channelDescription = "";
@@ -713,7 +713,7 @@ namespace ECULogger
                     }
                     else
                     {
-                        loadedchannel.channelDescription = Encoding.BigEndianUnicode.GetString(filedata, lmcdctmpIndex, lentmp);
+                        loadedchannel.channelDescription = Encoding.BigEndianUnicode.GetString(filedata, fileindex, lentmp);
                         if (loadedchannel.channelDescription == null)
                         {
                             errors.Add(String.Format("{0} {1}, {2}", strings.txtCh, i + 1, strings.txtErrCfgFileDescFormat));
@@ -730,21 +730,21 @@ namespace ECULogger
                             strdescr += ", desc: " + loadedchannel.channelDescription;
                         }
                     }
-                    lmcdctmpIndex += lentmp;
+                    fileindex += lentmp;
                 }
 
-                if ((lmcdctmpIndex + 4) > flength)
+                if ((fileindex + 4) > flength)
                 {
                     errors.Add(String.Format("{0} {1}, {2}", strings.txtCh, i + 1, strings.txtErrCfgFileTagSizeLen));
                     chstr = "";
                     strdescr += ", tag: XXX";
-                    lmcdctmpIndex += 4;
+                    fileindex += 4;
                 }
                 else
                 {
-                    lentmp = BinaryPrimitives.ReadInt32BigEndian(new ReadOnlySpan<byte>(filedata, lmcdctmpIndex, 4));
-                    lmcdctmpIndex += 4;
-                    if ((lmcdctmpIndex + lentmp) > flength)
+                    lentmp = BinaryPrimitives.ReadInt32BigEndian(new ReadOnlySpan<byte>(filedata, fileindex, 4));
+                    fileindex += 4;
+                    if ((fileindex + lentmp) > flength)
                     {
                         errors.Add(String.Format("{0} {1}, {2}", strings.txtCh, i + 1, strings.txtErrCfgFileTagLen));
                         chstr = "";
@@ -752,7 +752,7 @@ namespace ECULogger
                     }
                     else
                     {
-                        chstr = Encoding.BigEndianUnicode.GetString(filedata, lmcdctmpIndex, lentmp);
+                        chstr = Encoding.BigEndianUnicode.GetString(filedata, fileindex, lentmp);
                         if (chstr == null)
                         {
                             chstr = "";
@@ -770,19 +770,19 @@ namespace ECULogger
                             strdescr += ", tag: " + chstr;
                         }
                     }
-                    lmcdctmpIndex += lentmp;
+                    fileindex += lentmp;
                 }
 
-                if (tagstr.Equals(chstr) && (lmcdtmp.triggerIndex<0))
+                if (tagstr.Equals(chstr) && (loadedconfig.triggerIndex<0))
                 {
                     loadedchannel.isTrigger = true;
-                    lmcdtmp.triggerIndex = (int)i;
+                    loadedconfig.triggerIndex = (int)i;
                 }
                 if (loadedchannel.channelType == channeltype_t.decimalsigned)
                 {
-                    if (lmcdtmp.triggerIndex == i)
+                    if (loadedconfig.triggerIndex == i)
                     {
-                        loadedchannel.thresholdlow = lmcdtmp.triggerThresholdLow;
+                        loadedchannel.thresholdlow = loadedconfig.triggerThresholdLow;
                     }
                     else
                     {
@@ -793,9 +793,9 @@ namespace ECULogger
                 }
                 else
                 {
-                    if (lmcdtmp.triggerIndex == i)
+                    if (loadedconfig.triggerIndex == i)
                     {
-                        loadedchannel.thresholdlow = lmcdtmp.triggerThresholdLow;
+                        loadedchannel.thresholdlow = loadedconfig.triggerThresholdLow;
                     }
                     else
                     {
@@ -805,9 +805,9 @@ namespace ECULogger
                 }
                 if (loadedchannel.channelType == channeltype_t.decimalsigned)
                 {
-                    if (lmcdtmp.triggerIndex == i)
+                    if (loadedconfig.triggerIndex == i)
                     {
-                        loadedchannel.thresholdhigh = lmcdtmp.triggerThresholdHigh;
+                        loadedchannel.thresholdhigh = loadedconfig.triggerThresholdHigh;
                     }
                     else
                     {
@@ -818,9 +818,9 @@ namespace ECULogger
                 }
                 else
                 {
-                    if (lmcdtmp.triggerIndex == i)
+                    if (loadedconfig.triggerIndex == i)
                     {
-                        loadedchannel.thresholdhigh = lmcdtmp.triggerThresholdHigh;
+                        loadedchannel.thresholdhigh = loadedconfig.triggerThresholdHigh;
                     }
                     else
                     {
@@ -830,7 +830,7 @@ namespace ECULogger
                     loadedchannel.max = (loadedchannel.gain1 * highlimit + loadedchannel.offset1) / (loadedchannel.gain2 * highlimit + loadedchannel.offset2);
                 }
 
-                lmcdtmp.channeltable.Add(loadedchannel);
+                loadedconfig.channeltable.Add(loadedchannel);
                 
                 this.logDebugMsg(strdescr);
             }
@@ -846,7 +846,7 @@ namespace ECULogger
             }
             else
             {
-                this.m_configdata = lmcdtmp;
+                this.m_configdata = loadedconfig;
                 this.m_cnt200Hz = cnt200Hz;
                 this.m_size200Hz = size200Hz;
                 this.m_cnt100Hz = cnt100Hz;
