@@ -61,11 +61,11 @@ namespace ECULogger
         /// </summary>
         public const int ECUCONFIG_MAX_LAPS = ((ECUCONFIG_LAPS_SIZE - 4) / 4);
         /// <summary>
-        /// Value 16; used as the byte width of a channel name field.
+        /// Offset of the eight group counts in the register setup block.
         /// </summary>
         public const int ECUCONFIG_FREQCHCNT_OFFSET = 16;
         /// <summary>
-        /// Value 8; used as the byte width of a channel unit field.
+        /// Number of group counts there, one byte for each logging speed.
         /// </summary>
         public const int ECUCONFIG_FREQCHCNT_NR = 8;
         /// <summary>
@@ -764,12 +764,11 @@ namespace ECULogger
             {
                 m_ecuconfig.dataInfo[i] = new datainfo_t();
 
-                // Name and unit use the 16- and 8-byte widths held in ECUCONFIG_FREQCHCNT_OFFSET
-                // and ECUCONFIG_FREQCHCNT_NR.
-                m_ecuconfig.dataInfo[i].name = m_encoding.GetString(configdata, pos, ECUCONFIG_FREQCHCNT_OFFSET).Trim('\0');
-                pos += ECUCONFIG_FREQCHCNT_OFFSET;
-                m_ecuconfig.dataInfo[i].unit = m_encoding.GetString(configdata, pos, ECUCONFIG_FREQCHCNT_NR).Trim('\0');
-                pos += ECUCONFIG_FREQCHCNT_NR;
+                // Name and unit are 16 and 8 bytes wide.
+                m_ecuconfig.dataInfo[i].name = m_encoding.GetString(configdata, pos, 16).Trim('\0');
+                pos += 16;
+                m_ecuconfig.dataInfo[i].unit = m_encoding.GetString(configdata, pos, 8).Trim('\0');
+                pos += 8;
                 m_ecuconfig.dataInfo[i].size = configdata[pos];
                 pos++;
                 m_ecuconfig.dataInfo[i].complement2 = configdata[pos] != 0;
@@ -1253,10 +1252,10 @@ namespace ECULogger
                     m_ecuconfig.dataInfo[i].offset2 = BitConverter.ToSingle(BitConverter.GetBytes(channel_word), 0);
                     pos += 4;
 
-                    m_ecuconfig.dataInfo[i].name = m_encoding.GetString(ecusetup, pos, ECUCONFIG_FREQCHCNT_OFFSET).Trim('\0');
-                    pos += ECUCONFIG_FREQCHCNT_OFFSET;
-                    m_ecuconfig.dataInfo[i].unit = m_encoding.GetString(ecusetup, pos, ECUCONFIG_FREQCHCNT_NR).Trim('\0');
-                    pos += ECUCONFIG_FREQCHCNT_NR;
+                    m_ecuconfig.dataInfo[i].name = m_encoding.GetString(ecusetup, pos, 16).Trim('\0');
+                    pos += 16;
+                    m_ecuconfig.dataInfo[i].unit = m_encoding.GetString(ecusetup, pos, 8).Trim('\0');
+                    pos += 8;
 
                     // WTF: 32-bit for address
                     m_ecuconfig.dataInfo[i].addr = (short)BinaryPrimitives.ReadUInt32LittleEndian(new ReadOnlySpan<byte>(ecusetup, pos, 4));
@@ -1455,9 +1454,9 @@ namespace ECULogger
                 // A name longer than 16 bytes keeps its first 15 and ends in '~', so a 20-byte
                 // name becomes 15 bytes plus '~'; a name of exactly 16 bytes is copied with no
                 // NUL.
-                if (i_str.Length > ECUCONFIG_FREQCHCNT_OFFSET)
+                if (i_str.Length > 16)
                 {
-                    for (int j = 0; j < (ECUCONFIG_FREQCHCNT_OFFSET - 1); j++)
+                    for (int j = 0; j < 15; j++)
                     {
                         infobuffer[pos] = i_str[j];
                         pos++;
@@ -1472,7 +1471,7 @@ namespace ECULogger
                         infobuffer[pos] = i_str[j];
                         pos++;
                     }
-                    for (int j = i_str.Length; j < ECUCONFIG_FREQCHCNT_OFFSET; j++)
+                    for (int j = i_str.Length; j < 16; j++)
                     {
                         infobuffer[pos] = 0;
                         pos++;
@@ -1482,9 +1481,9 @@ namespace ECULogger
                 i_str = m_encoding.GetBytes(m_ecuconfig.dataInfo[i].unit);
                 // Units follow the same rule with an 8-byte width, so a 9-byte unit keeps 7 bytes
                 // and '~'.
-                if (i_str.Length > ECUCONFIG_FREQCHCNT_NR)
+                if (i_str.Length > 8)
                 {
-                    for (int j = 0; j < (ECUCONFIG_FREQCHCNT_NR - 1); j++)
+                    for (int j = 0; j < 7; j++)
                     {
                         infobuffer[pos] = i_str[j];
                         pos++;
@@ -1499,7 +1498,7 @@ namespace ECULogger
                         infobuffer[pos] = i_str[j];
                         pos++;
                     }
-                    for (int j = i_str.Length; j < ECUCONFIG_FREQCHCNT_NR; j++)
+                    for (int j = i_str.Length; j < 8; j++)
                     {
                         infobuffer[pos] = 0;
                         pos++;
@@ -1743,24 +1742,24 @@ namespace ECULogger
 
                 // Names and units are cut or zero-padded to 16 and 8 bytes.
                 i_str = m_encoding.GetBytes(m_ecuconfig.dataInfo[i].name);
-                for (int j = 0; j < i_str.Length && j < ECUCONFIG_FREQCHCNT_OFFSET; j++)
+                for (int j = 0; j < i_str.Length && j < 16; j++)
                 {
                     ecubuffer[pos] = i_str[j];
                     pos++;
                 }
-                for (int j = i_str.Length; j < ECUCONFIG_FREQCHCNT_OFFSET; j++)
+                for (int j = i_str.Length; j < 16; j++)
                 {
                     ecubuffer[pos] = 0;
                     pos++;
                 }
 
                 i_str = m_encoding.GetBytes(m_ecuconfig.dataInfo[i].unit);
-                for (int j = 0; j < i_str.Length && j < ECUCONFIG_FREQCHCNT_NR; j++)
+                for (int j = 0; j < i_str.Length && j < 8; j++)
                 {
                     ecubuffer[pos] = i_str[j];
                     pos++;
                 }
-                for (int j = i_str.Length; j < ECUCONFIG_FREQCHCNT_NR; j++)
+                for (int j = i_str.Length; j < 8; j++)
                 {
                     ecubuffer[pos] = 0x00;
                     pos++;
