@@ -13,8 +13,8 @@ namespace ECULogger
     {
         private void OnClickColumnLstSelectedChannels(object sender, ColumnClickEventArgs e)
         {
-            IntPtr intPtrSelChannels = SendMessage(lstViewSelectedChannels.Handle, 0x1000 + 31, IntPtr.Zero, IntPtr.Zero);
-            IntPtr intPtrCorrChannels = SendMessage(lstViewOffsetCorrChannels.Handle, 0x1000 + 31, IntPtr.Zero, IntPtr.Zero);
+            IntPtr intPtrSelChannels = SendMessage(lstViewSelectedChannels.Handle, LVM_GETHEADER, IntPtr.Zero, IntPtr.Zero);
+            IntPtr intPtrCorrChannels = SendMessage(lstViewOffsetCorrChannels.Handle, LVM_GETHEADER, IntPtr.Zero, IntPtr.Zero);
             IntPtr columnIndexSelChannels = new IntPtr(sorterListSelChannels.SortColumn);
             IntPtr columnIndexCorrChannels = new IntPtr(sorterListCorrChannels.SortColumn);
 
@@ -24,8 +24,8 @@ namespace ECULogger
                 {
                     HDITEM hdiSelChannels = new HDITEM();
                     HDITEM hdiCorrChannels = new HDITEM();
-                    hdiSelChannels.mask = 4;
-                    hdiCorrChannels.mask = 4;
+                    hdiSelChannels.mask = HDI_FORMAT;
+                    hdiCorrChannels.mask = HDI_FORMAT;
                     SendMessageITEM(intPtrSelChannels, HDM_GETITEM, columnIndexSelChannels, ref hdiSelChannels);
                     SendMessageITEM(intPtrCorrChannels, HDM_GETITEM, columnIndexCorrChannels, ref hdiCorrChannels);
                     hdiSelChannels.fmt &= ~(HDF_SORTDOWN | HDF_SORTUP);
@@ -37,8 +37,8 @@ namespace ECULogger
                 int columnIndexNewCorrChannels = columnIndexNewSelChannels == 1 ? 1 : columnIndexNewSelChannels + 1;
                 HDITEM hdiNewSelChannels = new HDITEM();
                 HDITEM hdiNewCorrChannels = new HDITEM();
-                hdiNewSelChannels.mask = 4;
-                hdiNewCorrChannels.mask = 4;
+                hdiNewSelChannels.mask = HDI_FORMAT;
+                hdiNewCorrChannels.mask = HDI_FORMAT;
                 SendMessageITEM(intPtrSelChannels, HDM_GETITEM, new IntPtr(columnIndexNewSelChannels), ref hdiNewSelChannels);
                 SendMessageITEM(intPtrCorrChannels, HDM_GETITEM, new IntPtr(columnIndexNewCorrChannels), ref hdiNewCorrChannels);
                 if (columnIndexNewSelChannels == sorterListSelChannels.SortColumn)
@@ -91,8 +91,8 @@ namespace ECULogger
 
         private void OnClickColumnLstOffsetCorrChannels(object sender, ColumnClickEventArgs e)
         {
-            IntPtr intPtrSelChannels = SendMessage(lstViewSelectedChannels.Handle, 0x1000 + 31, IntPtr.Zero, IntPtr.Zero);
-            IntPtr intPtrCorrChannels = SendMessage(lstViewOffsetCorrChannels.Handle, 0x1000 + 31, IntPtr.Zero, IntPtr.Zero);
+            IntPtr intPtrSelChannels = SendMessage(lstViewSelectedChannels.Handle, LVM_GETHEADER, IntPtr.Zero, IntPtr.Zero);
+            IntPtr intPtrCorrChannels = SendMessage(lstViewOffsetCorrChannels.Handle, LVM_GETHEADER, IntPtr.Zero, IntPtr.Zero);
             IntPtr columnIndexSelChannels = new IntPtr(sorterListSelChannels.SortColumn);
             IntPtr columnIndexCorrChannels = new IntPtr(sorterListCorrChannels.SortColumn);
 
@@ -102,8 +102,8 @@ namespace ECULogger
                 {
                     HDITEM hdiSelChannels = new HDITEM();
                     HDITEM hdiCorrChannels = new HDITEM();
-                    hdiSelChannels.mask = 4;
-                    hdiCorrChannels.mask = 4;
+                    hdiSelChannels.mask = HDI_FORMAT;
+                    hdiCorrChannels.mask = HDI_FORMAT;
                     SendMessageITEM(intPtrSelChannels, HDM_GETITEM, columnIndexSelChannels, ref hdiSelChannels);
                     SendMessageITEM(intPtrCorrChannels, HDM_GETITEM, columnIndexCorrChannels, ref hdiCorrChannels);
                     hdiSelChannels.fmt &= ~(HDF_SORTDOWN | HDF_SORTUP);
@@ -115,8 +115,8 @@ namespace ECULogger
                 int columnIndexNewSelChannels = columnIndexNewCorrChannels == 1 ? 1 : columnIndexNewCorrChannels - 1;
                 HDITEM hdiNewSelChannels = new HDITEM();
                 HDITEM hdiNewCorrChannels = new HDITEM();
-                hdiNewSelChannels.mask = 4;
-                hdiNewCorrChannels.mask = 4;
+                hdiNewSelChannels.mask = HDI_FORMAT;
+                hdiNewCorrChannels.mask = HDI_FORMAT;
                 SendMessageITEM(intPtrSelChannels, HDM_GETITEM, new IntPtr(columnIndexNewSelChannels), ref hdiNewSelChannels);
                 SendMessageITEM(intPtrCorrChannels, HDM_GETITEM, new IntPtr(columnIndexNewCorrChannels), ref hdiNewCorrChannels);
                 if (columnIndexNewCorrChannels == sorterListCorrChannels.SortColumn)

@@ -901,7 +901,7 @@ namespace ECULogger
         private void OnClickColumnLstChannels(object sender, ColumnClickEventArgs e)
         {
 
-            IntPtr p_header = SendMessage(lstViewChannels.Handle, 0x101F, // LVM_GETHEADER
+            IntPtr p_header = SendMessage(lstViewChannels.Handle, LVM_GETHEADER,
                     IntPtr.Zero, IntPtr.Zero);
             // Change the sort.
             IntPtr p_col = new IntPtr(e.Column);
@@ -911,7 +911,7 @@ namespace ECULogger
             if (sorterListChannels.SortColumn > -1)
             {
                 HDITEM col_hditem = new HDITEM();
-                col_hditem.mask = 4; // HDI_FORMAT;
+                col_hditem.mask = HDI_FORMAT;
                 SendMessageITEM(p_header, HDM_GETITEM, p_old_col, ref col_hditem);
                 col_hditem.fmt &= ~HDF_SORTUP & ~HDF_SORTDOWN;
                 SendMessageITEM(p_header, HDM_SETITEM, p_old_col, ref col_hditem);
@@ -921,7 +921,7 @@ namespace ECULogger
             if (e.Column > -1)
             {
                 HDITEM col_hditem = new HDITEM();
-                col_hditem.mask = 4; // HDI_FORMAT;
+                col_hditem.mask = HDI_FORMAT;
                 SendMessageITEM(p_header, HDM_GETITEM, new IntPtr
                    (e.Column), ref col_hditem);
                 if (e.Column == sorterListChannels.SortColumn)
