@@ -394,7 +394,7 @@ namespace ECULogger
                     li.BackColor = Color.FromArgb((int)chErrorColor);
                 else if (icons == ChannelIcons_t.questionmark || icons == ChannelIcons_t.questionmarktrigger)
                     li.BackColor = Color.FromArgb((int)chWarningColor);
-                if (channel_info_ecu.channelAddress != 0xFFFFFFFF)
+                if (channel_info_ecu.channelAddress != uint.MaxValue)
                     li.SubItems.Add(String.Format("{0:0.00}", channel_info_ecu.zeroconst));
                 else
                     li.SubItems.Add("-");
@@ -471,7 +471,7 @@ namespace ECULogger
                 channel_info_ecu = m_ecuconfigfile.GetChannelInfo(j);
                 channel_info_config = new CConfigurationFile.channelinfo_t();
                 channel_info_config.databaseIndex = (uint) channel_info_ecu.addr;
-                channel_info_config.channelAddress = 0xFFFFFFFF;
+                channel_info_config.channelAddress = uint.MaxValue;
                 channel_info_config.channelDescription = "";
                 channel_info_config.channelName = channel_info_ecu.name;
                 channel_info_config.channelSize = channel_info_ecu.size;

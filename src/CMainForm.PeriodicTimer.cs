@@ -44,7 +44,7 @@ namespace ECULogger
 											this.logDebugMsg(string.Format("periodic set std CAN settings: CANID<0x{0:x3}>, MASK<0x7FF>, bitrate<{1}bit/sec>", CMainForm.database_canaddr_reception, CMainForm.database_canspeed));
 										}
 									}
-									if (CMainForm.statictable_address == 4294967295u)
+									if (CMainForm.statictable_address == uint.MaxValue)
 									{
 										newState = CMainForm.ecustate_t.ECU_DISCONNECTED;
 										if (!this.m_ecujob_connection.IsBusy)
@@ -424,16 +424,16 @@ namespace ECULogger
 			CMainForm.database_canaddr_transmit = -1;
 			CMainForm.database_canspeed = -1;
 			CMainForm.database_isBigEndian = true;
-			CMainForm.statictable_address = 4294967295u;
-			CMainForm.clearlogger_address = 4294967295u;
-			CMainForm.stoplogger_address = 4294967295u;
-			CMainForm.runstate_address = 4294967295u;
-			CMainForm.configsetup_address = 4294967295u;
-			CMainForm.channelinfo_address = 4294967295u;
-			CMainForm.datastart_address = 4294967295u;
-			CMainForm.dataend_address = 4294967295u;
-			CMainForm.firmwarename_address = 4294967295u;
-			CMainForm.erasefeedback_address = 4294967295u;
+			CMainForm.statictable_address = uint.MaxValue;
+			CMainForm.clearlogger_address = uint.MaxValue;
+			CMainForm.stoplogger_address = uint.MaxValue;
+			CMainForm.runstate_address = uint.MaxValue;
+			CMainForm.configsetup_address = uint.MaxValue;
+			CMainForm.channelinfo_address = uint.MaxValue;
+			CMainForm.datastart_address = uint.MaxValue;
+			CMainForm.dataend_address = uint.MaxValue;
+			CMainForm.firmwarename_address = uint.MaxValue;
+			CMainForm.erasefeedback_address = uint.MaxValue;
 			CMainForm.clearlogger_states = new byte[]
 			{
 				2,
@@ -468,7 +468,7 @@ namespace ECULogger
 			for (int i = 0; i < nrOfChannels; i++)
 			{
 				CConfigurationFile.channelinfo_t channel = this.m_configfile.GetChannel(i);
-				this.m_configfile.UpdateChannelAddress(i, 4294967295u, (byte)channel.channelSize, uint.MaxValue);
+				this.m_configfile.UpdateChannelAddress(i, uint.MaxValue, (byte)channel.channelSize, uint.MaxValue);
 			}
 			nrOfChannels = this.m_configfile.GetNrOfOffsetCorrChannels();
 			for (int j = 0; j < nrOfChannels; j++)
