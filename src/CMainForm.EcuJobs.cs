@@ -58,11 +58,11 @@ public partial class CMainForm : Form {
             }
             if (string.IsNullOrEmpty(strProblem)) {
                 if (this.m_devicedatabase.isCANIDExtended()) {
-                    this.m_ecbclient.SetExtCANSettings(this.m_devicedatabase.getCANIDEcuToPc(), 536870911, this.m_devicedatabase.getDeviceBitRate());
+                    this.m_ecbclient.SetExtCANSettings(this.m_devicedatabase.getCANIDEcuToPc(), 0x1FFFFFFF, this.m_devicedatabase.getDeviceBitRate());
                     this.logDebugMsg(string.Format("succesfully set ext CAN settings: CANID<0x{0:x8}>, MASK<0x1FFFFFFF>, bitrate<{1}bit/sec>", this.m_devicedatabase.getCANIDEcuToPc(), this.m_devicedatabase.getDeviceBitRate()));
                 }
                 else {
-                    this.m_ecbclient.SetStdCANSettings(this.m_devicedatabase.getCANIDEcuToPc(), 2047, this.m_devicedatabase.getDeviceBitRate());
+                    this.m_ecbclient.SetStdCANSettings(this.m_devicedatabase.getCANIDEcuToPc(), 0x7FF, this.m_devicedatabase.getDeviceBitRate());
                     this.logDebugMsg(string.Format("succesfully set std CAN settings: CANID<0x{0:x3}>, MASK<0x7FF>, bitrate<{1}bit/sec>", this.m_devicedatabase.getCANIDEcuToPc(), this.m_devicedatabase.getDeviceBitRate()));
                 }
             }
