@@ -198,7 +198,7 @@ namespace ECULogger
                     }
                     else
                     {
-                        m_ecbclient.SetStdCANSettings((int)m_devicedatabase.getCANIDEcuToPc(), 0x7FF, m_devicedatabase.getDeviceBitRate());
+                        m_ecbclient.SetStdCANSettings(m_devicedatabase.getCANIDEcuToPc(), 0x7FF, m_devicedatabase.getDeviceBitRate());
                         logDebugMsg(string.Format("succesfully set std CAN settings: CANID<0x{0:x3}>, MASK<0x7FF>, bitrate<{1}bit/sec>", m_devicedatabase.getCANIDEcuToPc(), m_devicedatabase.getDeviceBitRate()));
                     }
                 }
@@ -376,7 +376,7 @@ namespace ECULogger
                     }
                     else
                     {
-                        m_ecbclient.SetStdCANSettings((int)m_devicedatabase.getCANIDEcuToPc(), 0x7FF, m_devicedatabase.getDeviceBitRate());
+                        m_ecbclient.SetStdCANSettings(m_devicedatabase.getCANIDEcuToPc(), 0x7FF, m_devicedatabase.getDeviceBitRate());
                         logDebugMsg(string.Format("succesfully set std CAN settings: CANID<0x{0:x3}>, MASK<0x7FF>, bitrate<{1}bit/sec>", m_devicedatabase.getCANIDEcuToPc(), m_devicedatabase.getDeviceBitRate()));
                     }
                 }

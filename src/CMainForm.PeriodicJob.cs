@@ -115,14 +115,14 @@ namespace ECULogger
                                 if (offsetCorrChannel.channelType == channeltype_t.decimalsigned)
                                 {
                                     (svalueZero, result) = m_ecbclient.readSHORTFromECU(database_canaddr_transmit, zeroAddress, !m_devicedatabase.isMicrochipLittleEndian());
-                                    intermInitial = ((float)(offsetCorrChannel.gain1) * svalueZero + offsetCorrChannel.offset1)
-                                        / ((float)(offsetCorrChannel.gain2) * svalueZero + offsetCorrChannel.offset2);
+                                    intermInitial = (offsetCorrChannel.gain1 * svalueZero + offsetCorrChannel.offset1)
+                                        / (offsetCorrChannel.gain2 * svalueZero + offsetCorrChannel.offset2);
                                 }
                                 else // decimal unsigned/bin, hex, dec binary
                                 {
                                     (uvalueZero, result) = m_ecbclient.readUSHORTFromECU(database_canaddr_transmit, zeroAddress, !m_devicedatabase.isMicrochipLittleEndian());
-                                    intermInitial = ((float)(offsetCorrChannel.gain1) * (float)uvalueZero + offsetCorrChannel.offset1)
-                                        / ((float)(offsetCorrChannel.gain2) * (float)uvalueZero + offsetCorrChannel.offset2);
+                                    intermInitial = (offsetCorrChannel.gain1 * uvalueZero + offsetCorrChannel.offset1)
+                                        / (offsetCorrChannel.gain2 * uvalueZero + offsetCorrChannel.offset2);
                                 }
                             }
                             else
@@ -132,16 +132,16 @@ namespace ECULogger
                                     sbyte sbyteZero;
                                     (sbyteZero, result) = m_ecbclient.readSBYTEFromECU(database_canaddr_transmit, zeroAddress);  // 1 byte signed
                                     svalueZero = sbyteZero;
-                                    intermInitial = ((float)(offsetCorrChannel.gain1) * svalueZero + offsetCorrChannel.offset1)
-                                        / ((float)(offsetCorrChannel.gain2) * svalueZero + offsetCorrChannel.offset2);
+                                    intermInitial = (offsetCorrChannel.gain1 * svalueZero + offsetCorrChannel.offset1)
+                                        / (offsetCorrChannel.gain2 * svalueZero + offsetCorrChannel.offset2);
                                 }
                                 else // decimal unsigned/bin, hex, dec binary
                                 {
                                     byte byteZero;
                                     (byteZero, result) = m_ecbclient.readBYTEFromECU(database_canaddr_transmit, zeroAddress);  // 1 byte unsigned
                                     uvalueZero = byteZero;
-                                    intermInitial = ((float)(offsetCorrChannel.gain1) * (float)uvalueZero + offsetCorrChannel.offset1)
-                                        / ((float)(offsetCorrChannel.gain2) * (float)uvalueZero + offsetCorrChannel.offset2);
+                                    intermInitial = (offsetCorrChannel.gain1 * uvalueZero + offsetCorrChannel.offset1)
+                                        / (offsetCorrChannel.gain2 * uvalueZero + offsetCorrChannel.offset2);
                                 }
                             }
 
@@ -390,13 +390,13 @@ namespace ECULogger
 
                     if (offsetCorrChannel.channelType == channeltype_t.decimalsigned)
                     {
-                        intermInitial = ((float)(offsetCorrChannel.gain1) * (Int32)(offsetCorrChannel.zeroconst) + offsetCorrChannel.offset1)
-                            / ((float)(offsetCorrChannel.gain2) * (Int32)(offsetCorrChannel.zeroconst) + offsetCorrChannel.offset2);
+                        intermInitial = (offsetCorrChannel.gain1 * (Int32)(offsetCorrChannel.zeroconst) + offsetCorrChannel.offset1)
+                            / (offsetCorrChannel.gain2 * (Int32)(offsetCorrChannel.zeroconst) + offsetCorrChannel.offset2);
                     }
                     else
                     {
-                        intermInitial = ((float)(offsetCorrChannel.gain1) * (float)(offsetCorrChannel.zeroconst) + offsetCorrChannel.offset1)
-                            / ((float)(offsetCorrChannel.gain2) * (float)(offsetCorrChannel.zeroconst) + offsetCorrChannel.offset2);
+                        intermInitial = (offsetCorrChannel.gain1 * offsetCorrChannel.zeroconst + offsetCorrChannel.offset1)
+                            / (offsetCorrChannel.gain2 * offsetCorrChannel.zeroconst + offsetCorrChannel.offset2);
                     }
                     lstViewOffsetCorrChannels.Items[i].SubItems[2].Text = string.Format("{0}", intermInitial);
                 }

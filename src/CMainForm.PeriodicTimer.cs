@@ -500,7 +500,7 @@ namespace ECULogger
 				this.btnRadioAll.Enabled = true;
 				this.btnRadioFiltered.Enabled = true;
 				this.btnRadioOffsetCorrectable.Enabled = true;
-				this.btnAddChannel.Enabled = (this.lstViewChannels.Enabled && (long)this.m_configfile.GetNrOfChannels() < (long)maxChannels && this.lstViewChannels.SelectedIndices.Count > 0);
+				this.btnAddChannel.Enabled = (this.lstViewChannels.Enabled && this.m_configfile.GetNrOfChannels() < maxChannels && this.lstViewChannels.SelectedIndices.Count > 0);
 			}
 			else
 			{
