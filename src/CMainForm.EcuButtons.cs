@@ -137,14 +137,14 @@ namespace ECULogger
         
         private void ClickedBtnReadECUConfig(object sender, EventArgs e) 
         {
-            int datafreq;                
+            int maxChannels;                
             if (database_maxchannels > 0)
             {
-                datafreq = database_maxchannels;
+                maxChannels = database_maxchannels;
             }
             else
             {
-                datafreq = DataFreq3Hz;
+                maxChannels = DataFreq3Hz;
             }
             uint addr_statictable = 0;
             uint addr_header = 0;
@@ -152,7 +152,7 @@ namespace ECULogger
             uint addr_chaninfo = 0;
             uint size_chaninfo;
             short chaninfo_maxsize = 55; // assume maximum info size = 55 bytes
-            chaninfo_maxsize = (short)(chaninfo_maxsize * datafreq);
+            chaninfo_maxsize = (short)(chaninfo_maxsize * maxChannels);
             string err = string.Empty;
             if(m_configfile.IsModified() && m_configfile.GetNrOfChannels() > 0)
             {
@@ -296,7 +296,7 @@ namespace ECULogger
                 CMainForm.argEcuJobReadConfig arg = new argEcuJobReadConfig();
                 arg.addrHeader = addr_header;
                 arg.addrSetup = configsetup_address;
-                arg.maxChannels = datafreq;
+                arg.maxChannels = maxChannels;
                 arg.addrChannelInfo = channelinfo_address;
                 arg.sizeChannelInfo = chaninfo_maxsize;
                 m_ecujob_readconfig.RunWorkerAsync(arg);
@@ -313,20 +313,20 @@ namespace ECULogger
         
         private void ClickedBtnWriteECUConfig(object sender, EventArgs e)
         {
-            int datafreq;
+            int maxChannels;
             if (database_maxchannels > 0)
             {
-                datafreq = database_maxchannels;
+                maxChannels = database_maxchannels;
             }
             else
             {
-                datafreq = DataFreq3Hz;
+                maxChannels = DataFreq3Hz;
             }
             Stopwatch stopwatch;
             uint addr_statictable = 0, addr_header = 0, addr_chaninfosize = 0;
             uint size_chaninfo;
             short chaninfo_maxsize = 55; // assume maximum info size = 55 bytes
-            chaninfo_maxsize = (short)(chaninfo_maxsize * datafreq);
+            chaninfo_maxsize = (short)(chaninfo_maxsize * maxChannels);
             string err = string.Empty;
             m_bDataTransferECU = true;
             logDebugMsg("Start Write Logger configuration from ECU");
@@ -551,7 +551,7 @@ namespace ECULogger
             {
                 CMainForm.argEcuJobWriteConfig arg = new argEcuJobWriteConfig();
                 arg.addrSetup = configsetup_address;
-                arg.maxChannels = datafreq;
+                arg.maxChannels = maxChannels;
                 arg.addrChannelInfo = channelinfo_address;
                 arg.sizeChannelInfo = chaninfo_maxsize;
                 arg.addrClearLoggerCmd = clearlogger_address;

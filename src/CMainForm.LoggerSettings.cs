@@ -310,7 +310,7 @@ namespace ECULogger
 				{
 					// Limit of channels allowed per logging rate. For example,
 					// database_maxchannels = 40 gives 20, and 0 or less falls back to DataFreq6Hz.
-					uint dataFreq6Hz = (database_maxchannels > 0) ? ((uint)database_maxchannels / 2) : DataFreq6Hz;
+					uint maxChannelsPerSpeed = (database_maxchannels > 0) ? ((uint)database_maxchannels / 2) : DataFreq6Hz;
 
 					// open frequency select dialog
 					CConfigurationFile.channelinfo_t info = m_configfile.GetSelectedChannel(channel.Index);
@@ -318,14 +318,14 @@ namespace ECULogger
 					// limit, so the dialog receives which of the eight rates are already full,
 					// along with the channel's current and typical speed.
 					using ChannelFreqForm frequencyDialog = new ChannelFreqForm(info.selectedSpeed, info.typicalSpeed,
-						((m_configfile.Get200HzCount() >= dataFreq6Hz) ? true : false),
-						((m_configfile.Get100HzCount() >= dataFreq6Hz) ? true : false),
-						((m_configfile.Get50HzCount() >= dataFreq6Hz) ? true : false),
-						((m_configfile.Get25HzCount() >= dataFreq6Hz) ? true : false),
-						((m_configfile.Get12HzCount() >= dataFreq6Hz) ? true : false),
-						((m_configfile.Get6HzCount() >= dataFreq6Hz) ? true : false),
-						((m_configfile.Get3HzCount() >= dataFreq6Hz) ? true : false),
-						((m_configfile.Get1HzCount() >= dataFreq6Hz) ? true : false));
+						((m_configfile.Get200HzCount() >= maxChannelsPerSpeed) ? true : false),
+						((m_configfile.Get100HzCount() >= maxChannelsPerSpeed) ? true : false),
+						((m_configfile.Get50HzCount() >= maxChannelsPerSpeed) ? true : false),
+						((m_configfile.Get25HzCount() >= maxChannelsPerSpeed) ? true : false),
+						((m_configfile.Get12HzCount() >= maxChannelsPerSpeed) ? true : false),
+						((m_configfile.Get6HzCount() >= maxChannelsPerSpeed) ? true : false),
+						((m_configfile.Get3HzCount() >= maxChannelsPerSpeed) ? true : false),
+						((m_configfile.Get1HzCount() >= maxChannelsPerSpeed) ? true : false));
 					// The dialog is modal and owned by this form, centered over it.
 					frequencyDialog.StartPosition = FormStartPosition.CenterParent;
 
@@ -333,7 +333,7 @@ namespace ECULogger
 					// passed again, so the update can check the chosen rate against it.
 					if ((frequencyDialog.ShowDialog(this) == DialogResult.OK))
 					{
-						m_configfile.UpdateSelectedChannelLoggingSpeed(channel.Index, frequencyDialog.GetSelectedFrequency(), dataFreq6Hz);
+						m_configfile.UpdateSelectedChannelLoggingSpeed(channel.Index, frequencyDialog.GetSelectedFrequency(), maxChannelsPerSpeed);
 						logDebugMsg(string.Format("channel {0} changed interval to: {1} msec", info.channelName, frequencyDialog.GetSelectedFrequency()));
 					}
 
@@ -353,26 +353,26 @@ namespace ECULogger
 				{
 					// This is the same per-rate limit, computed from database_maxchannels or
 					// DataFreq6Hz.
-					uint dataFreq6Hz = (database_maxchannels > 0) ? ((uint)database_maxchannels / 2) : DataFreq6Hz;
+					uint maxChannelsPerSpeed = (database_maxchannels > 0) ? ((uint)database_maxchannels / 2) : DataFreq6Hz;
 
 					// The list item index addresses the offset-correctable channels in the config,
 					// not the selected channels.
 					CConfigurationFile.channelinfo_t info = m_configfile.GetOffsetCorrectableChannel(channel.Index);
 					using ChannelFreqForm frequencyDialog = new ChannelFreqForm(info.selectedSpeed, info.typicalSpeed,
-						((m_configfile.Get200HzCount() >= dataFreq6Hz) ? true : false),
-						((m_configfile.Get100HzCount() >= dataFreq6Hz) ? true : false),
-						((m_configfile.Get50HzCount() >= dataFreq6Hz) ? true : false),
-						((m_configfile.Get25HzCount() >= dataFreq6Hz) ? true : false),
-						((m_configfile.Get12HzCount() >= dataFreq6Hz) ? true : false),
-						((m_configfile.Get6HzCount() >= dataFreq6Hz) ? true : false),
-						((m_configfile.Get3HzCount() >= dataFreq6Hz) ? true : false),
-						((m_configfile.Get1HzCount() >= dataFreq6Hz) ? true : false));
+						((m_configfile.Get200HzCount() >= maxChannelsPerSpeed) ? true : false),
+						((m_configfile.Get100HzCount() >= maxChannelsPerSpeed) ? true : false),
+						((m_configfile.Get50HzCount() >= maxChannelsPerSpeed) ? true : false),
+						((m_configfile.Get25HzCount() >= maxChannelsPerSpeed) ? true : false),
+						((m_configfile.Get12HzCount() >= maxChannelsPerSpeed) ? true : false),
+						((m_configfile.Get6HzCount() >= maxChannelsPerSpeed) ? true : false),
+						((m_configfile.Get3HzCount() >= maxChannelsPerSpeed) ? true : false),
+						((m_configfile.Get1HzCount() >= maxChannelsPerSpeed) ? true : false));
 					frequencyDialog.StartPosition = FormStartPosition.CenterParent;
 
 					// Only an OK result changes the stored speed.
 					if ((frequencyDialog.ShowDialog(this) == DialogResult.OK))
 					{
-						m_configfile.UpdateOffsetCorrChannelLoggingSpeed(channel.Index, frequencyDialog.GetSelectedFrequency(), dataFreq6Hz);
+						m_configfile.UpdateOffsetCorrChannelLoggingSpeed(channel.Index, frequencyDialog.GetSelectedFrequency(), maxChannelsPerSpeed);
 						logDebugMsg(string.Format("channel {0} changed interval to: {1} msec", info.channelName, frequencyDialog.GetSelectedFrequency()));
 					}
 
@@ -387,7 +387,7 @@ namespace ECULogger
 			{
 				// The limit is computed before the key is checked, because both arrow branches
 				// pass it to the config.
-				uint dataFreq6Hz = (database_maxchannels > 0) ? ((uint)database_maxchannels / 2) : DataFreq6Hz;
+				uint maxChannelsPerSpeed = (database_maxchannels > 0) ? ((uint)database_maxchannels / 2) : DataFreq6Hz;
 
 				// Left calls the SpeedUp update and Right calls the SpeedDown update, once per
 				// selected row. Every row is updated, logged and refreshed in turn.
@@ -396,7 +396,7 @@ namespace ECULogger
 					// changing channel frequencies
 					foreach (int i in lstViewSelectedChannels.SelectedIndices)
 					{
-						m_configfile.UpdateSelectedChannelLoggingSpeedUp(i, dataFreq6Hz);
+						m_configfile.UpdateSelectedChannelLoggingSpeedUp(i, maxChannelsPerSpeed);
 						CConfigurationFile.channelinfo_t info = m_configfile.GetSelectedChannel(i);
 						logDebugMsg(string.Format("channel {0} increase speed to {1} msec", info.channelName, info.selectedSpeed));
 						UpdateGUIloggingSpeed(true);
@@ -411,7 +411,7 @@ namespace ECULogger
 					// changing channel frequencies
 					foreach (int i in lstViewSelectedChannels.SelectedIndices)
 					{
-						m_configfile.UpdateSelectedChannelLoggingSpeedDown(i, dataFreq6Hz);
+						m_configfile.UpdateSelectedChannelLoggingSpeedDown(i, maxChannelsPerSpeed);
 						CConfigurationFile.channelinfo_t info = m_configfile.GetSelectedChannel(i);
 						logDebugMsg(string.Format("channel {0} decrease speed to {1} msec", info.channelName, info.selectedSpeed));
 						UpdateGUIloggingSpeed(true);
@@ -446,7 +446,7 @@ namespace ECULogger
 			private void OnKeyDownOffsetCorrectableChannels(object sender, KeyEventArgs e)
 			{
 				// This is the same per-rate limit as in the other list handlers.
-				uint dataFreq6Hz = (database_maxchannels > 0) ? ((uint)database_maxchannels / 2) : DataFreq6Hz;
+				uint maxChannelsPerSpeed = (database_maxchannels > 0) ? ((uint)database_maxchannels / 2) : DataFreq6Hz;
 
 				if ((e.KeyCode == Keys.Left))
 				{
@@ -455,7 +455,7 @@ namespace ECULogger
 					{
 						// The offset-correctable arrow keys refresh only the speed display per
 						// row. UpdateGUIElements is not called in these two branches.
-						m_configfile.UpdateOffsetCorrChannelLoggingSpeedUp(i, dataFreq6Hz);
+						m_configfile.UpdateOffsetCorrChannelLoggingSpeedUp(i, maxChannelsPerSpeed);
 						CConfigurationFile.channelinfo_t info = m_configfile.GetOffsetCorrectableChannel(i);
 						logDebugMsg(string.Format("channel {0} increase speed to {1} msec", info.channelName, info.selectedSpeed));
 						UpdateGUIloggingSpeed(true);
@@ -467,7 +467,7 @@ namespace ECULogger
 					// changing offset correctable channel frequencies
 					foreach (int i in lstViewOffsetCorrChannels.SelectedIndices)
 					{
-						m_configfile.UpdateOffsetCorrChannelLoggingSpeedDown(i, dataFreq6Hz);
+						m_configfile.UpdateOffsetCorrChannelLoggingSpeedDown(i, maxChannelsPerSpeed);
 						CConfigurationFile.channelinfo_t info = m_configfile.GetOffsetCorrectableChannel(i);
 						logDebugMsg(string.Format("channel {0} decrease speed to {1} msec", info.channelName, info.selectedSpeed));
 						UpdateGUIloggingSpeed(true);

@@ -20,7 +20,7 @@ namespace ECULogger
             bool valid_pc_app_chan_addr_config = false;
             uint DataStart = 0;
             uint DataEnd = 0;
-            uint RealTimeInterval = database_maxchannels > 0 ? (uint)(database_maxchannels / 2) : (uint)DataFreq6Hz;
+            uint maxChannelsPerSpeed = database_maxchannels > 0 ? (uint)(database_maxchannels / 2) : (uint)DataFreq6Hz;
             byte tableChSize;
 
             try
@@ -82,14 +82,14 @@ namespace ECULogger
                             logDebugMsg(string.Format("ECU periodic static table read - channel {0}, addr: 0x{1:x8} {2} bytes", currchannel.channelName, address, tableChSize) + (result > 0 ? string.Format(" ({0} retries)", result) : ""));
                             if (tableChSize >= USHORT_BYTES)
                             {
-                                if (m_configfile.UpdateChannelAddress(i, address, USHORT_BYTES, RealTimeInterval))
+                                if (m_configfile.UpdateChannelAddress(i, address, USHORT_BYTES, maxChannelsPerSpeed))
                                 {
                                     DoShowConnStatus = true;
                                 }
                             }
                             else
                             {
-                                if (m_configfile.UpdateChannelAddress(i, address, tableChSize, RealTimeInterval))
+                                if (m_configfile.UpdateChannelAddress(i, address, tableChSize, maxChannelsPerSpeed))
                                 {
                                     DoShowConnStatus = true;
                                 }
