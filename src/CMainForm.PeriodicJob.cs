@@ -151,13 +151,13 @@ namespace ECULogger
                             }
                         } // address known
                     }
-                    UInt32 address2;
-                    byte tableCh2Size;
+                    UInt32 clearloggerIndex;
+                    byte clearloggerSize;
                     if (clearlogger_address == uint.MaxValue) // not found yet
                     {
-                        address2 = m_devicedatabase.getDataloggerAddrLoggerClearCmd();
-                        (clearlogger_address, tableCh2Size, result) = m_ecbclient.GetStaticTableChannelInfo(database_canaddr_transmit, statictable_address, address2, !m_devicedatabase.isMicrochipLittleEndian() || m_devicedatabase.isStaticTableAddrForcedBigEndian());
-                        logDebugMsg(string.Format("ECU periodic static table read - clear logger data cmd: 0x{0:x8} (table index: {1}) {2} bytes", clearlogger_address, address2, tableCh2Size) + (result > 0 ? string.Format(" ({0} retries)", result) : ""));
+                        clearloggerIndex = m_devicedatabase.getDataloggerAddrLoggerClearCmd();
+                        (clearlogger_address, clearloggerSize, result) = m_ecbclient.GetStaticTableChannelInfo(database_canaddr_transmit, statictable_address, clearloggerIndex, !m_devicedatabase.isMicrochipLittleEndian() || m_devicedatabase.isStaticTableAddrForcedBigEndian());
+                        logDebugMsg(string.Format("ECU periodic static table read - clear logger data cmd: 0x{0:x8} (table index: {1}) {2} bytes", clearlogger_address, clearloggerIndex, clearloggerSize) + (result > 0 ? string.Format(" ({0} retries)", result) : ""));
                     }
                     else // already found
                     {
@@ -214,9 +214,9 @@ namespace ECULogger
                     if (runstate_address == uint.MaxValue) // not found yet
                     {
                         byte runstateSize = 1;
-                        UInt32 address3 = m_devicedatabase.getDataloggerAddrLoggerRunState();
-                        (runstate_address, runstateSize, result) = m_ecbclient.GetStaticTableChannelInfo(database_canaddr_transmit, statictable_address, address3, !m_devicedatabase.isMicrochipLittleEndian() || m_devicedatabase.isStaticTableAddrForcedBigEndian());
-                        logDebugMsg(string.Format("ECU periodic static table read - run logger state: 0x{0:x8} (table index: {1}) {2} bytes", runstate_address, address3, runstateSize) + (result > 0 ? string.Format(" ({0} retries)", result) : ""));
+                        UInt32 runstateIndex = m_devicedatabase.getDataloggerAddrLoggerRunState();
+                        (runstate_address, runstateSize, result) = m_ecbclient.GetStaticTableChannelInfo(database_canaddr_transmit, statictable_address, runstateIndex, !m_devicedatabase.isMicrochipLittleEndian() || m_devicedatabase.isStaticTableAddrForcedBigEndian());
+                        logDebugMsg(string.Format("ECU periodic static table read - run logger state: 0x{0:x8} (table index: {1}) {2} bytes", runstate_address, runstateIndex, runstateSize) + (result > 0 ? string.Format(" ({0} retries)", result) : ""));
                     }
                     else
                     {
@@ -250,25 +250,25 @@ namespace ECULogger
                     if (configsetup_address == uint.MaxValue) // not found yet
                     {
                         byte configSetupSize = 1;
-                        UInt32 address5 = m_devicedatabase.getDataloggerAddrSetupBegin();
-                        (configsetup_address, configSetupSize, result) = m_ecbclient.GetStaticTableChannelInfo(database_canaddr_transmit, statictable_address, address5, !m_devicedatabase.isMicrochipLittleEndian() || m_devicedatabase.isStaticTableAddrForcedBigEndian());
-                        logDebugMsg(string.Format("ECU periodic static table read - start logger config setup: 0x{0:x8} (table index: {1}) {2} bytes", configsetup_address, address5, configSetupSize) + (result > 0 ? string.Format(" ({0} retries)", result) : ""));
+                        UInt32 configSetupIndex = m_devicedatabase.getDataloggerAddrSetupBegin();
+                        (configsetup_address, configSetupSize, result) = m_ecbclient.GetStaticTableChannelInfo(database_canaddr_transmit, statictable_address, configSetupIndex, !m_devicedatabase.isMicrochipLittleEndian() || m_devicedatabase.isStaticTableAddrForcedBigEndian());
+                        logDebugMsg(string.Format("ECU periodic static table read - start logger config setup: 0x{0:x8} (table index: {1}) {2} bytes", configsetup_address, configSetupIndex, configSetupSize) + (result > 0 ? string.Format(" ({0} retries)", result) : ""));
                     }
 
                     if (channelinfo_address == uint.MaxValue) // not found yet
                     {
                         byte channelinfoSize = 1;
-                        UInt32 address6 = m_devicedatabase.getDataloggerAddrChannelInfoBegin();
-                        (channelinfo_address, channelinfoSize, result) = m_ecbclient.GetStaticTableChannelInfo(database_canaddr_transmit, statictable_address, address6, !m_devicedatabase.isMicrochipLittleEndian() || m_devicedatabase.isStaticTableAddrForcedBigEndian());
-                        logDebugMsg(string.Format("ECU periodic static table read - start logger config channel info: 0x{0:x8} (table index: {1}) {2} bytes", channelinfo_address, address6, channelinfoSize) + (result > 0 ? string.Format(" ({0} retries)", result) : ""));
+                        UInt32 channelinfoIndex = m_devicedatabase.getDataloggerAddrChannelInfoBegin();
+                        (channelinfo_address, channelinfoSize, result) = m_ecbclient.GetStaticTableChannelInfo(database_canaddr_transmit, statictable_address, channelinfoIndex, !m_devicedatabase.isMicrochipLittleEndian() || m_devicedatabase.isStaticTableAddrForcedBigEndian());
+                        logDebugMsg(string.Format("ECU periodic static table read - start logger config channel info: 0x{0:x8} (table index: {1}) {2} bytes", channelinfo_address, channelinfoIndex, channelinfoSize) + (result > 0 ? string.Format(" ({0} retries)", result) : ""));
                     }
 
                     if (datastart_address == uint.MaxValue) // not found yet
                     {
                         byte datastartSize = 1;
-                        UInt32 address3 = m_devicedatabase.getDataloggerAddrDataBegin();
-                        (datastart_address, datastartSize, result) = m_ecbclient.GetStaticTableChannelInfo(database_canaddr_transmit, statictable_address, address3, !m_devicedatabase.isMicrochipLittleEndian() || m_devicedatabase.isStaticTableAddrForcedBigEndian());
-                        logDebugMsg(string.Format("ECU periodic static table read - start logger data: 0x{0:x8} (table index: {1}) {2} bytes", datastart_address, address3, datastartSize) + (result > 0 ? string.Format(" ({0} retries)", result) : ""));
+                        UInt32 datastartIndex = m_devicedatabase.getDataloggerAddrDataBegin();
+                        (datastart_address, datastartSize, result) = m_ecbclient.GetStaticTableChannelInfo(database_canaddr_transmit, statictable_address, datastartIndex, !m_devicedatabase.isMicrochipLittleEndian() || m_devicedatabase.isStaticTableAddrForcedBigEndian());
+                        logDebugMsg(string.Format("ECU periodic static table read - start logger data: 0x{0:x8} (table index: {1}) {2} bytes", datastart_address, datastartIndex, datastartSize) + (result > 0 ? string.Format(" ({0} retries)", result) : ""));
                     }
                     else // already found
                     {
@@ -278,9 +278,9 @@ namespace ECULogger
                     if (dataend_address == uint.MaxValue) // not found yet
                     {
                         byte dataendSize = 1;
-                        UInt32 address4 = m_devicedatabase.getDataloggerAddrDataEnd();
-                        (dataend_address, dataendSize, result) = m_ecbclient.GetStaticTableChannelInfo(database_canaddr_transmit, statictable_address, address4, !m_devicedatabase.isMicrochipLittleEndian() || m_devicedatabase.isStaticTableAddrForcedBigEndian());
-                        logDebugMsg(string.Format("ECU periodic static table read - end logger data: 0x{0:x8} (table index: {1}) {2} bytes", dataend_address, address4, dataendSize) + (result > 0 ? string.Format(" ({0} retries)", result) : ""));
+                        UInt32 dataendIndex = m_devicedatabase.getDataloggerAddrDataEnd();
+                        (dataend_address, dataendSize, result) = m_ecbclient.GetStaticTableChannelInfo(database_canaddr_transmit, statictable_address, dataendIndex, !m_devicedatabase.isMicrochipLittleEndian() || m_devicedatabase.isStaticTableAddrForcedBigEndian());
+                        logDebugMsg(string.Format("ECU periodic static table read - end logger data: 0x{0:x8} (table index: {1}) {2} bytes", dataend_address, dataendIndex, dataendSize) + (result > 0 ? string.Format(" ({0} retries)", result) : ""));
                     }
                     else // already found
                     {
