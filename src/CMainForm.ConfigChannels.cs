@@ -227,7 +227,7 @@ namespace ECULogger
 
             // selected channels
 
-            int[] selectedZero = lstViewSelectedChannels.SelectedIndices.Cast<int>().ToArray();
+            int[] selectedIndices = lstViewSelectedChannels.SelectedIndices.Cast<int>().ToArray();
             int selectedTop = lstViewSelectedChannels.Top;
             lstViewSelectedChannels.Items.Clear();
             for (i = 0; i < m_configfile.GetNrOfSelectedChannels(); i++)
@@ -320,13 +320,13 @@ namespace ECULogger
             }
             lstViewSelectedChannels.Columns[1].AutoResize(m_configfile.GetNrOfSelectedChannels() > 0 ? ColumnHeaderAutoResizeStyle.ColumnContent : ColumnHeaderAutoResizeStyle.HeaderSize);
             lstViewSelectedChannels.Columns[2].AutoResize(m_configfile.GetNrOfSelectedChannels() > 0 ? ColumnHeaderAutoResizeStyle.ColumnContent : ColumnHeaderAutoResizeStyle.HeaderSize);
-            foreach (int id in selectedZero)
+            foreach (int id in selectedIndices)
                 if (id < lstViewSelectedChannels.Items.Count) lstViewSelectedChannels.Items[id].Selected = true;
             lstViewSelectedChannels.Top = selectedTop;
 
             // offset correctable channel list
 
-            int[] correctableZero = lstViewOffsetCorrChannels.SelectedIndices.Cast<int>().ToArray();
+            int[] correctableIndices = lstViewOffsetCorrChannels.SelectedIndices.Cast<int>().ToArray();
             int correctableTop = lstViewOffsetCorrChannels.Top;
             lstViewOffsetCorrChannels.Items.Clear();
             for (i = 0; i < m_configfile.GetNrOfOffsetCorrChannels(); i++)
@@ -422,7 +422,7 @@ namespace ECULogger
             }
             lstViewOffsetCorrChannels.Columns[1].AutoResize(m_configfile.GetNrOfOffsetCorrChannels() > 0 ? ColumnHeaderAutoResizeStyle.ColumnContent : ColumnHeaderAutoResizeStyle.HeaderSize);
             lstViewOffsetCorrChannels.Columns[3].AutoResize(m_configfile.GetNrOfOffsetCorrChannels() > 0 ? ColumnHeaderAutoResizeStyle.ColumnContent : ColumnHeaderAutoResizeStyle.HeaderSize);
-            foreach (int id in correctableZero)
+            foreach (int id in correctableIndices)
                 if (id < lstViewOffsetCorrChannels.Items.Count) lstViewOffsetCorrChannels.Items[id].Selected = true;
             lstViewOffsetCorrChannels.Top = correctableTop;
 
@@ -650,11 +650,11 @@ namespace ECULogger
 
         private void ClickedBtnSelectOffsetCorrectable(object sender, EventArgs e)
         {
-            Int32 countErrors = 0;
+            Int32 movedCount = 0;
             foreach (Int32 i in lstViewSelectedChannels.SelectedIndices)
             {
-                logDebugMsg("add " + m_configfile.GetSelectedChannel(i - countErrors).channelName + " to offset correction list");
-                m_configfile.UpdateSelectedChannelToOffsetCorr(i - countErrors++);
+                logDebugMsg("add " + m_configfile.GetSelectedChannel(i - movedCount).channelName + " to offset correction list");
+                m_configfile.UpdateSelectedChannelToOffsetCorr(i - movedCount++);
             }
             LoadConfigChannels();
             UpdateGUIElements();
@@ -662,11 +662,11 @@ namespace ECULogger
 
         private void ClickedBtnDeselectOffsetCorrectable(object sender, EventArgs e)
         {
-            Int32 countErrors = 0;
+            Int32 movedCount = 0;
             foreach (Int32 i in lstViewOffsetCorrChannels.SelectedIndices)
             {
-                logDebugMsg("deleted " + m_configfile.GetOffsetCorrectableChannel(i - countErrors).channelName + " from offset correction list");
-                m_configfile.UpdateOffsetCorrChannelToSelected(i - countErrors++);
+                logDebugMsg("deleted " + m_configfile.GetOffsetCorrectableChannel(i - movedCount).channelName + " from offset correction list");
+                m_configfile.UpdateOffsetCorrChannelToSelected(i - movedCount++);
             }
             LoadConfigChannels();
             UpdateGUIElements();
