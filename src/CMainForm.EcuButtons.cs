@@ -216,8 +216,7 @@ namespace ECULogger
                     if (m_devicedatabase.isStaticTableBased())
                     {
                         //get static table start address
-                        (uint addr_softwareversion, int readretries) = m_ecbclient.GetStaticTableAddress(m_devicedatabase.getCANIDPcToEcu());
-                        addr_statictable = addr_softwareversion;
+                        (addr_statictable, int readretries) = m_ecbclient.GetStaticTableAddress(m_devicedatabase.getCANIDPcToEcu());
                         logDebugMsg(string.Format("ECU read static table start address: 0x{0:x8}", addr_statictable) + (readretries > 0 ? string.Format(" ({0} read retries)",readretries) : ""));
                         
                         //get logger configuration addresses from static table
@@ -387,8 +386,7 @@ namespace ECULogger
                     if (m_devicedatabase.isStaticTableBased())
                     {
                         //get static table start address
-                        (uint addr_softwareversion, int readretries) = m_ecbclient.GetStaticTableAddress(m_devicedatabase.getCANIDPcToEcu());
-                        addr_statictable = addr_softwareversion;
+                        (addr_statictable, int readretries) = m_ecbclient.GetStaticTableAddress(m_devicedatabase.getCANIDPcToEcu());
                         logDebugMsg(string.Format("ECU read static table start address: 0x{0:x8}", addr_statictable) + (readretries > 0 ? string.Format(" ({0} read retries)",readretries) : ""));
 
                         //get logger configuration addresses
@@ -587,8 +585,7 @@ namespace ECULogger
                 //get static table start address
                 if (statictable_address == UInt32.MaxValue)
                 {
-                    (uint addr_softwareversion, int readretries) = m_ecbclient.GetStaticTableAddress(database_canaddr_transmit);
-                    statictable_address = addr_softwareversion;
+                    (statictable_address, int readretries) = m_ecbclient.GetStaticTableAddress(database_canaddr_transmit);
                     logDebugMsg(string.Format("ECU periodic read static table start address: 0x{0:x8}", statictable_address) + (readretries > 0 ? string.Format(" ({0} retries)", readretries) : ""));
                     if (statictable_address == UInt32.MaxValue || statictable_address == 0)
                     {

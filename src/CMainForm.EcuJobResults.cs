@@ -348,14 +348,11 @@ namespace ECULogger {
 		protected void ecuJobReadData_ProgressChanged(object sender, ProgressChangedEventArgs e) {
 			if (e.ProgressPercentage > 100) {
 
-				(uint totalsamples, uint totalmilliseconds) = m_configfile.GetLogFrameSize();
+				(uint frameSize, uint frameTime) = m_configfile.GetLogFrameSize();
 
-				uint frames = totalsamples;
-				uint ms = totalmilliseconds;
+				if (frameTime > 0) {
 
-				if (ms > 0) {
-
-					uint CaptureTimeSeconds = (uint)(((ulong)(m_loggeddata_end - m_loggeddata_start) / frames * ms) / 1000);
+					uint CaptureTimeSeconds = (uint)(((ulong)(m_loggeddata_end - m_loggeddata_start) / frameSize * frameTime) / 1000);
 
 					uint timeleftdays = CaptureTimeSeconds / (24 * 3600);
 					uint timelefthours = (CaptureTimeSeconds - timeleftdays * 60 * 60 * 24) / 3600;
@@ -434,14 +431,12 @@ namespace ECULogger {
 			database_pagesize = m_devicedatabase.getDataloggerPageSize();
 			database_maxchannels = m_devicedatabase.getDataloggerMaxChannels();
 
-			(uint totalsamples, uint totalmilliseconds) = m_configfile.GetLogFrameSize();
-			uint frames = totalsamples;
-			uint ms = totalmilliseconds;
+			(uint frameSize, uint frameTime) = m_configfile.GetLogFrameSize();
 			string strtimeleft;
 
-			if (ms > 0) {
+			if (frameTime > 0) {
 
-				uint CaptureTimeSeconds = (uint)((ulong)((long)(database_memorysize - m_loggeddata.Length) / frames * ms) / 1000);
+				uint CaptureTimeSeconds = (uint)((ulong)((long)(database_memorysize - m_loggeddata.Length) / frameSize * frameTime) / 1000);
 				uint timeleftdays = CaptureTimeSeconds / (24 * 3600);
 				uint timelefthours = (CaptureTimeSeconds - timeleftdays * 60 * 60 * 24) / 3600;
 				uint timeleftminutes = (CaptureTimeSeconds - timeleftdays * 60 * 60 * 24 - timelefthours * 60 * 60) / 60;
