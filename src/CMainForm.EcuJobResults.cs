@@ -357,8 +357,8 @@ namespace ECULogger {
 					uint timeleftdays = CaptureTimeSeconds / (24 * 3600);
 					uint timelefthours = (CaptureTimeSeconds - timeleftdays * 60 * 60 * 24) / 3600;
 					uint timeleftminutes = (CaptureTimeSeconds - timeleftdays * 60 * 60 * 24 - timelefthours * 60 * 60) / 60;
-					uint timelefseconds = (CaptureTimeSeconds - timeleftdays * 60 * 60 * 24 - timelefthours * 60 * 60 - timeleftminutes * 60);
-					string strtimeleft = (timeleftdays > 0 ? $"{timeleftdays}d " : "") + $"{timelefthours:00}:{timeleftminutes:00}:{timelefseconds:00}";
+					uint timeleftseconds = (CaptureTimeSeconds - timeleftdays * 60 * 60 * 24 - timelefthours * 60 * 60 - timeleftminutes * 60);
+					string strtimeleft = (timeleftdays > 0 ? $"{timeleftdays}d " : "") + $"{timelefthours:00}:{timeleftminutes:00}:{timeleftseconds:00}";
 
 					txtStatusMsg.Text = $"{strings.txtStatusReadLoggerData}{e.ProgressPercentage - 100}% ({strings.txtStatusCapturedTime}: {strtimeleft})";
 				} else {
@@ -440,8 +440,8 @@ namespace ECULogger {
 				uint timeleftdays = CaptureTimeSeconds / (24 * 3600);
 				uint timelefthours = (CaptureTimeSeconds - timeleftdays * 60 * 60 * 24) / 3600;
 				uint timeleftminutes = (CaptureTimeSeconds - timeleftdays * 60 * 60 * 24 - timelefthours * 60 * 60) / 60;
-				uint timelefseconds = (CaptureTimeSeconds - timeleftdays * 60 * 60 * 24 - timelefthours * 60 * 60 - timeleftminutes * 60);
-				strtimeleft = " (" + strings.txtStatusRemaingCaptureTime + ": " + (timeleftdays > 0 ? $"{timeleftdays}d " : "") + $"{timelefthours:00}:{timeleftminutes:00}:{timelefseconds:00})";
+				uint timeleftseconds = (CaptureTimeSeconds - timeleftdays * 60 * 60 * 24 - timelefthours * 60 * 60 - timeleftminutes * 60);
+				strtimeleft = " (" + strings.txtStatusRemaingCaptureTime + ": " + (timeleftdays > 0 ? $"{timeleftdays}d " : "") + $"{timelefthours:00}:{timeleftminutes:00}:{timeleftseconds:00})";
 			} else {
 				strtimeleft = "";
 			}
