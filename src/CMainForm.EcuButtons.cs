@@ -472,7 +472,7 @@ namespace ECULogger
                         CECUConfiguration.datainfo_t datainfo = m_ecuconfigfile.GetChannelInfo(i);
                         uint address = (uint)datainfo.addr;
                         (uint chaninfo_staticaddress, byte size, int readretries) = m_ecbclient.GetStaticTableChannelInfo(m_devicedatabase.getCANIDPcToEcu(), addr_statictable, address, (m_devicedatabase.isMicrochipLittleEndian() == false) || m_devicedatabase.isStaticTableAddrForcedBigEndian());
-                        if (size > 2)
+                        if (size > USHORT_BYTES)
                         {
                             logDebugMsg(string.Format("ECU static table read - channel {0} truncated, addr: 0x{1:x8} (table index: {2}) {3} bytes (truncated to 2 bytes)", datainfo.name, chaninfo_staticaddress, address, size) + (readretries > 0 ? string.Format(" ({0} read retries)", readretries) : ""));
                         }
@@ -485,7 +485,7 @@ namespace ECULogger
                             logDebugMsg(string.Format("ECU static table read - channel {0} ok, addr: 0x{1:x8} (table index: {2}) {3} bytes", datainfo.name, chaninfo_staticaddress, address, size) + (readretries > 0 ? string.Format(" ({0} read retries)", readretries) : ""));
                         }
 
-                        m_ecuconfigfile.SetDataInfoTableChannel(i, m_ecuconfigfile.GetChannelAddress(i), (size > 2) ? ((byte)2) : (size));
+                        m_ecuconfigfile.SetDataInfoTableChannel(i, m_ecuconfigfile.GetChannelAddress(i), (size > USHORT_BYTES) ? USHORT_BYTES : (size));
                     }
                 }
 

@@ -476,7 +476,7 @@ namespace ECULogger {
 					m_ecujob_erasemem.RunWorkerAsync(jobargs);
 				} else {
 					// if not continuing with clear logger data then reset stop logger state
-					retries = m_ecbclient.writeBYTEToECU(m_devicedatabase.getCANIDPcToEcu(), stoplogger_address, 0);
+					retries = m_ecbclient.writeBYTEToECU(m_devicedatabase.getCANIDPcToEcu(), stoplogger_address, (byte)dataproc_actions.DATAPROC_STOPLOGGER_NOACTION);
 					logDebugMsg("request to reset logger stop status" + (retries > 0 ? string.Format(" ({0} write retries)", retries) : ""));
 
 					// refresh ECU
@@ -517,7 +517,7 @@ namespace ECULogger {
 					m_ecujob_erasemem.RunWorkerAsync(jobargs);
 				} else {
 					// reset stop logger state
-					retries = m_ecbclient.writeBYTEToECU(m_devicedatabase.getCANIDPcToEcu(), stoplogger_address, 0);
+					retries = m_ecbclient.writeBYTEToECU(m_devicedatabase.getCANIDPcToEcu(), stoplogger_address, (byte)dataproc_actions.DATAPROC_STOPLOGGER_NOACTION);
 					logDebugMsg("request to reset logger stop status" + (retries > 0 ? string.Format(" ({0} write retries)", retries) : ""));
 
 					// refresh ECU
@@ -545,7 +545,7 @@ namespace ECULogger {
 			try {
 
 				// send the ECU a command to prepare its memory
-				retries = m_ecbclient.writeBYTEToECU(m_devicedatabase.getCANIDPcToEcu(), args.addrClearLoggerCmd, 1);
+				retries = m_ecbclient.writeBYTEToECU(m_devicedatabase.getCANIDPcToEcu(), args.addrClearLoggerCmd, (byte)dataproc_actions.DATAPROC_CLEARLOGGER_START);
 				logDebugMsg("request to clear Logger data" + (retries > 0 ? string.Format(" ({0} write retries)", retries) : ""));
 
 				byte logger_cmd;
@@ -586,7 +586,7 @@ namespace ECULogger {
 				stopWatch.Stop();
 
 				// reset stop logger state
-				retries = m_ecbclient.writeBYTEToECU(m_devicedatabase.getCANIDPcToEcu(), args.addrStopLoggerCmd, 0);
+				retries = m_ecbclient.writeBYTEToECU(m_devicedatabase.getCANIDPcToEcu(), args.addrStopLoggerCmd, (byte)dataproc_actions.DATAPROC_STOPLOGGER_NOACTION);
 				logDebugMsg("request to reset logger stop status" + (retries > 0 ? string.Format(" ({0} write retries)", retries) : ""));
 
 			} catch (ApplicationException ex) {

@@ -542,7 +542,7 @@ public partial class CMainForm : Form {
         }
         try {
             if (write_ok) {
-                int num_write_retries = this.m_ecbclient.writeBYTEToECU(this.m_devicedatabase.getCANIDPcToEcu(), arg.addrClearLoggerCmd, 1);
+                int num_write_retries = this.m_ecbclient.writeBYTEToECU(this.m_devicedatabase.getCANIDPcToEcu(), arg.addrClearLoggerCmd, (byte)dataproc_actions.DATAPROC_CLEARLOGGER_START);
                 this.logDebugMsg(("request to clear Logger data" 
                                 + ((num_write_retries > 0) 
                                 ? string.Format(" ({0} write retries)", num_write_retries)
