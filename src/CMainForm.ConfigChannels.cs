@@ -464,8 +464,8 @@ namespace ECULogger
             uint thrhigh, thrlow;
 
             int j;
-            uint maxselcnt = database_maxchannels > 0 ? (uint)database_maxchannels : DataFreq3Hz;
-            uint maxoffcnt = database_maxchannels > 0 ? (uint)database_maxchannels / 2 : DataFreq6Hz;
+            uint maxselcnt = database_maxchannels > 0 ? (uint)database_maxchannels : CECUConfiguration.ECUCONFIG_MAX_CHANNELS;
+            uint maxoffcnt = database_maxchannels > 0 ? (uint)database_maxchannels / 2 : CECUConfiguration.ECUCONFIG_MAX_CHANNELS / 2;
             for (j = 0; j < m_ecuconfigfile.GetChannelCount(); j++)
             {
                 channel_info_ecu = m_ecuconfigfile.GetChannelInfo(j);

@@ -431,8 +431,8 @@ namespace ECULogger
             CDeviceXML.Channel_t channel;
             CConfigurationFile.channelinfo_t channelInfo;
             int maxIndex = -1;
-            uint maxchannels = (database_maxchannels > 0) ? (uint)database_maxchannels : (DataFreq6Hz * 2u);
-            uint nonoffsetchannels = (database_maxchannels > 0) ? ((uint)database_maxchannels / 2u) : (DataFreq6Hz);
+            uint maxchannels = (database_maxchannels > 0) ? (uint)database_maxchannels : CECUConfiguration.ECUCONFIG_MAX_CHANNELS;
+            uint nonoffsetchannels = (database_maxchannels > 0) ? ((uint)database_maxchannels / 2u) : (CECUConfiguration.ECUCONFIG_MAX_CHANNELS / 2);
             bool bChannelAdded = false;
 
             if (lstViewChannels.SelectedIndices.Count > 0)
@@ -558,7 +558,7 @@ namespace ECULogger
 
         private void ClickedBtnRemoveChannel(object sender, EventArgs e)
         {
-            int minIndex = (DataFreq6Hz * 2);
+            int minIndex = CECUConfiguration.ECUCONFIG_MAX_CHANNELS;
             while (lstViewSelectedChannels.SelectedIndices.Count > 0)
             {
                 int index = lstViewSelectedChannels.SelectedIndices[0];
@@ -590,7 +590,7 @@ namespace ECULogger
 
         private void ClickedBtnRemoveOffsetCorrectable(object sender, EventArgs e)
         {
-            int minIndex = (DataFreq6Hz * 2);
+            int minIndex = CECUConfiguration.ECUCONFIG_MAX_CHANNELS;
             while (lstViewOffsetCorrChannels.SelectedIndices.Count > 0)
             {
                 int index = lstViewOffsetCorrChannels.SelectedIndices[0];
@@ -695,8 +695,8 @@ namespace ECULogger
             CDeviceXML.Channel_t channel;
             CConfigurationFile.channelinfo_t channelInfo;
 
-            uint maxchannels = (database_maxchannels > 0) ? (uint)database_maxchannels : (DataFreq6Hz * 2u);
-            uint nonoffsetchannels = (database_maxchannels > 0) ? ((uint)database_maxchannels / 2u) : (DataFreq6Hz);
+            uint maxchannels = (database_maxchannels > 0) ? (uint)database_maxchannels : CECUConfiguration.ECUCONFIG_MAX_CHANNELS;
+            uint nonoffsetchannels = (database_maxchannels > 0) ? ((uint)database_maxchannels / 2u) : (CECUConfiguration.ECUCONFIG_MAX_CHANNELS / 2);
             bool bChannelAdded = false;
 
             hoveringOverItem = lstViewChannels.GetItemAt(e.X, e.Y);

@@ -144,7 +144,7 @@ namespace ECULogger
             }
             else
             {
-                maxChannels = DataFreq3Hz;
+                maxChannels = CECUConfiguration.ECUCONFIG_MAX_CHANNELS;
             }
             uint addr_statictable = 0;
             uint addr_header = 0;
@@ -319,7 +319,7 @@ namespace ECULogger
             }
             else
             {
-                maxChannels = DataFreq3Hz;
+                maxChannels = CECUConfiguration.ECUCONFIG_MAX_CHANNELS;
             }
             Stopwatch stopwatch;
             uint addr_statictable = 0, addr_header = 0, addr_chaninfosize = 0;

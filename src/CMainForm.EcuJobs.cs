@@ -10,7 +10,7 @@ public partial class CMainForm : Form {
     
     private void ReadLoggerData(bool reverse) {
         int max_channels = ((database_maxchannels > 0) 
-                    ? database_maxchannels : DataFreq3Hz);
+                    ? database_maxchannels : CECUConfiguration.ECUCONFIG_MAX_CHANNELS);
         uint addrHeader = 0;
         short sizeChannelInfo = ((short)(55 * max_channels));
         uint addrLoggedData = uint.MaxValue;
@@ -319,7 +319,7 @@ public partial class CMainForm : Form {
     
     private void ecuJobReadConfig_DoWork(object sender, DoWorkEventArgs e) {
         int max_channels = ((database_maxchannels > 0) 
-                    ? database_maxchannels : DataFreq3Hz);
+                    ? database_maxchannels : CECUConfiguration.ECUCONFIG_MAX_CHANNELS);
         string strProblem = string.Empty;
         int num_retries = default(int);
         int offset = default(int);

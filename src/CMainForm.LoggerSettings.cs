@@ -5,7 +5,7 @@
  * m_bUpdatingConfigFile is set while the code itself writes to controls, so the change events
  * those writes raise return at once instead of writing back into the config. Rate changes use a
  * per-rate channel limit: half of database_maxchannels when that is positive, otherwise
- * DataFreq6Hz. The remaining handlers only resize layout rows and columns or start Explorer, and
+ * half of ECUCONFIG_MAX_CHANNELS. The remaining handlers only resize layout rows and columns or start Explorer, and
  * touch no config state.
  */
 using System;
@@ -309,8 +309,8 @@ namespace ECULogger
 				if (channel != null)
 				{
 					// Limit of channels allowed per logging rate. For example,
-					// database_maxchannels = 40 gives 20, and 0 or less falls back to DataFreq6Hz.
-					uint maxChannelsPerSpeed = (database_maxchannels > 0) ? ((uint)database_maxchannels / 2) : DataFreq6Hz;
+					// database_maxchannels = 40 gives 20, and 0 or less falls back to 32.
+					uint maxChannelsPerSpeed = (database_maxchannels > 0) ? ((uint)database_maxchannels / 2) : CECUConfiguration.ECUCONFIG_MAX_CHANNELS / 2;
 
 					// open frequency select dialog
 					CConfigurationFile.channelinfo_t info = m_configfile.GetSelectedChannel(channel.Index);
@@ -352,8 +352,8 @@ namespace ECULogger
 				if (channel != null)
 				{
 					// This is the same per-rate limit, computed from database_maxchannels or
-					// DataFreq6Hz.
-					uint maxChannelsPerSpeed = (database_maxchannels > 0) ? ((uint)database_maxchannels / 2) : DataFreq6Hz;
+					// ECUCONFIG_MAX_CHANNELS.
+					uint maxChannelsPerSpeed = (database_maxchannels > 0) ? ((uint)database_maxchannels / 2) : CECUConfiguration.ECUCONFIG_MAX_CHANNELS / 2;
 
 					// The list item index addresses the offset-correctable channels in the config,
 					// not the selected channels.
@@ -387,7 +387,7 @@ namespace ECULogger
 			{
 				// The limit is computed before the key is checked, because both arrow branches
 				// pass it to the config.
-				uint maxChannelsPerSpeed = (database_maxchannels > 0) ? ((uint)database_maxchannels / 2) : DataFreq6Hz;
+				uint maxChannelsPerSpeed = (database_maxchannels > 0) ? ((uint)database_maxchannels / 2) : CECUConfiguration.ECUCONFIG_MAX_CHANNELS / 2;
 
 				// Left calls the SpeedUp update and Right calls the SpeedDown update, once per
 				// selected row. Every row is updated, logged and refreshed in turn.
@@ -446,7 +446,7 @@ namespace ECULogger
 			private void OnKeyDownOffsetCorrectableChannels(object sender, KeyEventArgs e)
 			{
 				// This is the same per-rate limit as in the other list handlers.
-				uint maxChannelsPerSpeed = (database_maxchannels > 0) ? ((uint)database_maxchannels / 2) : DataFreq6Hz;
+				uint maxChannelsPerSpeed = (database_maxchannels > 0) ? ((uint)database_maxchannels / 2) : CECUConfiguration.ECUCONFIG_MAX_CHANNELS / 2;
 
 				if ((e.KeyCode == Keys.Left))
 				{

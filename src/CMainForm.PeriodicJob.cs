@@ -20,7 +20,7 @@ namespace ECULogger
             bool valid_pc_app_chan_addr_config = false;
             uint DataStart = 0;
             uint DataEnd = 0;
-            uint maxChannelsPerSpeed = database_maxchannels > 0 ? (uint)(database_maxchannels / 2) : (uint)DataFreq6Hz;
+            uint maxChannelsPerSpeed = database_maxchannels > 0 ? (uint)(database_maxchannels / 2) : (uint)(CECUConfiguration.ECUCONFIG_MAX_CHANNELS / 2);
             byte tableChSize;
 
             try
@@ -312,7 +312,7 @@ namespace ECULogger
                         }
                         else if (m_ecuconfigfile.isInValidRealTimeChSizes()) // from old format, channel sizes are in channel info structure (and initial read was buggy due to wrong based addresses before)
                         {
-                            byte[] chSizes = new byte[DataFreq3Hz];
+                            byte[] chSizes = new byte[CECUConfiguration.ECUCONFIG_MAX_CHANNELS];
                             channelcount = m_ecuconfigfile.GetRealTimeChannelCount();
                             // get channel sizes from channel info structure
                             for (int i = 0; i < channelcount; i++)
@@ -322,7 +322,7 @@ namespace ECULogger
                                 chSizes[i] = Buffer[0];
                                 logDebugMsg(string.Format("read channel {0} size of {1} bytes (1 byte data) from ECU mem addr 0x{2:x8}", i + 1, chSizes[i], channelinfo_address + 24u + (uint)(i * 55)) + (result > 0 ? string.Format(" ({0} retries)", result) : ""));
                             }
-                            for (int i = channelcount; i < DataFreq3Hz; i++)
+                            for (int i = channelcount; i < CECUConfiguration.ECUCONFIG_MAX_CHANNELS; i++)
                             {
                                 chSizes[i] = 0;
                             }

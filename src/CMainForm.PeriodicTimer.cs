@@ -479,8 +479,8 @@ namespace ECULogger
 
 		private void UpdateGUIElements()
 		{
-			uint maxChannels = (uint)((CMainForm.database_maxchannels > 0) ? CMainForm.database_maxchannels : CMainForm.DataFreq3Hz);
-			uint maxChannelsPerSpeed = (uint)((CMainForm.database_maxchannels > 0) ? (CMainForm.database_maxchannels / 2) : CMainForm.DataFreq6Hz);
+			uint maxChannels = (uint)((CMainForm.database_maxchannels > 0) ? CMainForm.database_maxchannels : CECUConfiguration.ECUCONFIG_MAX_CHANNELS);
+			uint maxChannelsPerSpeed = (uint)((CMainForm.database_maxchannels > 0) ? (CMainForm.database_maxchannels / 2) : CECUConfiguration.ECUCONFIG_MAX_CHANNELS / 2);
 			if (this.m_ecbclient != null && this.m_devicedatabase != null)
 			{
 				this.btnReadECUConfig.Enabled = (!this.m_bDataTransferECU && (this.m_ecustate == CMainForm.ecustate_t.ECU_RUNNING || this.m_ecustate == CMainForm.ecustate_t.ECU_STANDBY || this.m_ecustate == CMainForm.ecustate_t.ECU_UNKNOWNSTATE || this.m_ecustate == CMainForm.ecustate_t.ECU_ERASING));
