@@ -151,7 +151,7 @@ namespace ECULogger
             uint addr_setup = 0;
             uint addr_chaninfo = 0;
             uint size_chaninfo;
-            short chaninfo_maxsize = 55; // assume maximum info size = 55 bytes
+            short chaninfo_maxsize = CECUConfiguration.ECUCONFIG_CHANNELINFO_SIZE; // assume maximum info size = 55 bytes
             chaninfo_maxsize = (short)(chaninfo_maxsize * maxChannels);
             string err = string.Empty;
             if(m_configfile.IsModified() && m_configfile.GetNrOfChannels() > 0)
@@ -324,7 +324,7 @@ namespace ECULogger
             Stopwatch stopwatch;
             uint addr_statictable = 0, addr_header = 0, addr_chaninfosize = 0;
             uint size_chaninfo;
-            short chaninfo_maxsize = 55; // assume maximum info size = 55 bytes
+            short chaninfo_maxsize = CECUConfiguration.ECUCONFIG_CHANNELINFO_SIZE; // assume maximum info size = 55 bytes
             chaninfo_maxsize = (short)(chaninfo_maxsize * maxChannels);
             string err = string.Empty;
             m_bDataTransferECU = true;

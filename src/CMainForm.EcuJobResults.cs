@@ -16,9 +16,9 @@ namespace ECULogger {
 			string errMsg = string.Empty;
 
 			argEcuJobReadData args = (argEcuJobReadData)e.Argument;
-			uint addrLastAddr = args.addrHeader + 38 + 24 + (uint)(args.maxChannels * 2);
+			uint addrLastAddr = args.addrHeader + CECUConfiguration.ECUCONFIG_HEADER_SIZE + CECUConfiguration.ECUCONFIG_SETUP_SIZE + (uint)(args.maxChannels * 2);
 
-			int channelnamessize = 24 + args.maxChannels * 2;
+			int channelnamessize = CECUConfiguration.ECUCONFIG_SETUP_SIZE + args.maxChannels * 2;
 
 			m_loggeddata_start = 0;
 			m_loggeddata_end = 0;
@@ -28,28 +28,28 @@ namespace ECULogger {
 				int readblocksize = m_devicedatabase.getDataloggerDownloadBlockSize() > 1024 ? 1024 : m_devicedatabase.getDataloggerDownloadBlockSize() < 20 ? 20 : m_devicedatabase.getDataloggerDownloadBlockSize();
 
 				// create buffers to hold captured data
-				byte[] headerdata = new byte[38];
+				byte[] headerdata = new byte[CECUConfiguration.ECUCONFIG_HEADER_SIZE];
 				byte[] channelnames = new byte[channelnamessize];
 				byte[] channelinfodata = new byte[args.sizeChannelInfo];
-				byte[] logconfiglapdata = new byte[832];
+				byte[] logconfiglapdata = new byte[CECUConfiguration.ECUCONFIG_LAPS_SIZE];
 
 				byte[] databuffer_size;
 				int bytes;
 
 				int lastprogresspercent = 0; // keep track of progress so percentage only updated when changing
-				int totalbytes = 38 + channelnamessize + args.sizeChannelInfo + 832;
+				int totalbytes = CECUConfiguration.ECUCONFIG_HEADER_SIZE + channelnamessize + args.sizeChannelInfo + CECUConfiguration.ECUCONFIG_LAPS_SIZE;
 				int trybytes_read = 0;          // keep track of bytes that have been read or tried to be read from ECU
 				int retries;
 				int validatedretries;
 
 				// read logger header, name of channels and which channels are captured
-				bytes = 38 > readblocksize ? readblocksize : 38;
-				while (trybytes_read < 38) {
+				bytes = CECUConfiguration.ECUCONFIG_HEADER_SIZE > readblocksize ? readblocksize : CECUConfiguration.ECUCONFIG_HEADER_SIZE;
+				while (trybytes_read < CECUConfiguration.ECUCONFIG_HEADER_SIZE) {
 
 					retries = m_ecbclient.readECUMemory(m_devicedatabase.getCANIDPcToEcu(), ref headerdata, trybytes_read, args.addrHeader, bytes);
 
 					trybytes_read += bytes;
-					bytes = (38 - trybytes_read) > readblocksize ? readblocksize : 38 - trybytes_read;
+					bytes = (CECUConfiguration.ECUCONFIG_HEADER_SIZE - trybytes_read) > readblocksize ? readblocksize : CECUConfiguration.ECUCONFIG_HEADER_SIZE - trybytes_read;
 
 					int percentage = trybytes_read * 100 / totalbytes;
 					if (percentage != lastprogresspercent) {
@@ -57,7 +57,7 @@ namespace ECULogger {
 						m_ecujob_readdata.ReportProgress(lastprogresspercent); // report back progress
 					}
 
-					logDebugMsg(string.Format("read {0}/{1} bytes ({2}%) from ECU mem addr 0x{3:x8}", trybytes_read, 38, percentage, args.addrHeader) + (retries > 0 ? string.Format(" ({0} retries)", retries) : ""));
+					logDebugMsg(string.Format("read {0}/{1} bytes ({2}%) from ECU mem addr 0x{3:x8}", trybytes_read, CECUConfiguration.ECUCONFIG_HEADER_SIZE, percentage, args.addrHeader) + (retries > 0 ? string.Format(" ({0} retries)", retries) : ""));
 
 					if (m_ecujob_readdata.CancellationPending) {
 						logDebugMsg("user cancelled read logger data");
@@ -67,12 +67,12 @@ namespace ECULogger {
 				}
 
 				bytes = channelnamessize > readblocksize ? readblocksize : channelnamessize;
-				while (trybytes_read < channelnamessize + 38) {
+				while (trybytes_read < channelnamessize + CECUConfiguration.ECUCONFIG_HEADER_SIZE) {
 
-					retries = m_ecbclient.readECUMemory(m_devicedatabase.getCANIDPcToEcu(), ref channelnames, trybytes_read - 38, args.addrSetup, bytes);
+					retries = m_ecbclient.readECUMemory(m_devicedatabase.getCANIDPcToEcu(), ref channelnames, trybytes_read - CECUConfiguration.ECUCONFIG_HEADER_SIZE, args.addrSetup, bytes);
 
 					trybytes_read += bytes;
-					bytes = (channelnamessize + 38 - trybytes_read) > readblocksize ? readblocksize : channelnamessize + 38 - trybytes_read;
+					bytes = (channelnamessize + CECUConfiguration.ECUCONFIG_HEADER_SIZE - trybytes_read) > readblocksize ? readblocksize : channelnamessize + CECUConfiguration.ECUCONFIG_HEADER_SIZE - trybytes_read;
 
 					int percentage = trybytes_read * 100 / totalbytes;
 					if (percentage != lastprogresspercent) {
@@ -80,7 +80,7 @@ namespace ECULogger {
 						m_ecujob_readdata.ReportProgress(lastprogresspercent); // report back progress
 					}
 
-					logDebugMsg(string.Format("read {0}/{1} bytes ({2}%) from ECU mem addr 0x{3:x8}", trybytes_read - 38, channelnamessize, percentage, args.addrSetup) + (retries > 0 ? string.Format(" ({0} retries)", retries) : ""));
+					logDebugMsg(string.Format("read {0}/{1} bytes ({2}%) from ECU mem addr 0x{3:x8}", trybytes_read - CECUConfiguration.ECUCONFIG_HEADER_SIZE, channelnamessize, percentage, args.addrSetup) + (retries > 0 ? string.Format(" ({0} retries)", retries) : ""));
 
 					if (m_ecujob_readdata.CancellationPending) {
 						logDebugMsg("user cancelled read logger data");
@@ -90,12 +90,12 @@ namespace ECULogger {
 				}
 
 				bytes = args.sizeChannelInfo > readblocksize ? readblocksize : args.sizeChannelInfo;
-				while (trybytes_read < args.sizeChannelInfo + channelnamessize + 38) {
+				while (trybytes_read < args.sizeChannelInfo + channelnamessize + CECUConfiguration.ECUCONFIG_HEADER_SIZE) {
 
-					retries = m_ecbclient.readECUMemory(m_devicedatabase.getCANIDPcToEcu(), ref channelinfodata, trybytes_read - channelnamessize - 38, args.addrChannelInfo, bytes);
+					retries = m_ecbclient.readECUMemory(m_devicedatabase.getCANIDPcToEcu(), ref channelinfodata, trybytes_read - channelnamessize - CECUConfiguration.ECUCONFIG_HEADER_SIZE, args.addrChannelInfo, bytes);
 
 					trybytes_read += bytes;
-					bytes = (args.sizeChannelInfo + channelnamessize + 38 - trybytes_read) > readblocksize ? readblocksize : args.sizeChannelInfo + channelnamessize + 38 - trybytes_read;
+					bytes = (args.sizeChannelInfo + channelnamessize + CECUConfiguration.ECUCONFIG_HEADER_SIZE - trybytes_read) > readblocksize ? readblocksize : args.sizeChannelInfo + channelnamessize + CECUConfiguration.ECUCONFIG_HEADER_SIZE - trybytes_read;
 
 					int percentage = trybytes_read * 100 / totalbytes;
 					if (percentage != lastprogresspercent) {
@@ -103,7 +103,7 @@ namespace ECULogger {
 						m_ecujob_readdata.ReportProgress(lastprogresspercent); // report back progress
 					}
 
-					logDebugMsg(string.Format("read {0}/{1} bytes ({2}%) from ECU mem addr 0x{3:x8}", trybytes_read - channelnamessize - 38, args.sizeChannelInfo, percentage, args.addrChannelInfo) + (retries > 0 ? string.Format(" ({0} retries)", retries) : ""));
+					logDebugMsg(string.Format("read {0}/{1} bytes ({2}%) from ECU mem addr 0x{3:x8}", trybytes_read - channelnamessize - CECUConfiguration.ECUCONFIG_HEADER_SIZE, args.sizeChannelInfo, percentage, args.addrChannelInfo) + (retries > 0 ? string.Format(" ({0} retries)", retries) : ""));
 
 					if (m_ecujob_readdata.CancellationPending) {
 						logDebugMsg("user cancelled read logger data");
@@ -112,13 +112,13 @@ namespace ECULogger {
 					}
 				}
 
-				bytes = 832 > readblocksize ? readblocksize : 832;
-				while (trybytes_read < 832 + args.sizeChannelInfo + channelnamessize + 38) {
+				bytes = CECUConfiguration.ECUCONFIG_LAPS_SIZE > readblocksize ? readblocksize : CECUConfiguration.ECUCONFIG_LAPS_SIZE;
+				while (trybytes_read < CECUConfiguration.ECUCONFIG_LAPS_SIZE + args.sizeChannelInfo + channelnamessize + CECUConfiguration.ECUCONFIG_HEADER_SIZE) {
 
-					retries = m_ecbclient.readECUMemory(m_devicedatabase.getCANIDPcToEcu(), ref logconfiglapdata, trybytes_read - args.sizeChannelInfo - channelnamessize - 38, addrLastAddr, bytes);
+					retries = m_ecbclient.readECUMemory(m_devicedatabase.getCANIDPcToEcu(), ref logconfiglapdata, trybytes_read - args.sizeChannelInfo - channelnamessize - CECUConfiguration.ECUCONFIG_HEADER_SIZE, addrLastAddr, bytes);
 
 					trybytes_read += bytes;
-					bytes = (832 + args.sizeChannelInfo + channelnamessize + 38 - trybytes_read) > readblocksize ? readblocksize : 832 + args.sizeChannelInfo + channelnamessize + 38 - trybytes_read;
+					bytes = (CECUConfiguration.ECUCONFIG_LAPS_SIZE + args.sizeChannelInfo + channelnamessize + CECUConfiguration.ECUCONFIG_HEADER_SIZE - trybytes_read) > readblocksize ? readblocksize : CECUConfiguration.ECUCONFIG_LAPS_SIZE + args.sizeChannelInfo + channelnamessize + CECUConfiguration.ECUCONFIG_HEADER_SIZE - trybytes_read;
 
 					int percentage = trybytes_read * 100 / totalbytes;
 					if (percentage != lastprogresspercent) {
@@ -126,7 +126,7 @@ namespace ECULogger {
 						m_ecujob_readdata.ReportProgress(lastprogresspercent); // report back progress
 					}
 
-					logDebugMsg(string.Format("read {0}/{1} bytes ({2}%) from ECU mem addr 0x{3:x8}", trybytes_read - args.sizeChannelInfo - channelnamessize - 38, 832, percentage, addrLastAddr) + (retries > 0 ? string.Format(" ({0} retries)", retries) : ""));
+					logDebugMsg(string.Format("read {0}/{1} bytes ({2}%) from ECU mem addr 0x{3:x8}", trybytes_read - args.sizeChannelInfo - channelnamessize - CECUConfiguration.ECUCONFIG_HEADER_SIZE, CECUConfiguration.ECUCONFIG_LAPS_SIZE, percentage, addrLastAddr) + (retries > 0 ? string.Format(" ({0} retries)", retries) : ""));
 
 					if (m_ecujob_readdata.CancellationPending) {
 						logDebugMsg("user cancelled read logger data");

@@ -12,7 +12,7 @@ public partial class CMainForm : Form {
         int max_channels = ((database_maxchannels > 0) 
                     ? database_maxchannels : CECUConfiguration.ECUCONFIG_MAX_CHANNELS);
         uint addrHeader = 0;
-        short sizeChannelInfo = ((short)(55 * max_channels));
+        short sizeChannelInfo = ((short)(CECUConfiguration.ECUCONFIG_CHANNELINFO_SIZE * max_channels));
         uint addrLoggedData = uint.MaxValue;
         int sizeLoggedData = 0;
         uint sizeDataBuffer = 0;
@@ -326,35 +326,35 @@ public partial class CMainForm : Form {
         int num_blocks = default(int);
         int old_progress = 0;
         ECULogger.CMainForm.argEcuJobReadConfig  arg = ((ECULogger.CMainForm.argEcuJobReadConfig)(e.Argument));
-        int configsetup_size = (24 
+        int configsetup_size = (CECUConfiguration.ECUCONFIG_SETUP_SIZE 
                     + (arg.maxChannels * 2));
         try {
             int max_read_block_size = ((this.m_devicedatabase.getDataloggerDownloadBlockSize() > 1000) 
                         ? 1000 : ((this.m_devicedatabase.getDataloggerDownloadBlockSize() < 20) 
                         ? 20 : this.m_devicedatabase.getDataloggerDownloadBlockSize()));
-            byte[] configheader_readdata = new byte[38];
+            byte[] configheader_readdata = new byte[CECUConfiguration.ECUCONFIG_HEADER_SIZE];
             byte[] configsetup_readdata = new byte[configsetup_size];
             byte[] configchannelinfo_readdata = new byte[(arg.sizeChannelInfo + 2)];
             int curr_totalread = 0;
-            int total_totalread = (38 
+            int total_totalread = (CECUConfiguration.ECUCONFIG_HEADER_SIZE 
                         + (configsetup_size 
                         + (arg.sizeChannelInfo + 2)));
             offset = 0;
-            num_blocks = ((38 > max_read_block_size) 
-                        ? max_read_block_size : 38);
-            while ((offset < 38)) {
+            num_blocks = ((CECUConfiguration.ECUCONFIG_HEADER_SIZE > max_read_block_size) 
+                        ? max_read_block_size : CECUConfiguration.ECUCONFIG_HEADER_SIZE);
+            while ((offset < CECUConfiguration.ECUCONFIG_HEADER_SIZE)) {
                 num_retries = this.m_ecbclient.readECUMemory(this.m_devicedatabase.getCANIDPcToEcu(), ref configheader_readdata, offset, arg.addrHeader, num_blocks);
                 curr_totalread = (curr_totalread + num_blocks);
                 offset = (offset + num_blocks);
-                num_blocks = (((38 - offset)
+                num_blocks = (((CECUConfiguration.ECUCONFIG_HEADER_SIZE - offset)
                             > max_read_block_size) 
-                            ? max_read_block_size : (38 - offset));
+                            ? max_read_block_size : (CECUConfiguration.ECUCONFIG_HEADER_SIZE - offset));
                 int progress = (curr_totalread * 100 / total_totalread);
                 if ((progress != old_progress)) {
                     old_progress = progress;
                     this.m_ecujob_readconfig.ReportProgress(old_progress);
                 }
-                this.logDebugMsg((string.Format("read {0}/{1} bytes ({2}%) from ECU mem addr 0x{3:x8}", offset, 38, progress, arg.addrHeader) 
+                this.logDebugMsg((string.Format("read {0}/{1} bytes ({2}%) from ECU mem addr 0x{3:x8}", offset, CECUConfiguration.ECUCONFIG_HEADER_SIZE, progress, arg.addrHeader) 
                                 + ((num_retries > 0) 
                                 ? string.Format(" ({0} retries)", num_retries)
                                 : "")));

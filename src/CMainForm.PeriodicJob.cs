@@ -305,9 +305,9 @@ namespace ECULogger
                     {
                         if (m_ecuconfigfile.isInValidRealTimeFreqCounters()) // real-time logging supported (EEPROM moved to offset 16) and not yet read
                         {
-                            byte[] Buffer = new byte[8];
-                            result = m_ecbclient.readECUMemory(m_devicedatabase.getCANIDPcToEcu(), ref Buffer, 0, configsetup_address + 16u, 8);
-                            logDebugMsg(string.Format("read frequency counters ({0} bytes) from ECU mem addr 0x{1:x8}", 8, configsetup_address + 16u) + (result > 0 ? string.Format(" ({0} retries)", result) : ""));
+                            byte[] Buffer = new byte[CECUConfiguration.ECUCONFIG_FREQCHCNT_NR];
+                            result = m_ecbclient.readECUMemory(m_devicedatabase.getCANIDPcToEcu(), ref Buffer, 0, configsetup_address + CECUConfiguration.ECUCONFIG_FREQCHCNT_OFFSET, CECUConfiguration.ECUCONFIG_FREQCHCNT_NR);
+                            logDebugMsg(string.Format("read frequency counters ({0} bytes) from ECU mem addr 0x{1:x8}", CECUConfiguration.ECUCONFIG_FREQCHCNT_NR, configsetup_address + CECUConfiguration.ECUCONFIG_FREQCHCNT_OFFSET) + (result > 0 ? string.Format(" ({0} retries)", result) : ""));
                             m_ecuconfigfile.LoadRealTimeFreqCounters(Buffer);
                         }
                         else if (m_ecuconfigfile.isInValidRealTimeChSizes()) // from old format, channel sizes are in channel info structure (and initial read was buggy due to wrong based addresses before)
@@ -318,9 +318,9 @@ namespace ECULogger
                             for (int i = 0; i < channelcount; i++)
                             {
                                 byte[] Buffer = new byte[1];
-                                result = m_ecbclient.readECUMemory(m_devicedatabase.getCANIDPcToEcu(), ref Buffer, 0, channelinfo_address + 24u + (uint)(i * 55), 1);
+                                result = m_ecbclient.readECUMemory(m_devicedatabase.getCANIDPcToEcu(), ref Buffer, 0, channelinfo_address + CECUConfiguration.ECUCONFIG_FREQCHSIZE_OFFSET + (uint)(i * CECUConfiguration.ECUCONFIG_FREQCHSIZE_NEXT), 1);
                                 chSizes[i] = Buffer[0];
-                                logDebugMsg(string.Format("read channel {0} size of {1} bytes (1 byte data) from ECU mem addr 0x{2:x8}", i + 1, chSizes[i], channelinfo_address + 24u + (uint)(i * 55)) + (result > 0 ? string.Format(" ({0} retries)", result) : ""));
+                                logDebugMsg(string.Format("read channel {0} size of {1} bytes (1 byte data) from ECU mem addr 0x{2:x8}", i + 1, chSizes[i], channelinfo_address + CECUConfiguration.ECUCONFIG_FREQCHSIZE_OFFSET + (uint)(i * CECUConfiguration.ECUCONFIG_FREQCHSIZE_NEXT)) + (result > 0 ? string.Format(" ({0} retries)", result) : ""));
                             }
                             for (int i = channelcount; i < CECUConfiguration.ECUCONFIG_MAX_CHANNELS; i++)
                             {
