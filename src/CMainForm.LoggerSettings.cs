@@ -352,7 +352,7 @@ namespace ECULogger
 				if (channel != null)
 				{
 					// This is the same per-rate limit, computed from database_maxchannels or
-					// ECUCONFIG_MAX_CHANNELS.
+					// half of ECUCONFIG_MAX_CHANNELS.
 					uint maxChannelsPerSpeed = (database_maxchannels > 0) ? ((uint)database_maxchannels / 2) : CECUConfiguration.ECUCONFIG_MAX_CHANNELS / 2;
 
 					// The list item index addresses the offset-correctable channels in the config,
